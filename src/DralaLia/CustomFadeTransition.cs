@@ -1,0 +1,63 @@
+using FMODUnity;
+using Magic.Helpers;
+using Magic.LoadingScreen;
+using System;
+using UnityEngine;
+
+namespace DralaLia
+{
+    public class CustomFadeTransition : MonoBehaviour
+    {
+        public bool useAnimator;
+        public Animator animator;
+
+        public bool enableDisableObject;
+
+        public string fadeOutAnimState = "FadeOut";
+        public string fadeInAnimState = "FadeIn";
+
+        public EventReference fadeOutEventRef;
+        public EventReference fadeInEventRef;
+
+        // For the animator
+        public virtual void PlayFadeOut(Action fadeDoneCallback = null, float overrideDuration = -1f)
+        {
+            if (enableDisableObject)
+                gameObject.SetActive(true);
+
+            if (useAnimator)
+            {
+                animator.Play(fadeOutAnimState);
+                MagicUtility.RunAfterOneFixedFrame(() =>
+                {
+                    var clip = animator.GetCurrentAnimatorClipInfo(0).Length;
+                    MagicUtility.RunAfter(fadeDoneCallback, overrideDuration >= 0f ? overrideDuration : clip, true, "");
+                });
+            }
+
+            // Fade out sound.
+            if (!fadeOutEventRef.IsNull)
+                MagicAudio.PlayOneShotAttached(fadeOutEventRef.Guid, transform.gameObject);
+        }
+        public virtual void PlayFadeIn(Action fadeDoneCallback = null, float overrideDuration = -1f)
+        {
+            if (enableDisableObject)
+                gameObject.SetActive(false);
+            
+            if (useAnimator)
+            {
+                animator.Play(fadeInAnimState);
+                MagicUtility.RunAfterOneFixedFrame(() =>
+                {
+                    var clip = animator.GetCurrentAnimatorClipInfo(0).Length;
+                    MagicUtility.RunAfter(fadeDoneCallback, overrideDuration >= 0f ? overrideDuration : clip, true, "");
+
+                });
+            }
+            // Fade in sound.
+            if (!fadeInEventRef.IsNull)
+                MagicAudio.PlayOneShotAttached(fadeInEventRef.Guid, transform.gameObject);
+        }
+
+    }
+}

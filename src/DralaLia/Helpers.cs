@@ -1,0 +1,24 @@
+using UnityEngine;
+
+namespace DralaLia
+{
+    public class DialogAttribute : PropertyAttribute
+    {
+
+    }
+
+    public class DialogGroupAttribute : PropertyAttribute
+    {
+
+    }
+
+    public class PopUpDialogAttribute : PropertyAttribute
+    {
+
+    }
+
+    public class PopUpDialogCategoryAttribute : PropertyAttribute
+    {
+
+    }
+}

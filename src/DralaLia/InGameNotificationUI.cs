@@ -1,0 +1,92 @@
+using UnityEngine;
+using UnityEngine.UI;
+using DralaLia;
+using System.Collections.Generic;
+
+namespace DralaLia
+{
+	public class InGameNotificationUI : UIModule
+	{
+		public InGameNotificationUIData data;
+		public int initialElement=5;
+		private Queue<InGameNotificationElement> availableNotifElements=new Queue<InGameNotificationElement>(10);
+		private List<InGameNotificationElement> currentNotifElements=new List<InGameNotificationElement>(10);
+
+		public Transform elementsFolder;
+		public GameObject elementPrefab;
+
+        private int notificationCount;
+
+		public override void Awake ()
+		{
+			base.Awake();
+
+			for(int i=0; i<initialElement; i++)
+			{AddNewNotificationElementPrefab();}
+
+			HideUI(true);
+		}
+
+		private void AddNewNotificationElementPrefab()
+		{
+			GameObject go=Instantiate(elementPrefab,elementsFolder);
+			InGameNotificationElement script=go.GetComponent<InGameNotificationElement>();
+			go.SetActive(false);
+			availableNotifElements.Enqueue(script);
+		}
+
+		public virtual void AddNotification(Sprite notifImage, string notifText)
+		{
+			if(availableNotifElements.Count==0)
+			{AddNewNotificationElementPrefab();}
+
+			InGameNotificationElement toDisplay=availableNotifElements.Dequeue();
+            toDisplay.rectTransform.anchoredPosition = new Vector2(0, data.notificationOffset * notificationCount * (data.direction == InGameNotificationUIData.Direction.bottom ? -1 : 1));
+            toDisplay.DisplayNotification(notifImage, notifText,this);
+			toDisplay.IsHiding+=ElementHide;
+			currentNotifElements.Add(toDisplay);
+            notificationCount++;
+
+            EnableDisableIfNeeded();
+		}
+
+		private void ElementHide(InGameNotificationElement elmt)
+		{
+			currentNotifElements.Remove(elmt);
+            notificationCount--;
+            elmt.IsHiding-=ElementHide;
+			availableNotifElements.Enqueue(elmt);
+
+            EnableDisableIfNeeded();
+		}
+
+		public virtual void ClearNotification()
+		{
+			for(int i=0; i<currentNotifElements.Count; i++)
+			{
+                currentNotifElements[i].HideUI(true);
+                availableNotifElements.Enqueue(currentNotifElements[i]);
+			}
+			currentNotifElements.Clear();
+            notificationCount = 0;
+
+			EnableDisableIfNeeded();
+		}
+
+		private void EnableDisableIfNeeded()
+		{
+			if(currentNotifElements.Count>0)
+			{
+				if(!IsDisplay)
+				{
+					DisplayUI(true);
+				}
+			}else{
+				if(IsDisplay)
+				{
+					HideUI(true);
+				}
+			}
+		}
+	}
+}

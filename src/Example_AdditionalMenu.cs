@@ -1,0 +1,29 @@
+#define IS_UI_DECLARED
+using Magic.Core;
+using Magic.Logic;
+using DralaLia;
+
+public class Example_AdditionalMenu : AdditionalMenuUI
+{
+    public int test;
+
+    void Start()
+    {
+
+    }
+
+    void Update()
+    {
+
+    }
+
+    public override void Exit()
+    {
+        base.Exit();
+    }
+
+    public override void Init()
+    {
+        base.Init();
+    }
+}

@@ -1,0 +1,41 @@
+using Magic.Core;
+using Magic.Packages.MagicLoading.Runtime.Loading;
+using System.Collections.Generic;
+using UnityEngine;
+
+public class GenericUIObjectsList : SingletonSerializedScriptableObject<GenericUIObjectsList>
+{
+	public Dictionary<string, MagicAsset> assets = new Dictionary<string, MagicAsset>();
+
+	public MagicAsset pickablePrefab;
+	public MagicAsset confirmWindowsPrefab;
+
+
+	public static MagicAsset GetAsset(string name)
+	{
+		MagicAsset val = null;
+
+		if(Instance.assets.TryGetValue(name, out val))
+		{
+			return val;
+		}
+
+		return null;
+	}
+
+	public virtual ProgressBarUI GetProgressBarUI(bool boss)
+	{
+		return null;
+	}
+
+	public virtual void SetProgressBarUI(bool boss, ProgressBarUI bar)
+	{
+
+	}
+
+	public virtual void OnEventBasedEndOfGameRunChallengeCompleted(object eventObject)
+	{
+	}
+
+	public virtual MagicAsset InputListenerUI { get; set; }
+}

@@ -1,0 +1,7 @@
+using Rewired;
+using Magic.Helpers;
+
+public class RewiredActionsBase
+{
+
+}
