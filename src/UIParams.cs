@@ -2,7 +2,7 @@
  * A shared settings asset, reached through SingletonScriptableObject, that holds the default fade
  * duration and colour and the current input-visual controller set.
  */
-using DralaLia.InputVisual;
+using static DralaLia.InputVisual;
 
 using UnityEngine;
 

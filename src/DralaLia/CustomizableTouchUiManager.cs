@@ -392,7 +392,7 @@ namespace DralaLia
       {
         confirmWndComp.ConfirmAction += ConfirmApplyModification;
         confirmWndComp.CancelAction += CancelApplyModification;
-        confirmWndComp.Init(confirmApplyTitleTerm, confirmApplyDescTerm);
+        confirmWndComp.SetText(confirmApplyTitleTerm, confirmApplyDescTerm);
         disableUpdate = true;
       }
     }
@@ -443,7 +443,7 @@ namespace DralaLia
       {
         confirmWndComp.ConfirmAction += ConfirmResetToDefault;
         confirmWndComp.CancelAction += CancelResetToDefault;
-        confirmWndComp.Init(confirmResetTitleTerm, confirmResetDescTerm);
+        confirmWndComp.SetText(confirmResetTitleTerm, confirmResetDescTerm);
         disableUpdate = true;
       }
     }

@@ -41,7 +41,7 @@ namespace DralaLia
 			{AddNewNotificationElementPrefab();}
 
 			InGameNotificationElement toDisplay=availableNotifElements.Dequeue();
-            toDisplay.rectTransform.anchoredPosition = new Vector2(0, data.notificationOffset * notificationCount * (data.direction == InGameNotificationUIData.Direction.bottom ? -1 : 1));
+            toDisplay.rectTransform.anchoredPosition = new Vector2(0, data.notificationOffset * notificationCount * (data.direction == InGameNotificationUIData.StackDirection.Downward ? -1 : 1));
             toDisplay.DisplayNotification(notifImage, notifText,this);
 			toDisplay.IsHiding+=ElementHide;
 			currentNotifElements.Add(toDisplay);
@@ -62,10 +62,10 @@ namespace DralaLia
 
 		public virtual void ClearNotification()
 		{
-			for(int i=0; i<currentNotifElements.Count; i++)
+			// HideUI raises IsHiding, whose ElementHide takes the element out of the list and queues it again.
+			for(int i=currentNotifElements.Count-1; i>=0; i--)
 			{
                 currentNotifElements[i].HideUI(true);
-                availableNotifElements.Enqueue(currentNotifElements[i]);
 			}
 			currentNotifElements.Clear();
             notificationCount = 0;

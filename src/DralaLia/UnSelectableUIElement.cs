@@ -3,7 +3,7 @@ using UnityEngine.EventSystems;
 
 namespace DralaLia
 {
-    public class UnSelectableUIElement : MonoBehaviour
+    public class UnSelectableUIElement : MonoBehaviour, ISelectHandler
     {
         private bool suspectedSelected;
 
