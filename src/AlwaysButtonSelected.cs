@@ -1,5 +1,3 @@
-using Magic.Core;
-using Magic.Logic;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.EventSystems;

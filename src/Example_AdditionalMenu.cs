@@ -1,6 +1,4 @@
 #define IS_UI_DECLARED
-using Magic.Core;
-using Magic.Logic;
 using DralaLia;
 
 public class Example_AdditionalMenu : AdditionalMenuUI

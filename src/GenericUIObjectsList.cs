@@ -1,4 +1,3 @@
-using Magic.Core;
 using Magic.Packages.MagicLoading.Runtime.Loading;
 using System.Collections.Generic;
 using UnityEngine;

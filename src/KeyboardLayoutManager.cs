@@ -1,6 +1,5 @@
 using Magic.Helpers;
 using Rewired;
-using Rewired.Platforms.Custom;
 using System;
 using System.Runtime.InteropServices;
 using UnityEngine;

@@ -1,6 +1,5 @@
 using FMODUnity;
 using Magic.Helpers;
-using Magic.LoadingScreen;
 using System;
 using UnityEngine;
 

@@ -2,7 +2,6 @@ using System;
 using Magic.Helpers;
 using UnityEngine;
 using UnityEngine.EventSystems;
-using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
 namespace DralaLia

@@ -2,7 +2,6 @@ using Magic.Helpers;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.EventSystems;
-using Magic.Packages.MagicLoading.Runtime.Convenient;
 using UnityEngine.UI;
 
 namespace DralaLia

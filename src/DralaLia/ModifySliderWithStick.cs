@@ -1,6 +1,4 @@
-using MagicLoading;
 using Rewired;
-using Rewired.Integration.UnityUI;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.Serialization;

@@ -1,11 +1,7 @@
 using Magic.Helpers;
-using Magic.LoadingScreen;
-using Magic.Managers;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
-using static Magic.Helpers.MagicAssetLoader;
-using static Magic.Helpers.MagicPref;
 
 namespace DralaLia
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using Magic.Helpers;
-using Magic.Packages.I2.Loc;
 using Magic.Packages.MagicLoading.Runtime.Loading;
 using Sirenix.OdinInspector;
 using TMPro;
