@@ -1,0 +1,11 @@
+using Sirenix.OdinInspector;
+using UnityEngine;
+
+/// <summary>
+/// A serialized settings asset reached through its static Instance, loaded from Resources under the type's name
+/// (the engine keeps one loaded object per asset).
+/// </summary>
+public class SingletonSerializedScriptableObject<T> : SerializedScriptableObject where T : ScriptableObject
+{
+    public static T Instance => Resources.Load<T>(typeof(T).Name);
+}

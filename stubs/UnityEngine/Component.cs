@@ -1,0 +1,143 @@
+// Stand-in for the engine: Component and Behaviour, with the life-cycle state the host drives.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public class Component : Object
+    {
+        static long s_NextSeq;
+        internal GameObject m_GameObject = GameObject.s_Constructing;
+        internal readonly long m_Seq = ++s_NextSeq;
+        internal bool m_Awoken;
+        internal bool m_OnEnabled;
+        internal bool m_Started;
+
+        public GameObject gameObject => m_GameObject;
+        public Transform transform => m_GameObject?.transform;
+
+        internal override string GetName() => m_GameObject != null ? m_GameObject.name : base.GetName();
+        internal override void SetName(string value) { if (m_GameObject != null) m_GameObject.name = value; else base.SetName(value); }
+
+        public string tag
+        {
+            get { return m_GameObject.tag; }
+            set { m_GameObject.tag = value; }
+        }
+
+        public bool CompareTag(string tag) => m_GameObject.CompareTag(tag);
+
+        public T GetComponent<T>() => m_GameObject.GetComponent<T>();
+        public Component GetComponent(Type type) => m_GameObject.GetComponent(type);
+        public bool TryGetComponent<T>(out T component) => m_GameObject.TryGetComponent(out component);
+        public bool TryGetComponent(Type type, out Component component) => m_GameObject.TryGetComponent(type, out component);
+        public T[] GetComponents<T>() => m_GameObject.GetComponents<T>();
+        public void GetComponents<T>(List<T> results) => m_GameObject.GetComponents(results);
+        public Component[] GetComponents(Type type) => m_GameObject.GetComponents(type);
+        public T GetComponentInChildren<T>() => m_GameObject.GetComponentInChildren<T>(false);
+        public T GetComponentInChildren<T>(bool includeInactive) => m_GameObject.GetComponentInChildren<T>(includeInactive);
+        public Component GetComponentInChildren(Type type, bool includeInactive = false) => m_GameObject.GetComponentInChildren(type, includeInactive);
+        public T[] GetComponentsInChildren<T>() => m_GameObject.GetComponentsInChildren<T>(false);
+        public T[] GetComponentsInChildren<T>(bool includeInactive) => m_GameObject.GetComponentsInChildren<T>(includeInactive);
+        public void GetComponentsInChildren<T>(List<T> results) => m_GameObject.GetComponentsInChildren(false, results);
+        public void GetComponentsInChildren<T>(bool includeInactive, List<T> results) => m_GameObject.GetComponentsInChildren(includeInactive, results);
+        public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) => m_GameObject.GetComponentsInChildren(type, includeInactive);
+        public T GetComponentInParent<T>() => m_GameObject.GetComponentInParent<T>(false);
+        public T GetComponentInParent<T>(bool includeInactive) => m_GameObject.GetComponentInParent<T>(includeInactive);
+        public Component GetComponentInParent(Type type, bool includeInactive = false) => m_GameObject.GetComponentInParent(type, includeInactive);
+        public T[] GetComponentsInParent<T>(bool includeInactive = false) => m_GameObject.GetComponentsInParent<T>(includeInactive);
+        public void GetComponentsInParent<T>(bool includeInactive, List<T> results) => m_GameObject.GetComponentsInParent(includeInactive, results);
+        public Component[] GetComponentsInParent(Type type, bool includeInactive = false) => m_GameObject.GetComponentsInParent(type, includeInactive);
+
+
+        internal virtual bool IsEnabledFlag => true;
+
+        // Sends Awake (first time live), then OnEnable or OnDisable to match live && enabled.
+        internal void UpdateLife()
+        {
+            if (m_Destroyed || this is Transform)
+                return;
+            bool live = m_GameObject.IsLive;
+            if (live && !m_Awoken)
+            {
+                m_Awoken = true;
+                if (this is Behaviour b)
+                    Host.s_Behaviours.Add(b);
+                Host.Send(this, "Awake");
+                if (m_Destroyed)
+                    return;
+                live = m_GameObject.IsLive;
+            }
+            bool shouldBeEnabled = live && IsEnabledFlag;
+            if (shouldBeEnabled && !m_OnEnabled)
+            {
+                m_OnEnabled = true;
+                Host.Send(this, "OnEnable");
+            }
+            else if (!shouldBeEnabled && m_OnEnabled)
+            {
+                SendDisable();
+            }
+            if (!live && this is MonoBehaviour mb)
+                CoroutineRunner.StopAll(mb);
+        }
+
+        internal void SendDisable()
+        {
+            if (!m_OnEnabled)
+                return;
+            m_OnEnabled = false;
+            Host.Send(this, "OnDisable");
+        }
+
+        internal void SendDestroy()
+        {
+            if (m_Destroyed)
+                return;
+            if (this is MonoBehaviour mb)
+            {
+                CoroutineRunner.StopAll(mb);
+                CoroutineRunner.CancelInvokes(mb, null);
+            }
+            if (m_Awoken)
+                Host.Send(this, "OnDestroy");
+            m_Destroyed = true;
+        }
+
+        internal override void DestroyNow()
+        {
+            if (m_Destroyed)
+                return;
+            if (this is Transform)
+            {
+                Debug.LogError("Can't destroy Transform component of '" + name + "'. Destroy the GameObject instead.");
+                return;
+            }
+            SendDisable();
+            SendDestroy();
+            m_GameObject.m_Components.Remove(this);
+        }
+    }
+
+    public class Behaviour : Component
+    {
+        internal bool m_EnabledFlag = true;
+
+        // Enabling sends OnEnable and disabling sends OnDisable when the object is live.
+        public bool enabled
+        {
+            get { return m_EnabledFlag; }
+            set
+            {
+                if (m_EnabledFlag == value)
+                    return;
+                m_EnabledFlag = value;
+                UpdateLife();
+            }
+        }
+
+        internal override bool IsEnabledFlag => m_EnabledFlag;
+
+        public bool isActiveAndEnabled => m_EnabledFlag && !m_Destroyed && m_GameObject.IsLive;
+    }
+}

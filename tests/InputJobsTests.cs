@@ -1,0 +1,434 @@
+// The input jobs (5 by action, 13, 14, 18, 19, 21 with the stick, 22) and key rebinding (17), on the input
+// library's replacement: the real components in a scene with the input manager, keys and virtual joysticks
+// pressed by the host.
+using System;
+using System.Linq;
+using DralaLia;
+using FMODUnity;
+using I2.Loc;
+using Rewired;
+using Rewired.Data.Mapping;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using Xunit;
+
+public abstract class InputScene : TestScene
+{
+    protected readonly Sprite key = new Sprite("key", 64, 64);
+    protected readonly Sprite missing = new Sprite("missing", 64, 64);
+    protected readonly Sprite padA = new Sprite("pad_a", 64, 64);
+    protected readonly Sprite leftMouse = new Sprite("mouse_left", 64, 64);
+    protected AudioEvtList sounds;
+    protected InputVisual visual;
+
+    protected static Player P0 => ReInput.players.GetPlayer(0);
+
+    /// <summary>A live object whose components get Awake/OnEnable only once configure has set their fields.</summary>
+    protected static T Build<T>(string name, Transform parent, Action<T> configure, params Type[] others) where T : Component
+    {
+        var go = Make(name, parent);
+        go.SetActive(false);
+        foreach (var type in others)
+        {
+            go.AddComponent(type);
+        }
+        var component = go.GetComponent<T>() ?? go.AddComponent<T>();
+        configure(component);
+        go.SetActive(true);
+        return component;
+    }
+
+    /// <summary>The scene's input side: input manager, InputVisual with its sprites, a pad's glyph table, sounds.</summary>
+    protected void MakeInputScene()
+    {
+        sounds = Asset<AudioEvtList>();
+        sounds.menu_validateMediumSoundEvent.Path = "ui/validate";
+        sounds.menu_validateLightSoundEvent.Path = "ui/light";
+        Make("EventSystem", null, typeof(EventSystem));
+        Make("Coroutines", null, typeof(MagicLibCoroutineHandler));
+        Make("Rewired Input Manager", null, typeof(InputManager));
+        visual = Build<InputVisual>("InputVisual", null, v =>
+        {
+            v.generickeyboardSprite = key;
+            v.missingSprite = missing;
+            v.mouseSpriteInfo = new InputVisual.MouseInfo { LeftMouse = leftMouse };
+        });
+        var pad = ScriptableObject.CreateInstance<HardwareJoystickMap>();
+        pad.ControllerName = "Pad";
+        pad.elementIdentifiers.Add(new ElementIdentifier(6, "Button South"));
+        Asset<UIParams>().currentInputVisualControllers = new InputVisual.ControllerEntry
+        {
+            controllerType = ControllerType.Joystick,
+            ControllerMapFallback = new InputVisual.ControllerEntry.ControllerActionElementFallback[0],
+            allMapping = new[]
+            {
+                new InputVisual.ControllerEntry.ControllerMapAndGlyphs
+                {
+                    mapping = pad,
+                    glyphs = new[] { new InputVisual.GlyphEntry { elementId = 6, glyph = padA } }
+                }
+            }
+        };
+        Host.Frame();
+    }
+
+    /// <summary>Presses the key for one frame, then releases it for one.</summary>
+    protected static void Press(KeyCode keyCode)
+    {
+        Input.SetKey(keyCode, true);
+        Host.Frame();
+        Input.SetKey(keyCode, false);
+        Host.Frame();
+    }
+}
+
+public class InputJobsTests : InputScene
+{
+    [Fact]
+    public void Job05_ConfirmWindowAnswersMenuValidateAndMenuCancelOnlyAfterAFifteenthOfASecond()
+    {
+        MakeInputScene();
+        Make("UI Modules", null, typeof(UIModuleManager));
+        var prefab = Host.CreatePrefab("ConfirmWindow", typeof(RectTransform), typeof(ConfirmWindow));
+        prefab.GetComponent<ConfirmWindow>().cancelButton = Host.CreatePrefab("Cancel");
+        prefab.GetComponent<ConfirmWindow>().cancelButton.transform.SetParent(prefab.transform, false);
+        int confirmed = 0, cancelled = 0;
+
+        ConfirmWindow.InstantiateConfirmWindow(prefab, null, ConfirmWindow.ConfirmWindowType.ConfirmAndCancel, () => confirmed++, () => cancelled++);
+        Host.Frame();
+        Input.SetKey(KeyCode.Return, true);
+        Host.RunFor(0.2f);
+        Assert.Equal(0, confirmed);
+        Input.SetKey(KeyCode.Return, false);
+        Host.Frame();
+        Press(KeyCode.Return);
+        Assert.Equal((1, 0), (confirmed, cancelled));
+        Assert.Contains(RuntimeManager.Played, s => s.Path == "ui/validate");
+
+        var window = ConfirmWindow.InstantiateConfirmWindow(prefab, null, ConfirmWindow.ConfirmWindowType.OnlyConfirm, () => confirmed++, () => cancelled++);
+        Host.RunFor(0.2f);
+        Press(KeyCode.Escape);
+        Assert.Equal((1, 1), (confirmed, cancelled));
+        Assert.False(window);
+    }
+
+    [Fact]
+    public void Job13_InputVisualGivesKeyNamesMouseSpritesTheLastActiveJoysticksGlyphAndFollowsTheDisplayMode()
+    {
+        MakeInputScene();
+        var glyph = new InputVisual.GlyphInfo();
+        Press(KeyCode.Return);
+
+        InputVisual.GetGlyph(glyph, P0, RewiredActionsBase.MenuValidate, false);
+        Assert.Equal((key, "Return"), (glyph.img, glyph.txt));
+        InputVisual.GetGlyph(glyph, P0, RewiredActionsBase.MenuHorizontal, true, InputVisual.GlyphEntry.GlyphType.Normal, false, ControllerType.Joystick, Pole.Positive, -1, true);
+        Assert.Equal("A / D", glyph.txt);
+        InputVisual.GetGlyph(glyph, P0, RewiredActionsBase.MenuHorizontal, true, InputVisual.GlyphEntry.GlyphType.Negative);
+        Assert.Equal("A", glyph.txt);
+        InputVisual.GetGlyph(glyph, P0, RewiredActionsBase.Fire, false);
+        Assert.Equal((leftMouse, ""), (glyph.img, glyph.txt));
+        InputVisual.GetGlyph(glyph, P0, RewiredActionsBase.Dash, false);
+        Assert.Equal((key, "Mouse Button 4"), (glyph.img, glyph.txt));
+        Assert.Equal("Return", InputVisual.GetMappingName(P0, RewiredActionsBase.MenuValidate));
+        Host.Frame();
+
+        ControllerType changedTo = ControllerType.Custom;
+        visual.OnChangeControllerType = type => changedTo = type;
+        ReInput.controllers.PlugJoystick("Pad").SetButton(6, true);
+        Host.Frame();
+        InputVisual.GetGlyph(glyph, P0, RewiredActionsBase.MenuValidate, false);
+        Assert.Equal((padA, ""), (glyph.img, glyph.txt));
+        Assert.Equal("Button South", InputVisual.GetMappingName(P0, RewiredActionsBase.MenuValidate));
+        Assert.Equal(ControllerType.Joystick, changedTo);
+
+        visual.SwitchBetweenDisplayMode();
+        InputVisual.GetGlyph(glyph, P0, RewiredActionsBase.MenuValidate, false);
+        Assert.Equal((key, "Return"), (glyph.img, glyph.txt));
+        visual.SwitchBetweenDisplayMode();
+        InputVisual.GetGlyph(glyph, P0, RewiredActionsBase.MenuValidate, false);
+        Assert.Equal((missing, ""), (glyph.img, glyph.txt));
+    }
+
+    [Fact]
+    public void Job14_ChangeImgDependingOnDeviceSwitchesSpriteWithTheLastActiveDeviceAndItsDisplayFilter()
+    {
+        MakeInputScene();
+        var image = Make("Glyph", null, typeof(Image)).GetComponent<Image>();
+        var text = Make("Label", image.transform, typeof(Text)).GetComponent<Text>();
+        var prompt = Build<ChangeImgDependingOnDevice>("Prompt", null, c =>
+        {
+            c.actionNeeded = RewiredActionsBase.MenuValidate;
+            c.image = image;
+            c.text = text;
+        });
+        var pad = ReInput.controllers.PlugJoystick("Pad");
+
+        Press(KeyCode.Return);
+        Assert.Equal((key, "Return"), (image.overrideSprite, text.text));
+        pad.SetButton(6, true);
+        Host.Frame();
+        Assert.Equal((padA, ""), (image.overrideSprite, text.text));
+        Assert.True(image.enabled);
+
+        prompt.controllerDisplayType = ChangeImgDependingOnDevice.DisplayType.Keyboard;
+        Host.Frame();
+        Assert.False(image.enabled);
+        Press(KeyCode.Return);
+        Assert.True(image.enabled);
+        Assert.Equal("Return", text.text);
+    }
+
+    [Fact]
+    public void Job19_DisableDependingOnControllerFollowsARealJoystickBeingPluggedAndUnplugged()
+    {
+        MakeInputScene();
+        var hint = Make("PadHint");
+        Build<DisableDependingOnController>("Hints", null, d => d.targets = new[] { hint });
+        Host.Frame();
+        Assert.False(hint.activeSelf);
+
+        ReInput.controllers.PlugJoystick("Steam Pad", "Virtual");
+        Host.Frames(2);
+        Assert.False(hint.activeSelf);
+        var pad = ReInput.controllers.PlugJoystick("Pad");
+        Host.Frames(2);
+        Assert.True(hint.activeSelf);
+        ReInput.controllers.Unplug(pad);
+        Host.Frames(2);
+        Assert.False(hint.activeSelf);
+    }
+
+    [Fact]
+    public void Job21_TheStickStepsTheChooserPastEightyFivePercentThenWaitsForTheCooldown()
+    {
+        MakeInputScene();
+        var select = Make("Quality", null, typeof(Button));
+        var chooser = Build<StringValueChooser>("Chooser", null, c => c.allPossibleValues = new[] { "Low", "Mid", "High", "Ultra" });
+        Build<ModifyValueChooserWithStick>("Stick", null, s =>
+        {
+            s.toModifyHandler = chooser.gameObject;
+            s.selectableToCheck = select.GetComponent<Button>();
+            s.horizontalMoveAction = RewiredActionsBase.MenuHorizontal;
+        });
+        var pad = ReInput.controllers.PlugJoystick("Pad");
+        pad.SetAxis(0, 1f);
+        Host.Frame(0.05f);
+        Assert.Equal(0, chooser.currentIndex);
+
+        EventSystem.current.SetSelectedGameObject(select);
+        pad.SetAxis(0, 0.8f);
+        Host.Frames(3, 0.05f);
+        Assert.Equal(0, chooser.currentIndex);
+        pad.SetAxis(0, 0.9f);
+        Host.Frame(0.05f);
+        Assert.Equal(1, chooser.currentIndex);
+        Host.Frames(2, 0.05f);
+        Assert.Equal(1, chooser.currentIndex);
+        Host.Frames(3, 0.05f);
+        Assert.Equal(2, chooser.currentIndex);
+        pad.SetAxis(0, -0.9f);
+        Host.Frames(5, 0.05f);
+        Assert.Equal(1, chooser.currentIndex);
+    }
+
+    [Fact]
+    public void Job22_ASliderMovesWithTheAxisOnlyWhileSelectedAndWithinItsBounds()
+    {
+        MakeInputScene();
+        var music = Build<ModifySliderWithStick>("Music", null, m => m.moveAction = RewiredActionsBase.MenuHorizontal, typeof(Slider)).GetComponent<Slider>();
+        music.value = 0.5f;
+
+        Input.SetKey(KeyCode.D, true);
+        Host.Frame();
+        Assert.Equal(0.5f, music.value);
+        EventSystem.current.SetSelectedGameObject(music.gameObject);
+        Host.Frame();
+        Assert.Equal(0.6f, music.value, 3);
+        Host.Frames(8);
+        Assert.Equal(1f, music.value);
+        Input.SetKey(KeyCode.D, false);
+        Input.SetKey(KeyCode.A, true);
+        Host.Frames(3);
+        Assert.Equal(0.7f, music.value, 3);
+    }
+
+    [Fact]
+    public void Job18_KeyboardLayoutManagerLogsTheMissingSystemCallAndChangeLayoutSwitchesTheKeys()
+    {
+        MakeInputScene();
+        var layouts = Build<KeyboardLayoutManager>("Layouts", null, k =>
+        {
+            k.rewiredDefaultLayoutRulesName = "Default";
+            k.layoutBindings = new KeyboardLayoutManager.LayoutInfo[0];
+        });
+        Assert.Contains(Debug.Messages, m => m.StartsWith("Exception: System.DllNotFoundException"));
+
+        Input.SetKey(KeyCode.Z, true);
+        Host.Frame();
+        Assert.Equal(0f, P0.GetAxis(RewiredActionsBase.MenuVertical));
+        layouts.ChangeLayout("Azerty");
+        Host.Frame();
+        Assert.Equal(1f, P0.GetAxis(RewiredActionsBase.MenuVertical));
+        InputVisual.GlyphInfo glyph = new InputVisual.GlyphInfo();
+        InputVisual.GetGlyph(glyph, P0, RewiredActionsBase.MenuVertical, true, InputVisual.GlyphEntry.GlyphType.Positive);
+        Assert.Equal("Z", glyph.txt);
+
+        layouts.ChangeLayout("Default");
+        Host.Frame();
+        Assert.Equal(0f, P0.GetAxis(RewiredActionsBase.MenuVertical));
+    }
+}
+
+public class KeyBindingsTests : InputScene
+{
+    KeyBindingsUI ui;
+    KeyBindingElement validate;
+    Text validateLabel;
+
+    static GameObject Part(string name, GameObject parent, params Type[] components)
+    {
+        var go = Host.CreatePrefab(name, new[] { typeof(RectTransform) }.Concat(components).ToArray());
+        go.transform.SetParent(parent.transform, false);
+        return go;
+    }
+
+    static KeyBindingButtonElement Tab(string name, Transform parent)
+    {
+        return Build<KeyBindingButtonElement>(name, parent, b =>
+        {
+            b.button = b.gameObject.AddComponent<Button>();
+            b.toEnableWhenSelected = new GameObject[0];
+        });
+    }
+
+    /// <summary>The key bindings screen: a row per action of its data (MenuValidate, MenuHorizontal right), tabs, dialog.</summary>
+    void MakeScreen()
+    {
+        MakeInputScene();
+        var infos = ScriptableObject.CreateInstance<KeyBindingsInfosData>();
+        var group = new KeyBindingsInfosData.KeyBindingElementsGroup { isUserModifiable = true };
+        group.keyBindingsElementsInfo.Add(new ActionKeyBindingElementInfo { actionId = RewiredActionsBase.MenuValidate, actionTextTerm = "Validate", actionCategory = 1 });
+        group.keyBindingsElementsInfo.Add(new ActionKeyBindingElementInfo { actionId = RewiredActionsBase.MenuHorizontal, actionTextTerm = "Right", actionCategory = 1, isAxis = true });
+        infos.keyBindingsGroup.Add(group);
+
+        var row = Host.CreatePrefab("Row", typeof(RectTransform), typeof(KeyBindingElement));
+        var element = row.GetComponent<KeyBindingElement>();
+        var glyph = Part("Glyph", row, typeof(Image), typeof(ChangeImgDependingOnDevice));
+        element.changeImgCmp = glyph.GetComponent<ChangeImgDependingOnDevice>();
+        element.changeImgCmp.image = glyph.GetComponent<Image>();
+        element.changeImgCmp.text = Part("Key", glyph, typeof(Text)).GetComponent<Text>();
+        element.actionText = Part("Name", row, typeof(Text), typeof(Localize)).GetComponent<Localize>();
+
+        ui = Build<KeyBindingsUI>("KeyBindings", null, k =>
+        {
+            k.keyBindingHolder = Make("Rows", k.transform);
+            k.keybindingsElementPrefab = row;
+            k.keyBindingsInfos = infos;
+            k.playersButton = Enumerable.Range(0, 4).Select(i => Tab("P" + (i + 1), k.transform)).ToArray();
+            k.joypadButton = Tab("Joypad", k.transform);
+            k.keyboardButton = Tab("Keyboard", k.transform);
+            k.noControllerButton = Tab("None", k.transform);
+            k.joypadNameGameObject = Make("JoypadName", k.transform);
+            k.joypadCombo = Make("Joypads", k.transform, typeof(Dropdown)).GetComponent<Dropdown>();
+            k.noControllerAssignedPanel = Make("NoController", k.transform);
+            k.chooseKeyDialog = Make("ChooseKey", k.transform);
+            k.chooseKeyDialogText = Make("ChooseKeyText", k.chooseKeyDialog.transform, typeof(Text), typeof(Localize)).GetComponent<Localize>();
+            k.chooseKeyTerm = "Bindings/PressAKey";
+            k.noControllerTerm = "Bindings/None";
+        }, typeof(CanvasGroup));
+        ui.chooseKeyDialog.SetActive(false);
+        Host.Frames(2);
+        validate = ui.keyBindingHolder.GetComponentsInChildren<KeyBindingElement>()[0];
+        validateLabel = validate.changeImgCmp.text;
+    }
+
+    KeyCode KeyOf(Player player, int actionId, Pole pole = Pole.Positive)
+    {
+        var map = player.controllers.maps.ElementMapsWithAction(ControllerType.Keyboard, actionId).FirstOrDefault(e => e.axisContribution == pole);
+        return map == null ? KeyCode.None : map.keyboardKeyCode;
+    }
+
+    /// <summary>Opens the choose-key dialog of the MenuValidate row and presses the key.</summary>
+    void Rebind(KeyCode keyCode)
+    {
+        validate.ChangeInput();
+        Host.Frame();
+        Press(keyCode);
+        Host.RunFor(0.2f);
+    }
+
+    [Fact]
+    public void Job17_AKeyPressRebindsTheActionForEveryKeyboardPlayerTheGlyphShowsItAndResetRestores()
+    {
+        MakeScreen();
+        Assert.Equal("Return", validateLabel.text);
+        int played = RuntimeManager.Played.Count;
+
+        validate.ChangeInput();
+        Assert.True(ui.chooseKeyDialog.activeSelf);
+        Assert.Equal("Bindings/PressAKey", ui.chooseKeyDialogText.Term);
+        Host.Frame();
+        Press(KeyCode.K);
+        Host.RunFor(0.2f);
+        Assert.False(ui.chooseKeyDialog.activeSelf);
+        Assert.Equal("K", validateLabel.text);
+        Assert.Equal((KeyCode.K, KeyCode.K), (KeyOf(P0, RewiredActionsBase.MenuValidate), KeyOf(ReInput.players.SystemPlayer, RewiredActionsBase.MenuValidate)));
+        Input.SetKey(KeyCode.K, true);
+        Host.Frame();
+        Assert.True(P0.GetButton("MenuValidate"));
+        Assert.Equal(2, RuntimeManager.Played.Skip(played).Count(s => s.Path == "ui/light"));
+
+        ui.ResetButtonDown();
+        Host.Frame();
+        Assert.Equal("Return", validateLabel.text);
+        Assert.Equal(KeyCode.Return, KeyOf(ReInput.players.SystemPlayer, RewiredActionsBase.MenuValidate));
+    }
+
+    [Fact]
+    public void AConflictingKeyIsTakenFromTheOtherActionEscapeCancelsAndTheTimeoutHidesTheDialog()
+    {
+        MakeScreen();
+        Rebind(KeyCode.D);
+        Assert.Equal("D", validateLabel.text);
+        Assert.Equal(KeyCode.None, KeyOf(P0, RewiredActionsBase.MenuHorizontal));
+
+        Rebind(KeyCode.Escape);
+        Assert.False(ui.chooseKeyDialog.activeSelf);
+        Assert.Equal((KeyCode.D, KeyCode.Escape), (KeyOf(P0, RewiredActionsBase.MenuValidate), KeyOf(P0, RewiredActionsBase.MenuCancel)));
+
+        validate.ChangeInput();
+        Host.RunFor(2.9f, 0.1f);
+        Assert.True(ui.chooseKeyDialog.activeSelf);
+        Host.RunFor(0.5f, 0.1f);
+        Assert.False(ui.chooseKeyDialog.activeSelf);
+        Press(KeyCode.J);
+        Assert.Equal(KeyCode.D, KeyOf(P0, RewiredActionsBase.MenuValidate));
+    }
+
+    [Fact]
+    public void TheJoystickTabShowsThePadOrTheNoControllerPanelAndAPressedFreePadGoesToAFreePlayer()
+    {
+        MakeScreen();
+        ui.ChangeControlType(1);
+        Assert.Equal((false, true), (ui.keyBindingHolder.activeSelf, ui.noControllerAssignedPanel.activeSelf));
+
+        var pad = ReInput.controllers.PlugJoystick("Pad");
+        ui.ChangeControlType(1, true);
+        Host.Frame();
+        Assert.Equal((true, false, true), (ui.keyBindingHolder.activeSelf, ui.noControllerAssignedPanel.activeSelf, ui.joypadNameGameObject.activeSelf));
+        Assert.Equal("Pad (P1)", ui.joypadCombo.options[0].text);
+        Assert.Same(padA, validate.changeImgCmp.image.overrideSprite);
+        ui.ChangeControlType((int)ControllerType.Keyboard);
+        Assert.Equal("Return", validateLabel.text);
+
+        ui.ChangeCurrentPlayer(1);
+        Assert.Equal((false, true), (ui.keyBindingHolder.activeSelf, ui.noControllerAssignedPanel.activeSelf));
+
+        ui.ChangeCurrentPlayer(0);
+        P0.controllers.RemoveController(pad);
+        pad.SetButton(6, true);
+        Host.Frame();
+        Assert.True(ReInput.controllers.IsControllerAssignedToPlayer(ControllerType.Joystick, pad.id, 1));
+    }
+}
