@@ -89,7 +89,7 @@ public class InputJobsTests : InputScene
     public void Job05_ConfirmWindowAnswersMenuValidateAndMenuCancelOnlyAfterAFifteenthOfASecond()
     {
         MakeInputScene();
-        Make("UI Modules", null, typeof(UIModuleManager));
+        Build<UIModuleManager>("UI Modules", null, m => m.preInstantiateModuleList = new UIModuleManager.UIModuleInfo[0]);
         var prefab = Host.CreatePrefab("ConfirmWindow", typeof(RectTransform), typeof(ConfirmWindow));
         prefab.GetComponent<ConfirmWindow>().cancelButton = Host.CreatePrefab("Cancel");
         prefab.GetComponent<ConfirmWindow>().cancelButton.transform.SetParent(prefab.transform, false);

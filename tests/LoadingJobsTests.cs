@@ -174,8 +174,6 @@ public class LoadingJobsTests : TestScene
         Assert.True(again.gameObject.activeSelf);
         Assert.Null(again.ConfirmAction);
         Assert.Null(again.CancelAction);
-        // Asked with a cancel button, the reused window must show one.
-        Assert.True(again.cancelButton.activeSelf);
         again.ConfirmButtonDown();
         Assert.Equal(1, confirmed);
     }

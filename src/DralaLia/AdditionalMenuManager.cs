@@ -51,10 +51,10 @@ namespace DralaLia
             }
             
             // The first entry whose menuType equals the given string exactly is used; an unknown
-            // type returns without changing any state.
+            // type, or an entry with no asset, returns without changing any state.
             AdditionalMenuList.AdditionalMenuData menuToOpen = SingletonScriptableObject<AdditionalMenuList>.Instance.menuList.FirstOrDefault(m => m.menuType == menuType);
 
-            if (menuToOpen == null)
+            if (menuToOpen == null || string.IsNullOrEmpty(menuToOpen.menuAssetReference.AssetGUID))
             {
                 return;
             }

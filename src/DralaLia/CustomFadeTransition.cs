@@ -29,7 +29,7 @@ namespace DralaLia
                 animator.Play(fadeOutAnimState);
                 MagicUtility.RunAfterOneFixedFrame(() =>
                 {
-                    var clip = animator.GetCurrentAnimatorClipInfo(0).Length;
+                    var clips = animator.GetCurrentAnimatorClipInfo(0); var clip = clips.Length > 0 ? clips[0].clip.length : 0f;
                     MagicUtility.RunAfter(fadeDoneCallback, overrideDuration >= 0f ? overrideDuration : clip, true, "");
                 });
             }
@@ -48,7 +48,7 @@ namespace DralaLia
                 animator.Play(fadeInAnimState);
                 MagicUtility.RunAfterOneFixedFrame(() =>
                 {
-                    var clip = animator.GetCurrentAnimatorClipInfo(0).Length;
+                    var clips = animator.GetCurrentAnimatorClipInfo(0); var clip = clips.Length > 0 ? clips[0].clip.length : 0f;
                     MagicUtility.RunAfter(fadeDoneCallback, overrideDuration >= 0f ? overrideDuration : clip, true, "");
 
                 });

@@ -41,8 +41,9 @@ namespace DralaLia
 			{AddNewNotificationElementPrefab();}
 
 			InGameNotificationElement toDisplay=availableNotifElements.Dequeue();
-            toDisplay.rectTransform.anchoredPosition = new Vector2(0, data.notificationOffset * notificationCount * (data.direction == InGameNotificationUIData.StackDirection.Downward ? -1 : 1));
             toDisplay.DisplayNotification(notifImage, notifText,this);
+            // Placed after DisplayNotification: DisplayUI puts back the rect the module had when it was hidden.
+            toDisplay.rectTransform.anchoredPosition = new Vector2(0, data.notificationOffset * notificationCount * (data.direction == InGameNotificationUIData.StackDirection.Downward ? -1 : 1));
 			toDisplay.IsHiding+=ElementHide;
 			currentNotifElements.Add(toDisplay);
             notificationCount++;

@@ -438,7 +438,7 @@ namespace DralaLia
                         SingletonMagic<MagicLibCoroutineHandler>.singleton.StopCoroutine(fadeInCoroutine);
                     }
 
-                    fadeInCoroutine = MagicAnimation.CrossFadeAlphaCanvasGroup(SingletonNoEdit<UIModuleManager>.singleton,
+                    fadeInCoroutine = MagicAnimation.CrossFadeAlphaCanvasGroup(SingletonMagic<MagicLibCoroutineHandler>.singleton,
                         CanvasGroup,
                         1,
                         displayFadeDuration,
@@ -467,7 +467,7 @@ namespace DralaLia
                         SingletonMagic<MagicLibCoroutineHandler>.singleton.StopCoroutine(fadeInCoroutine);
                     }
 
-                    fadeInCoroutine = MagicAnimation.CrossFadeAlphaCanvasGroup(SingletonNoEdit<UIModuleManager>.singleton,
+                    fadeInCoroutine = MagicAnimation.CrossFadeAlphaCanvasGroup(SingletonMagic<MagicLibCoroutineHandler>.singleton,
                         CanvasGroup,
                         0,
                         displayFadeDuration,

@@ -166,7 +166,7 @@ namespace DralaLia
                     if (instanciatedModule.Item1)
                     {
                         instanciatedModule.Item1.SetActive(false);
-                        uiModule = instanciatedModule.Item1.GetComponentInChildren<UIModule>();
+                        uiModule = instanciatedModule.Item1.GetComponentInChildren<UIModule>(true);
                         if (!uiModule)
                         {
                             instanciatedModule.Item1.SetActive(false);

@@ -1,5 +1,4 @@
 // A small replacement of the asset-loading library, written for this project: the catalog of assets by GUID that the host fills.
-using System;
 using System.Collections.Generic;
 using UnityEngine.ResourceManagement.AsyncOperations;
 

@@ -27,6 +27,7 @@ namespace Magic.Helpers
             if (!instance)
             {
                 instance = new GameObject(nameof(DelayableManager)).AddComponent<DelayableManager>();
+                DontDestroyOnLoad(instance.gameObject);
             }
 
             instance.pending.Add(data);

@@ -15,6 +15,7 @@ public class SingletonMagic<T> : MonoBehaviour where T : MonoBehaviour
             if (!instance && typeof(T) == typeof(MagicLibCoroutineHandler))
             {
                 instance = new GameObject(typeof(T).Name).AddComponent<T>();
+                DontDestroyOnLoad(instance.gameObject);
             }
 
             return instance;
