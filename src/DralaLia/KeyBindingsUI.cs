@@ -920,7 +920,7 @@ namespace DralaLia
             // Save and Refresh
             OnValidation();
             RefreshKeyBindingImage();
-            HideChooseKeyDialog();
+            StartCoroutine(HideChooseKeyDialog());
         }
 
         //Mouse Input
@@ -937,7 +937,7 @@ namespace DralaLia
 
             // Save and Refresh
             RefreshKeyBindingImage();
-            HideChooseKeyDialog();
+            StartCoroutine(HideChooseKeyDialog());
             OnValidation();
         }
 

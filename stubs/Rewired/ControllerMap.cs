@@ -21,14 +21,11 @@ namespace Rewired
         public int id { get; } = nextId++;
         public ControllerType controllerType { get; }
         public Controller controller { get; internal set; }
-        public int controllerId => controller != null ? controller.id : -1;
         public int categoryId { get; }
         public int layoutId { get; }
         public bool enabled { get; set; } = true;
 
         internal readonly List<ActionElementMap> elementMaps = new List<ActionElementMap>();
-
-        public IList<ActionElementMap> AllMaps => elementMaps;
 
         internal ControllerMap(ControllerType controllerType, int categoryId, int layoutId)
         {

@@ -57,11 +57,6 @@ namespace Rewired
             return current.Where(kv => Math.Abs(kv.Value) > 0.5f && !(previous.TryGetValue(kv.Key, out float before) && Math.Abs(before) > 0.5f)).Select(kv => kv.Key);
         }
 
-        public bool GetAnyButton()
-        {
-            return current.Any(kv => kv.Value != 0f && IsButton(kv.Key));
-        }
-
         public bool GetAnyButtonDown()
         {
             return ElementsDown().Any(IsButton);

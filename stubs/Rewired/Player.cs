@@ -10,19 +10,16 @@ namespace Rewired
     {
         public int id { get; }
         public string name { get; }
-        public string descriptiveName => name;
-        public bool isSystem { get; }
         public ControllerHelper controllers { get; }
 
         Dictionary<int, float> values = new Dictionary<int, float>();
         HashSet<int> pressed = new HashSet<int>();
         HashSet<int> wasPressed = new HashSet<int>();
 
-        internal Player(int id, string name, bool isSystem)
+        internal Player(int id, string name)
         {
             this.id = id;
             this.name = name;
-            this.isSystem = isSystem;
             controllers = new ControllerHelper(this);
         }
 
@@ -200,11 +197,6 @@ namespace Rewired
             public IEnumerable<ControllerMap> GetAllMaps()
             {
                 return maps.ToList();
-            }
-
-            public IEnumerable<ControllerMap> GetAllMaps(ControllerType controllerType)
-            {
-                return maps.Where(m => m.controllerType == controllerType).ToList();
             }
 
             public IEnumerable<ControllerMap> GetAllMapsInCategory(int categoryId, ControllerType controllerType)

@@ -52,7 +52,7 @@ namespace Rewired
             controllers.Mouse = new Mouse();
             foreach (InputConfiguration.PlayerInfo info in config.players)
             {
-                Player player = new Player(info.id, info.name, info.isSystem);
+                Player player = new Player(info.id, info.name);
                 player.controllers.hasKeyboard = info.keyboard;
                 player.controllers.hasMouse = info.mouse;
                 foreach (ControllerMapLayoutManager.RuleSet rule in config.ruleSets)
