@@ -24,17 +24,6 @@ public class HelperJobsTests : TestScene
         Build<UIModuleManager>("UIModuleManager", null, m => m.preInstantiateModuleList = new UIModuleManager.UIModuleInfo[0]);
     }
 
-    /// <summary>A component whose fields are set before its Awake, as a scene would hold it.</summary>
-    static T Build<T>(string name, Transform parent, Action<T> setup, params Type[] components) where T : Component
-    {
-        var go = Make(name, parent, components);
-        go.SetActive(false);
-        var component = go.AddComponent<T>();
-        setup(component);
-        go.SetActive(true);
-        return component;
-    }
-
     UIModule MakeModule(string name, float fade = 0.3f, bool unscaled = false) => Build<UIModule>(name, canvas.transform, m =>
     {
         m.moduleName = name;

@@ -24,21 +24,6 @@ public abstract class InputScene : TestScene
 
     protected static Player P0 => ReInput.players.GetPlayer(0);
 
-    /// <summary>A live object whose components get Awake/OnEnable only once configure has set their fields.</summary>
-    protected static T Build<T>(string name, Transform parent, Action<T> configure, params Type[] others) where T : Component
-    {
-        var go = Make(name, parent);
-        go.SetActive(false);
-        foreach (var type in others)
-        {
-            go.AddComponent(type);
-        }
-        var component = go.GetComponent<T>() ?? go.AddComponent<T>();
-        configure(component);
-        go.SetActive(true);
-        return component;
-    }
-
     /// <summary>The scene's input side: input manager, InputVisual with its sprites, a pad's glyph table, sounds.</summary>
     protected void MakeInputScene()
     {

@@ -25,17 +25,6 @@ public class LoadingJobsTests : TestScene
         }
     }
 
-    /// <summary>A component whose fields are set before its Awake, as a scene would hold it.</summary>
-    private static T Build<T>(string name, Action<T> setup) where T : Component
-    {
-        GameObject go = Make(name);
-        go.SetActive(false);
-        T component = go.AddComponent<T>();
-        setup(component);
-        go.SetActive(true);
-        return component;
-    }
-
     private GameObject overlay;
     private GameObject mainMenu;
     private MenuManager menus;
@@ -50,7 +39,7 @@ public class LoadingJobsTests : TestScene
         overlay = Make("Overlay", canvas.transform, typeof(CanvasGroup), typeof(Image));
         overlay.GetComponent<CanvasGroup>().alpha = 0f;
         overlay.SetActive(false);
-        Build<FadeTransitionManager>("Fade", f =>
+        Build<FadeTransitionManager>("Fade", null, f =>
         {
             f.defaultFadeTransition = overlay;
             f.customFadeTransitionInfo = new FadeTransitionManager.FadeTransitionInfo[0];
@@ -150,7 +139,7 @@ public class LoadingJobsTests : TestScene
     public void ConfirmWindowFromMagicAssetGoesBackToThePool()
     {
         Asset<AudioEvtList>();
-        Build<UIModuleManager>("Modules", m => m.preInstantiateModuleList = new UIModuleManager.UIModuleInfo[0]);
+        Build<UIModuleManager>("Modules", null, m => m.preInstantiateModuleList = new UIModuleManager.UIModuleInfo[0]);
         GameObject prefab = Host.CreatePrefab("Confirm", typeof(RectTransform));
         GameObject cancel = Make("Cancel", prefab.transform);
         prefab.AddComponent<ConfirmWindow>().cancelButton = cancel;
@@ -186,7 +175,7 @@ public class LoadingJobsTests : TestScene
         module.moduleName = "Shop";
         module.registerModule = true;
         Addressables.Register("shop", prefab);
-        UIModuleManager manager = Build<UIModuleManager>("Modules", m => m.preInstantiateModuleList = new[]
+        UIModuleManager manager = Build<UIModuleManager>("Modules", null, m => m.preInstantiateModuleList = new[]
         {
             new UIModuleManager.UIModuleInfo { loadingType = UIModuleManager.UIModuleInfo.ModuleLoadType.FromAssetBundle, uiAssetReference = new MagicAsset("shop") }
         });
@@ -234,7 +223,7 @@ public class LoadingJobsTests : TestScene
         ui.timeBeforeUnload = 0.2f;
         popUpCanvas = Make("Canvas");
         popUpTop = Make("Top", popUpCanvas.transform).transform;
-        return Build<PopUpDialogManager>("PopUps", m =>
+        return Build<PopUpDialogManager>("PopUps", null, m =>
         {
             m.popUpHandler = popUpCanvas;
             m.popUpDialogPrefab = prefab;

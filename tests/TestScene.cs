@@ -32,6 +32,21 @@ public abstract class TestScene : IDisposable
         return go;
     }
 
+    /// <summary>A live object whose components get Awake/OnEnable only once configure has set their fields, as a scene holds them.</summary>
+    protected static T Build<T>(string name, Transform parent, Action<T> configure, params Type[] others) where T : Component
+    {
+        var go = Make(name, parent);
+        go.SetActive(false);
+        foreach (var type in others)
+        {
+            go.AddComponent(type);
+        }
+        var component = go.GetComponent<T>() ?? go.AddComponent<T>();
+        configure(component);
+        go.SetActive(true);
+        return component;
+    }
+
     /// <summary>Registers a settings asset so that SingletonScriptableObject&lt;T&gt;.Instance finds it.</summary>
     protected static T Asset<T>() where T : ScriptableObject
     {

@@ -58,21 +58,6 @@ public class TextJobsTests : TestScene
         return label.GetComponent<TextMeshProUGUI>();
     }
 
-    /// <summary>A live object whose components get Awake/OnEnable only when configure has set their fields.</summary>
-    static T Build<T>(string name, Transform parent, Action<T> configure, params Type[] others) where T : Component
-    {
-        var go = Make(name, parent);
-        go.SetActive(false);
-        foreach (var type in others)
-        {
-            go.AddComponent(type);
-        }
-        var component = go.AddComponent<T>();
-        configure(component);
-        go.SetActive(true);
-        return component;
-    }
-
     [Fact]
     public void Job05_ConfirmWindowSetTextTranslatesTermsSetsBackdropAlphaAndFillsADescriptionParameter()
     {
