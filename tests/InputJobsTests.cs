@@ -8,6 +8,7 @@ using FMODUnity;
 using I2.Loc;
 using Rewired;
 using Rewired.Data.Mapping;
+using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -20,6 +21,7 @@ public abstract class InputScene : TestScene
     protected readonly Sprite padA = new Sprite("pad_a", 64, 64);
     protected readonly Sprite leftMouse = new Sprite("mouse_left", 64, 64);
     protected AudioEvtList sounds;
+    protected TMP_SpriteAsset padSprites;
     protected InputVisual visual;
 
     protected static Player P0 => ReInput.players.GetPlayer(0);
@@ -51,6 +53,7 @@ public abstract class InputScene : TestScene
                 new InputVisual.ControllerEntry.ControllerMapAndGlyphs
                 {
                     mapping = pad,
+                    spriteAsset = padSprites = ScriptableObject.CreateInstance<TMP_SpriteAsset>(),
                     glyphs = new[] { new InputVisual.GlyphEntry { elementId = 6, glyph = padA } }
                 }
             }

@@ -9,7 +9,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-public class TextJobsTests : TestScene
+public class TextJobsTests : InputScene
 {
     const string Source =
         "Key,Type,Desc,English,French\n" +
@@ -137,37 +137,6 @@ public class TextJobsTests : TestScene
 
         LocalizationManager.CurrentLanguage = "French";
         Assert.Equal("Haut", label.text);
-    }
-
-    Sprite keyboardSprite;
-    Sprite padA;
-    TMP_SpriteAsset padSprites;
-
-    /// <summary>The input side of a scene: the input manager, InputVisual with its sprites, and a pad's glyph table in UIParams.</summary>
-    void MakeInputScene()
-    {
-        Make("Rewired Input Manager", null, typeof(Rewired.InputManager));
-        keyboardSprite = new Sprite("key", 64, 64);
-        padA = new Sprite("pad_a", 64, 64);
-        padSprites = ScriptableObject.CreateInstance<TMP_SpriteAsset>();
-        Build<InputVisual>("InputVisual", null, v =>
-        {
-            v.generickeyboardSprite = keyboardSprite;
-            v.missingSprite = new Sprite("missing", 64, 64);
-        });
-        Asset<UIParams>().currentInputVisualControllers = new InputVisual.ControllerEntry
-        {
-            controllerType = ControllerType.Joystick,
-            ControllerMapFallback = new InputVisual.ControllerEntry.ControllerActionElementFallback[0],
-            allMapping = new[]
-            {
-                new InputVisual.ControllerEntry.ControllerMapAndGlyphs
-                {
-                    spriteAsset = padSprites,
-                    glyphs = new[] { new InputVisual.GlyphEntry { elementId = 6, glyph = padA } }
-                }
-            }
-        };
     }
 
     KeywordsList.KeywordInfo MakeKeywords()
