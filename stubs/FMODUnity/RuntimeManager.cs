@@ -54,16 +54,6 @@ namespace FMODUnity
             Host.OnReset += () => Played.Clear();
         }
 
-        public static void PlayOneShot(Guid guid, Vector3 position = default)
-        {
-            Record(new OneShot { Guid = guid, Position = position });
-        }
-
-        public static void PlayOneShot(string path, Vector3 position = default)
-        {
-            Record(new OneShot { Path = path, Position = position });
-        }
-
         public static void PlayOneShot(EventReference eventReference, Vector3 position = default)
         {
             Record(new OneShot { Guid = eventReference.Guid, Path = eventReference.Path, Position = position });
@@ -72,16 +62,6 @@ namespace FMODUnity
         public static void PlayOneShotAttached(Guid guid, GameObject gameObject)
         {
             Record(new OneShot { Guid = guid, Attached = gameObject, Position = gameObject ? gameObject.transform.position : Vector3.zero });
-        }
-
-        public static void PlayOneShotAttached(string path, GameObject gameObject)
-        {
-            Record(new OneShot { Path = path, Attached = gameObject, Position = gameObject ? gameObject.transform.position : Vector3.zero });
-        }
-
-        public static void PlayOneShotAttached(EventReference eventReference, GameObject gameObject)
-        {
-            Record(new OneShot { Guid = eventReference.Guid, Path = eventReference.Path, Attached = gameObject, Position = gameObject ? gameObject.transform.position : Vector3.zero });
         }
 
         private static void Record(OneShot oneShot)

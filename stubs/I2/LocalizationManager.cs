@@ -1,7 +1,6 @@
 // Stand-in for the I2 localization library (I2.Loc): a small working language source read from CSV, current language and translations.
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Text;
 using UnityEngine;
 
@@ -111,11 +110,6 @@ namespace I2.Loc
                 currentLanguage = languages[0];
             }
             LocalizeAll();
-        }
-
-        public static void LoadCsvFile(string path)
-        {
-            LoadCsv(File.ReadAllText(path));
         }
 
         /// <summary>The translation of the term in the current language, or null when the term or its translation is missing.</summary>

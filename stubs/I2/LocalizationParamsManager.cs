@@ -16,18 +16,6 @@ namespace I2.Loc
 
         public List<ParamValue> parameters = new List<ParamValue>();
 
-        public string GetParameterValue(string paramName)
-        {
-            foreach (ParamValue param in parameters)
-            {
-                if (param.Name == paramName)
-                {
-                    return param.Value;
-                }
-            }
-            return null;
-        }
-
         /// <summary>Sets the value of a parameter and, unless told not to, re-localizes the Localize on this object.</summary>
         public void SetParameterValue(string paramName, string paramValue, bool localize = true)
         {

@@ -16,9 +16,6 @@ namespace Rewired
     /// </summary>
     public class ControllerMap
     {
-        static int nextId;
-
-        public int id { get; } = nextId++;
         public ControllerType controllerType { get; }
         public Controller controller { get; internal set; }
         public int categoryId { get; }

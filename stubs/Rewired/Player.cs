@@ -29,8 +29,6 @@ namespace Rewired
         public bool GetButton(string actionName) { return GetButton(ActionId(actionName)); }
         public bool GetButtonDown(int actionId) { return pressed.Contains(actionId) && !wasPressed.Contains(actionId); }
         public bool GetButtonDown(string actionName) { return GetButtonDown(ActionId(actionName)); }
-        public bool GetButtonUp(int actionId) { return !pressed.Contains(actionId) && wasPressed.Contains(actionId); }
-        public bool GetButtonUp(string actionName) { return GetButtonUp(ActionId(actionName)); }
 
         static int ActionId(string actionName)
         {

@@ -136,16 +136,10 @@ namespace Rewired
             /// <summary>The players and the system player.</summary>
             public IList<Player> AllPlayers => all;
             public Player SystemPlayer { get; internal set; }
-            public int playerCount => players.Count;
 
             public Player GetPlayer(int playerId)
             {
                 return all.Find(p => p.id == playerId);
-            }
-
-            public Player GetPlayer(string name)
-            {
-                return all.Find(p => p.name == name);
             }
         }
 
@@ -223,8 +217,6 @@ namespace Rewired
         public class MappingHelper
         {
             internal readonly List<InputAction> actions = new List<InputAction>();
-
-            public IList<InputAction> Actions => actions;
 
             public InputAction GetAction(int actionId)
             {

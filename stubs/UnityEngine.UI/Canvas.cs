@@ -6,8 +6,6 @@ namespace UnityEngine
     public sealed class Canvas : Behaviour
     {
         public bool pixelPerfect;
-        public int sortingOrder;
-        public bool overrideSorting;
     }
 
     /// <summary>Alpha, interactivity and raycast blocking for a part of the UI; Selectable.IsInteractable reads it.</summary>

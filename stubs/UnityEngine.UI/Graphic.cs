@@ -60,31 +60,19 @@ namespace UnityEngine.UI
         }
     }
 
-    public abstract class MaskableGraphic : Graphic
-    {
-        [SerializeField] private bool m_Maskable = true;
-
-        public bool maskable
-        {
-            get { return m_Maskable; }
-            set { m_Maskable = value; }
-        }
-    }
+    public abstract class MaskableGraphic : Graphic { }
 
     public class Image : MaskableGraphic
     {
         public enum Type
         {
             Simple,
-            Sliced,
-            Tiled,
-            Filled
+            Sliced
         }
 
         [SerializeField] private Sprite m_Sprite;
         [SerializeField] private Type m_Type = Type.Simple;
         [SerializeField] private float m_FillAmount = 1f;
-        [SerializeField] private bool m_PreserveAspect;
         [SerializeField] private bool m_UseSpriteMesh;
         [SerializeField] private float m_PixelsPerUnitMultiplier = 1f;
         [System.NonSerialized] private Sprite m_OverrideSprite;
@@ -112,12 +100,6 @@ namespace UnityEngine.UI
         {
             get { return m_FillAmount; }
             set { m_FillAmount = Mathf.Clamp01(value); }
-        }
-
-        public bool preserveAspect
-        {
-            get { return m_PreserveAspect; }
-            set { m_PreserveAspect = value; }
         }
 
         public bool useSpriteMesh

@@ -11,24 +11,15 @@ namespace UnityEngine.UI
     {
         public enum Mode
         {
-            None = 0,
-            Horizontal = 1,
-            Vertical = 2,
-            Automatic = 3,
-            Explicit = 4
+            Automatic = 3
         }
 
         [SerializeField] private Mode m_Mode;
         [SerializeField] private Selectable m_SelectOnUp;
         [SerializeField] private Selectable m_SelectOnDown;
-        [SerializeField] private Selectable m_SelectOnLeft;
-        [SerializeField] private Selectable m_SelectOnRight;
 
-        public Mode mode { get { return m_Mode; } set { m_Mode = value; } }
         public Selectable selectOnUp { get { return m_SelectOnUp; } set { m_SelectOnUp = value; } }
         public Selectable selectOnDown { get { return m_SelectOnDown; } set { m_SelectOnDown = value; } }
-        public Selectable selectOnLeft { get { return m_SelectOnLeft; } set { m_SelectOnLeft = value; } }
-        public Selectable selectOnRight { get { return m_SelectOnRight; } set { m_SelectOnRight = value; } }
 
         public static Navigation defaultNavigation
         {
@@ -43,7 +34,6 @@ namespace UnityEngine.UI
         {
             Normal,
             Highlighted,
-            Pressed,
             Selected,
             Disabled
         }
@@ -143,7 +133,7 @@ namespace UnityEngine.UI
         }
     }
 
-    public class Button : Selectable, IPointerClickHandler, ISubmitHandler
+    public class Button : Selectable, IPointerClickHandler
     {
         [Serializable]
         public class ButtonClickedEvent : UnityEvent { }
@@ -168,14 +158,9 @@ namespace UnityEngine.UI
         {
             Press();
         }
-
-        public virtual void OnSubmit(BaseEventData eventData)
-        {
-            Press();
-        }
     }
 
-    public class Toggle : Selectable, IPointerClickHandler, ISubmitHandler
+    public class Toggle : Selectable, IPointerClickHandler
     {
         [Serializable]
         public class ToggleEvent : UnityEvent<bool> { }
@@ -189,11 +174,6 @@ namespace UnityEngine.UI
         {
             get { return m_IsOn; }
             set { Set(value, true); }
-        }
-
-        public void SetIsOnWithoutNotify(bool value)
-        {
-            Set(value, false);
         }
 
         private void Set(bool value, bool sendCallback)
@@ -221,11 +201,6 @@ namespace UnityEngine.UI
         {
             InternalToggle();
         }
-
-        public virtual void OnSubmit(BaseEventData eventData)
-        {
-            InternalToggle();
-        }
     }
 
     public class Slider : Selectable
@@ -239,12 +214,6 @@ namespace UnityEngine.UI
         [SerializeField] protected float m_Value;
         [SerializeField] private SliderEvent m_OnValueChanged = new SliderEvent();
 
-        public SliderEvent onValueChanged
-        {
-            get { return m_OnValueChanged; }
-            set { m_OnValueChanged = value; }
-        }
-
         public float minValue
         {
             get { return m_MinValue; }
@@ -257,22 +226,11 @@ namespace UnityEngine.UI
             set { m_MaxValue = value; Set(m_Value, true); }
         }
 
-        public bool wholeNumbers
-        {
-            get { return m_WholeNumbers; }
-            set { m_WholeNumbers = value; Set(m_Value, true); }
-        }
-
         /// <summary>Kept within minValue..maxValue (rounded with wholeNumbers); a change raises onValueChanged.</summary>
         public virtual float value
         {
             get { return m_Value; }
             set { Set(value, true); }
-        }
-
-        public virtual void SetValueWithoutNotify(float input)
-        {
-            Set(input, false);
         }
 
         protected virtual void Set(float input, bool sendCallback)
@@ -300,15 +258,11 @@ namespace UnityEngine.UI
         public class OptionData
         {
             [SerializeField] private string m_Text;
-            [SerializeField] private Sprite m_Image;
 
             public OptionData() { }
             public OptionData(string text) { m_Text = text; }
-            public OptionData(Sprite image) { m_Image = image; }
-            public OptionData(string text, Sprite image) { m_Text = text; m_Image = image; }
 
             public string text { get { return m_Text; } set { m_Text = value; } }
-            public Sprite image { get { return m_Image; } set { m_Image = value; } }
         }
 
         [Serializable]
@@ -319,22 +273,10 @@ namespace UnityEngine.UI
         [SerializeField] private int m_Value;
         [SerializeField] private DropdownEvent m_OnValueChanged = new DropdownEvent();
 
-        public Text captionText
-        {
-            get { return m_CaptionText; }
-            set { m_CaptionText = value; RefreshShownValue(); }
-        }
-
         public List<OptionData> options
         {
             get { return m_Options; }
             set { m_Options = value; RefreshShownValue(); }
-        }
-
-        public DropdownEvent onValueChanged
-        {
-            get { return m_OnValueChanged; }
-            set { m_OnValueChanged = value; }
         }
 
         /// <summary>Index of the chosen option, kept within the options; a change raises onValueChanged.</summary>
@@ -342,11 +284,6 @@ namespace UnityEngine.UI
         {
             get { return m_Value; }
             set { Set(value, true); }
-        }
-
-        public void SetValueWithoutNotify(int input)
-        {
-            Set(input, false);
         }
 
         private void Set(int input, bool sendCallback)
@@ -375,12 +312,6 @@ namespace UnityEngine.UI
             {
                 m_CaptionText.text = m_Options.Count > 0 ? m_Options[Mathf.Clamp(m_Value, 0, m_Options.Count - 1)].text : "";
             }
-        }
-
-        public void AddOptions(List<OptionData> newOptions)
-        {
-            m_Options.AddRange(newOptions);
-            RefreshShownValue();
         }
 
         public void AddOptions(List<string> newOptions)

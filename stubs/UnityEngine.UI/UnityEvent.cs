@@ -6,7 +6,6 @@ namespace UnityEngine.Events
 {
     public delegate void UnityAction();
     public delegate void UnityAction<T0>(T0 arg0);
-    public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
 
     /// <summary>Holds the listeners; they are not serialized, so an instantiated copy starts with none.</summary>
     [Serializable]
@@ -38,11 +37,6 @@ namespace UnityEngine.Events
         {
             return Calls.ToArray();
         }
-
-        public void RemoveAllListeners()
-        {
-            Calls.Clear();
-        }
     }
 
     [Serializable]
@@ -64,28 +58,12 @@ namespace UnityEngine.Events
     public class UnityEvent<T0> : UnityEventBase
     {
         public void AddListener(UnityAction<T0> call) { AddCall(call); }
-        public void RemoveListener(UnityAction<T0> call) { RemoveCall(call); }
 
         public void Invoke(T0 arg0)
         {
             foreach (var call in Snapshot())
             {
                 ((UnityAction<T0>)call)(arg0);
-            }
-        }
-    }
-
-    [Serializable]
-    public class UnityEvent<T0, T1> : UnityEventBase
-    {
-        public void AddListener(UnityAction<T0, T1> call) { AddCall(call); }
-        public void RemoveListener(UnityAction<T0, T1> call) { RemoveCall(call); }
-
-        public void Invoke(T0 arg0, T1 arg1)
-        {
-            foreach (var call in Snapshot())
-            {
-                ((UnityAction<T0, T1>)call)(arg0, arg1);
             }
         }
     }

@@ -1,36 +1,23 @@
 // Stand-in for the engine: Application, Screen, Debug (console output plus a readable log) and GUI.
 using System;
 using System.Collections.Generic;
-using System.IO;
 
 namespace UnityEngine
 {
     public enum RuntimePlatform
     {
-        OSXEditor = 0,
-        OSXPlayer = 1,
         WindowsPlayer = 2,
         WindowsEditor = 7,
-        IPhonePlayer = 8,
-        Android = 11,
         LinuxPlayer = 13,
-        LinuxEditor = 16,
-        WebGLPlayer = 17,
         PS4 = 25,
         XboxOne = 27,
-        Switch = 32,
-        PS5 = 44,
-        GameCoreXboxSeries = 36,
-        GameCoreXboxOne = 37
+        Switch = 32
     }
 
     public static class Application
     {
         // Set by the host; LinuxPlayer after Host.Reset.
         public static RuntimePlatform platform { get; set; } = RuntimePlatform.LinuxPlayer;
-        public static bool isPlaying => true;
-        public static bool isEditor => false;
-        public static string persistentDataPath { get; set; } = Path.Combine(Path.GetTempPath(), "UIScripts-persistent");
     }
 
     public static class Screen
@@ -39,7 +26,7 @@ namespace UnityEngine
         public static int height { get; set; } = 1080;
     }
 
-    public enum LogType { Error = 0, Assert = 1, Warning = 2, Log = 3, Exception = 4 }
+    public enum LogType { Error = 0, Warning = 2, Log = 3, Exception = 4 }
 
     public static class Debug
     {
@@ -62,9 +49,7 @@ namespace UnityEngine
         }
 
         public static void Log(object message) => Write(LogType.Log, message, null);
-        public static void Log(object message, Object context) => Write(LogType.Log, message, context);
         public static void LogWarning(object message) => Write(LogType.Warning, message, null);
-        public static void LogWarning(object message, Object context) => Write(LogType.Warning, message, context);
         public static void LogError(object message) => Write(LogType.Error, message, null);
         public static void LogError(object message, Object context) => Write(LogType.Error, message, context);
         public static void LogException(Exception exception) => Write(LogType.Exception, exception, null);

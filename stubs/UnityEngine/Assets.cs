@@ -42,10 +42,8 @@ namespace UnityEngine
         internal static readonly Dictionary<string, Object> s_Assets = new Dictionary<string, Object>(StringComparer.OrdinalIgnoreCase);
 
         public static Object Load(string path) => s_Assets.TryGetValue(path, out Object o) && o ? o : null;
-        public static Object Load(string path, Type systemTypeInstance) { Object o = Load(path); return o != null && systemTypeInstance.IsInstanceOfType(o) ? o : null; }
         public static T Load<T>(string path) where T : Object => Load(path) as T;
         public static AsyncOperation UnloadUnusedAssets() => new AsyncOperation();
-        public static void UnloadAsset(Object assetToUnload) { }
     }
 
     public sealed class Sprite : Object
@@ -90,15 +88,10 @@ namespace UnityEngine
 
         public Shader shader { get; set; }
 
-        public bool HasProperty(string name) => m_Floats.ContainsKey(name);
-        public void SetFloat(string name, float value) { m_Floats[name] = value; }
         public float GetFloat(string name) => m_Floats.TryGetValue(name, out float v) ? v : 0f;
         public void SetInt(string name, int value) { m_Floats[name] = value; }
         public int GetInt(string name) => (int)GetFloat(name);
     }
 
-    public sealed class AssetBundle : Object
-    {
-        public void Unload(bool unloadAllLoadedObjects) { m_Destroyed = true; }
-    }
+    public sealed class AssetBundle : Object { }
 }

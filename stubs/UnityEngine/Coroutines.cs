@@ -15,11 +15,7 @@ namespace UnityEngine
 
     public sealed class WaitForEndOfFrame : YieldInstruction { }
 
-    public class AsyncOperation : YieldInstruction
-    {
-        public bool isDone { get; internal set; } = true;
-        public float progress => isDone ? 1f : 0f;
-    }
+    public class AsyncOperation : YieldInstruction { }
 
     // A yield instruction that is itself an enumerator: it waits while keepWaiting is true.
     public abstract class CustomYieldInstruction : IEnumerator
@@ -109,13 +105,6 @@ namespace UnityEngine
         }
 
         internal static void Stop(Coroutine c) { c.m_Done = true; }
-
-        internal static void Stop(MonoBehaviour owner, IEnumerator routine)
-        {
-            foreach (Coroutine c in s_Coroutines)
-                if (ReferenceEquals(c.m_Owner, owner) && c.m_Routine == routine)
-                    c.m_Done = true;
-        }
 
         internal static void StopAll(MonoBehaviour owner)
         {

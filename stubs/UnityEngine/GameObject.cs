@@ -13,8 +13,6 @@ namespace UnityEngine
         internal bool m_IsAsset;
         string m_Tag = "Untagged";
 
-        public GameObject() : this("New Game Object") { }
-
         public GameObject(string name) : this(name, Type.EmptyTypes) { }
 
         public GameObject(string name, params Type[] components)
@@ -33,7 +31,6 @@ namespace UnityEngine
         }
 
         public Transform transform => m_Components.Count > 0 ? (Transform)m_Components[0] : null;
-        public GameObject gameObject => this;
         public int layer { get; set; }
 
         public string tag
@@ -41,8 +38,6 @@ namespace UnityEngine
             get { return m_Tag; }
             set { m_Tag = string.IsNullOrEmpty(value) ? "Untagged" : value; }
         }
-
-        public bool CompareTag(string tag) => m_Tag == tag;
 
         public bool activeSelf => m_ActiveSelf;
 
@@ -111,7 +106,7 @@ namespace UnityEngine
                 return null;
             }
             foreach (RequireComponent req in componentType.GetCustomAttributes(typeof(RequireComponent), true))
-                foreach (Type required in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
+                foreach (Type required in new[] { req.m_Type0 })
                     if (required != null && !required.IsAbstract && GetComponent(required) == null)
                         AddComponent(required);
             Component c = CreateComponentRaw(componentType);
@@ -135,18 +130,6 @@ namespace UnityEngine
             return null;
         }
 
-        public bool TryGetComponent<T>(out T component)
-        {
-            component = GetComponent<T>();
-            return component != null;
-        }
-
-        public bool TryGetComponent(Type type, out Component component)
-        {
-            component = GetComponent(type);
-            return component != null;
-        }
-
         public T[] GetComponents<T>()
         {
             var list = new List<T>();
@@ -162,23 +145,13 @@ namespace UnityEngine
                     results.Add(t);
         }
 
-        public Component[] GetComponents(Type type) => Collect<Component>(type, false, true, false).ToArray();
-
         public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
         public T GetComponentInChildren<T>(bool includeInactive) { var l = Collect<T>(typeof(T), includeInactive, true, true); return l.Count > 0 ? l[0] : default; }
-        public Component GetComponentInChildren(Type type, bool includeInactive = false) { var l = Collect<Component>(type, includeInactive, true, true); return l.Count > 0 ? l[0] : null; }
         public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
         public T[] GetComponentsInChildren<T>(bool includeInactive) => Collect<T>(typeof(T), includeInactive, true, false).ToArray();
-        public void GetComponentsInChildren<T>(List<T> results) => GetComponentsInChildren(false, results);
         public void GetComponentsInChildren<T>(bool includeInactive, List<T> results) { results.Clear(); results.AddRange(Collect<T>(typeof(T), includeInactive, true, false)); }
-        public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) => Collect<Component>(type, includeInactive, true, false).ToArray();
 
-        public T GetComponentInParent<T>() => GetComponentInParent<T>(false);
         public T GetComponentInParent<T>(bool includeInactive) { var l = Collect<T>(typeof(T), includeInactive, false, true); return l.Count > 0 ? l[0] : default; }
-        public Component GetComponentInParent(Type type, bool includeInactive = false) { var l = Collect<Component>(type, includeInactive, false, true); return l.Count > 0 ? l[0] : null; }
-        public T[] GetComponentsInParent<T>(bool includeInactive = false) => Collect<T>(typeof(T), includeInactive, false, false).ToArray();
-        public void GetComponentsInParent<T>(bool includeInactive, List<T> results) { results.Clear(); results.AddRange(Collect<T>(typeof(T), includeInactive, false, false)); }
-        public Component[] GetComponentsInParent(Type type, bool includeInactive = false) => Collect<Component>(type, includeInactive, false, false).ToArray();
 
         // Children: this object then its descendants depth first; parents: this object then its ancestors.
         List<T> Collect<T>(Type type, bool includeInactive, bool children, bool firstOnly)

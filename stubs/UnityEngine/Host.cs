@@ -203,7 +203,6 @@ namespace UnityEngine
         public static float unscaledDeltaTime { get; private set; }
         public static float time => (float)s_Time;
         public static float unscaledTime => (float)s_Unscaled;
-        public static float realtimeSinceStartup => (float)s_Real;
         public static float timeScale { get; set; } = 1f;
         public static int frameCount { get; private set; }
         public static float fixedDeltaTime { get; set; } = 0.02f;

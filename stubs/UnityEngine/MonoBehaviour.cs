@@ -28,14 +28,6 @@ namespace UnityEngine
                 CoroutineRunner.Stop(routine);
         }
 
-        public void StopCoroutine(IEnumerator routine) => CoroutineRunner.Stop(this, routine);
-
-        public void StopAllCoroutines() => CoroutineRunner.StopAll(this);
-
         public void Invoke(string methodName, float time) => CoroutineRunner.AddInvoke(this, methodName, time, -1f);
-
-        public void CancelInvoke() => CoroutineRunner.CancelInvokes(this, null);
-
-        public void CancelInvoke(string methodName) => CoroutineRunner.CancelInvokes(this, methodName ?? "");
     }
 }

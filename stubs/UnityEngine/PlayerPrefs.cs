@@ -15,8 +15,6 @@ namespace UnityEngine
 
         public static void SetString(string key, string value) => strings[key] = value;
 
-        public static void DeleteKey(string key) => strings.Remove(key);
-
         public static void DeleteAll() => strings.Clear();
 
         public static void Save()

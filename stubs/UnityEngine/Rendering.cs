@@ -23,8 +23,6 @@ namespace UnityEngine
     // Keeps the state played, the parameters and the triggers set; clip lengths come from the host (SetClipLength).
     public class Animator : Behaviour
     {
-        readonly Dictionary<int, float> m_Floats = new Dictionary<int, float>();
-        readonly Dictionary<int, int> m_Ints = new Dictionary<int, int>();
         readonly Dictionary<int, bool> m_Bools = new Dictionary<int, bool>();
         readonly HashSet<int> m_Triggers = new HashSet<int>();
         readonly Dictionary<int, string> m_Names = new Dictionary<int, string>();
@@ -72,21 +70,9 @@ namespace UnityEngine
         }
 
         public void SetBool(string name, bool value) => m_Bools[Hash(name)] = value;
-        public void SetBool(int id, bool value) => m_Bools[id] = value;
         public bool GetBool(string name) => GetBool(StringToHash(name));
         public bool GetBool(int id) => m_Bools.TryGetValue(id, out bool v) && v;
-        public void SetFloat(string name, float value) => m_Floats[Hash(name)] = value;
-        public void SetFloat(int id, float value) => m_Floats[id] = value;
-        public float GetFloat(string name) => GetFloat(StringToHash(name));
-        public float GetFloat(int id) => m_Floats.TryGetValue(id, out float v) ? v : 0f;
-        public void SetInteger(string name, int value) => m_Ints[Hash(name)] = value;
-        public void SetInteger(int id, int value) => m_Ints[id] = value;
-        public int GetInteger(string name) => GetInteger(StringToHash(name));
-        public int GetInteger(int id) => m_Ints.TryGetValue(id, out int v) ? v : 0;
-        public void SetTrigger(string name) => m_Triggers.Add(Hash(name));
         public void SetTrigger(int id) => m_Triggers.Add(id);
-        public void ResetTrigger(string name) => m_Triggers.Remove(StringToHash(name));
-        public void ResetTrigger(int id) => m_Triggers.Remove(id);
 
         public AnimatorClipInfo[] GetCurrentAnimatorClipInfo(int layerIndex)
         {
@@ -100,10 +86,9 @@ namespace UnityEngine
     public class Renderer : Component
     {
         public bool enabled { get; set; } = true;
-        public Material sharedMaterial { get; set; }
     }
 
-    public enum SpriteDrawMode { Simple = 0, Sliced = 1, Tiled = 2 }
+    public enum SpriteDrawMode { Simple = 0, Sliced = 1 }
 
     public sealed class SpriteRenderer : Renderer
     {
@@ -119,35 +104,13 @@ namespace UnityEngine
         public Color color { get; set; } = Color.white;
     }
 
-    public sealed class Camera : Behaviour
-    {
-        // The first live, enabled camera tagged MainCamera.
-        public static Camera main
-        {
-            get
-            {
-                foreach (Camera c in Object.FindObjectsOfType<Camera>())
-                    if (c.isActiveAndEnabled && c.CompareTag("MainCamera"))
-                        return c;
-                return null;
-            }
-        }
-
-    }
+    public sealed class Camera : Behaviour { }
 }
 
 namespace UnityEngine.Rendering
 {
     public enum CompareFunction
     {
-        Disabled = 0,
-        Never = 1,
-        Less = 2,
-        Equal = 3,
-        LessEqual = 4,
-        Greater = 5,
-        NotEqual = 6,
-        GreaterEqual = 7,
-        Always = 8
+        NotEqual = 6
     }
 }

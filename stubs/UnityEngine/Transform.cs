@@ -32,7 +32,6 @@ namespace UnityEngine
             }
         }
 
-        public int childCount => m_Children.Count;
         public Transform GetChild(int index) => m_Children[index];
 
         public IEnumerator GetEnumerator()
@@ -61,8 +60,6 @@ namespace UnityEngine
                     return true;
             return false;
         }
-
-        public void SetParent(Transform p) => SetParent(p, true);
 
         public void SetParent(Transform p, bool worldPositionStays)
         {
@@ -116,21 +113,6 @@ namespace UnityEngine
 
         List<Transform> Siblings => m_Parent != null ? m_Parent.m_Children : null;
 
-        public int GetSiblingIndex()
-        {
-            if (m_Parent != null)
-                return m_Parent.m_Children.IndexOf(this);
-            int index = 0;
-            foreach (GameObject r in Host.s_Roots)
-            {
-                if (r == gameObject)
-                    return index;
-                if (r.m_IsAsset == gameObject.m_IsAsset)
-                    index++;
-            }
-            return 0;
-        }
-
         public void SetSiblingIndex(int index)
         {
             if (m_Parent == null)
@@ -146,7 +128,6 @@ namespace UnityEngine
         }
 
         public void SetAsFirstSibling() => SetSiblingIndex(0);
-        public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
 
         public Vector3 localPosition
         {
@@ -196,12 +177,6 @@ namespace UnityEngine
             set { m_LocalRotation = Quaternion.Euler(value); m_EulerHint = value; }
         }
 
-        public Vector3 eulerAngles
-        {
-            get { return m_Parent == null ? localEulerAngles : rotation.eulerAngles; }
-            set { rotation = Quaternion.Euler(value); }
-        }
-
         public Vector3 TransformPoint(Vector3 p) => position + Vector3.Scale(lossyScale, p);
 
         internal virtual void CopyTo(Transform other)
@@ -236,8 +211,6 @@ namespace UnityEngine
     {
         public enum Axis { Horizontal = 0, Vertical = 1 }
 
-        public enum Edge { Left = 0, Right = 1, Top = 2, Bottom = 3 }
-
         Vector2 m_SizeDelta = new Vector2(100f, 100f);
         Vector2 m_Pivot = new Vector2(0.5f, 0.5f);
         Vector2 m_AnchorMin = new Vector2(0.5f, 0.5f);
@@ -255,12 +228,6 @@ namespace UnityEngine
         {
             get { return localPosition; }
             set { localPosition = new Vector3(value.x, value.y, localPosition.z); }
-        }
-
-        public Vector3 anchoredPosition3D
-        {
-            get { return localPosition; }
-            set { localPosition = value; }
         }
 
         public Vector2 offsetMin
@@ -310,8 +277,6 @@ namespace UnityEngine
     // Screen space is world space (overlay canvases); the camera argument is ignored.
     public static class RectTransformUtility
     {
-        public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint) => RectangleContainsScreenPoint(rect, screenPoint, null);
-
         public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint, Camera cam)
         {
             if (rect == null)
