@@ -139,6 +139,40 @@ public class InputJobsTests : InputScene
     }
 
     [Fact]
+    public void InputVisualMakesGlyphHoldersSizesSpritesAndFadesThem()
+    {
+        MakeInputScene();
+        var glyphPrefab = Host.CreatePrefab("Glyph", typeof(SpriteRenderer), typeof(TextMesh));
+        visual.UIButtonControl = glyphPrefab;
+        var holder = Make("Door");
+
+        var glyphObject = InputVisual.InitInputGlyph(holder);
+        Assert.Same(glyphObject, InputVisual.InitInputGlyph(holder));
+        Assert.False(InputVisual.IsGlyphActive(holder));
+        var wide = new Sprite("wide", 200, 100);
+        InputVisual.ChangeSpriteAndSize(new InputVisual.GlyphInfo { img = wide, txt = "" }, holder);
+        var renderer = glyphObject.GetComponent<SpriteRenderer>();
+        Assert.Equal(new Vector2(1f, 0.5f), renderer.size);
+        InputVisual.ChangeSpriteAndSize(new InputVisual.GlyphInfo { img = key, txt = "Tab" }, holder);
+        Assert.Equal((SpriteDrawMode.Sliced, 1.9, "Tab"), (renderer.drawMode, Math.Round(renderer.size.x, 3), glyphObject.GetComponent<TextMesh>().text));
+        Assert.True(InputVisual.IsGlyphActive(holder));
+
+        InputVisual.ChangeImageSpriteAndTextAlpha(null, renderer, glyphObject.GetComponent<TextMesh>(), 3f, 0f, true);
+        Host.RunFor(0.5f, 0.1f);
+        Assert.InRange(renderer.color.a, 0.4f, 0.6f);
+        Host.RunFor(0.6f, 0.1f);
+        Assert.False(InputVisual.IsGlyphActive(holder));
+
+        var image = Make("Prompt", null, typeof(Image)).GetComponent<Image>();
+        image.rectTransform.sizeDelta = new Vector2(10, 50);
+        var label = Make("Label", image.transform, typeof(Text)).GetComponent<Text>();
+        InputVisual.ChangeImageSpriteAndSize(new InputVisual.GlyphInfo { img = wide, txt = "" }, image, label);
+        Assert.Equal(new Vector2(100, 50), image.rectTransform.sizeDelta);
+        InputVisual.ChangeImageSpriteAndSize(new InputVisual.GlyphInfo { img = null, txt = "" }, image, label);
+        Assert.False(image.enabled);
+    }
+
+    [Fact]
     public void Job14_ChangeImgDependingOnDeviceSwitchesSpriteWithTheLastActiveDeviceAndItsDisplayFilter()
     {
         MakeInputScene();
