@@ -29,7 +29,8 @@ namespace DralaLia
                 animator.Play(fadeOutAnimState);
                 MagicUtility.RunAfterOneFixedFrame(() =>
                 {
-                    var clips = animator.GetCurrentAnimatorClipInfo(0); var clip = clips.Length > 0 ? clips[0].clip.length : 0f;
+                    var clips = animator.GetCurrentAnimatorClipInfo(0);
+                    var clip = clips.Length > 0 ? clips[0].clip.length : 0f;
                     MagicUtility.RunAfter(fadeDoneCallback, overrideDuration >= 0f ? overrideDuration : clip, true, "");
                 });
             }
@@ -48,7 +49,8 @@ namespace DralaLia
                 animator.Play(fadeInAnimState);
                 MagicUtility.RunAfterOneFixedFrame(() =>
                 {
-                    var clips = animator.GetCurrentAnimatorClipInfo(0); var clip = clips.Length > 0 ? clips[0].clip.length : 0f;
+                    var clips = animator.GetCurrentAnimatorClipInfo(0);
+                    var clip = clips.Length > 0 ? clips[0].clip.length : 0f;
                     MagicUtility.RunAfter(fadeDoneCallback, overrideDuration >= 0f ? overrideDuration : clip, true, "");
 
                 });
