@@ -439,7 +439,7 @@ public class ProgressBarUI : MonoBehaviour
                     }
 
                     // Handles instant changes and gains with smoothProgressionChangeOnIncrease
-                    // off; in Size mode both bars jump to the new ratio here.
+                    // off; both bars jump to the new ratio here.
                     switch (fillType) {
                         case FillType.Size:
                             if (transitionFillBarRectTransform) {
@@ -456,6 +456,9 @@ public class ProgressBarUI : MonoBehaviour
 
                         case FillType.Fill:
                             transitionFillBar.fillAmount = Mathf.Clamp01(newRatio);
+                            if (increaseRatio | instant) {
+                                progressBar.fillAmount = Mathf.Clamp01(newRatio);
+                            }
                             break;
                     }
                 }

@@ -111,6 +111,21 @@ public class HelperJobsTests : TestScene
     }
 
     [Fact]
+    public void FadeOutThenInHoldsTheOverlayUntilTheFadeInThatEndsTheDuration()
+    {
+        var fades = MakeFades(out var overlay, out _);
+        var group = overlay.GetComponent<CanvasGroup>();
+
+        fades.DoFadeOutThenIn(1f);
+        Host.RunFor(0.75f, Dt);
+        Assert.Equal(1f, group.alpha);
+        Assert.True(overlay.activeSelf);
+        Host.RunFor(0.35f, Dt);
+        Assert.Equal(0f, group.alpha);
+        Assert.False(overlay.activeSelf);
+    }
+
+    [Fact]
     public void Job02_CustomTransitionByIndexPlaysItsStateAndSoundAndCallsBackAfterItsClip()
     {
         var fades = MakeFades(out _, out var prefab);
@@ -155,6 +170,26 @@ public class HelperJobsTests : TestScene
         bar.ApplyNewProgressRatio(0.3f, false, true);
         Assert.Equal(60f, main.sizeDelta.x, 3);
         Assert.Equal(60f, trail.sizeDelta.x, 3);
+    }
+
+    [Fact]
+    public void ProgressBarInFillModeSetsBothBarsOnAnInstantGain()
+    {
+        var main = Make("Main", canvas.transform, typeof(Image));
+        var trail = Make("Trail", canvas.transform, typeof(Image));
+        ((RectTransform)main.transform).sizeDelta = new Vector2(200f, 20f);
+        var bar = Build<ProgressBarUI>("Bar", canvas.transform, b =>
+        {
+            b.fillType = ProgressBarUI.FillType.Fill;
+            b.progressBarRectTransform = (RectTransform)main.transform;
+            b.progressBar = main.GetComponent<Image>();
+            b.transitionFillBar = trail.GetComponent<Image>();
+        });
+
+        bar.ApplyNewProgressRatio(0.2f, false, true);
+        bar.ApplyNewProgressRatio(0.9f, false, true);
+        Assert.Equal(0.9f, bar.progressBar.fillAmount, 3);
+        Assert.Equal(0.9f, bar.transitionFillBar.fillAmount, 3);
     }
 
     [Fact]
@@ -252,10 +287,13 @@ public class HelperJobsTests : TestScene
         var introAgain = new DialogDataOLD { Name = "Intro" };
         var group = new DialogGroupData { GroupName = "Intro_Forest_01" };
         var groupAgain = new DialogGroupData { GroupName = "Intro_Forest_01" };
+        var introThird = new DialogDataOLD { Name = "Intro" };
+        var groupThird = new DialogGroupData { GroupName = "Intro_Forest_01" };
         list.AllDialogData = new[]
         {
             new DialogDataDirectory { Name = "Chapter One", dialogLines = new[] { intro }, dialogGroups = new[] { group } },
             new DialogDataDirectory { Name = "Chapter Two", dialogLines = new[] { introAgain }, dialogGroups = new[] { groupAgain } },
+            new DialogDataDirectory { Name = "Chapter Three", dialogLines = new[] { introThird }, dialogGroups = new[] { groupThird } },
         };
         list.DialogDictionary = null;
 
@@ -263,6 +301,8 @@ public class HelperJobsTests : TestScene
         Assert.Same(introAgain, list.GetDialog("Intro_copy"));
         Assert.Same(group, list.GetDialogGroup("Intro_Forest_01"));
         Assert.Same(groupAgain, list.GetDialogGroup("Intro_Forest_01_copy"));
+        Assert.Same(introThird, list.GetDialog("Intro_copy_copy"));
+        Assert.Same(groupThird, list.GetDialogGroup("Intro_Forest_01_copy_copy"));
         Assert.Null(list.GetDialog("Outro"));
 
         Assert.True(group.IsMatch("forest intro"));

@@ -102,6 +102,32 @@ public class InputJobsTests : InputScene
     }
 
     [Fact]
+    public void AConfirmWindowTakenAgainFromThePoolShowsCancelForItsTypeAndWaitsBeforeReadingInput()
+    {
+        MakeInputScene();
+        Build<UIModuleManager>("UI Modules", null, m => m.preInstantiateModuleList = new UIModuleManager.UIModuleInfo[0]);
+        var prefab = Host.CreatePrefab("ConfirmWindow", typeof(RectTransform), typeof(ConfirmWindow));
+        prefab.GetComponent<ConfirmWindow>().cancelButton = Make("Cancel", prefab.transform);
+        UnityEngine.AddressableAssets.Addressables.Register("confirm-window", prefab);
+        var asset = new Magic.Packages.MagicLoading.Runtime.Loading.MagicAsset("confirm-window");
+        int confirmed = 0, cancelled = 0;
+
+        var window = ConfirmWindow.InstantiateConfirmWindow(asset, null, ConfirmWindow.ConfirmWindowType.OnlyConfirm, () => confirmed++);
+        Host.RunFor(0.2f);
+        Press(KeyCode.Return);
+        Assert.Equal(1, confirmed);
+
+        var again = ConfirmWindow.InstantiateConfirmWindow(asset, null, ConfirmWindow.ConfirmWindowType.ConfirmAndCancel, null, () => cancelled++);
+        Assert.Same(window, again);
+        Assert.True(again.cancelButton.activeSelf);
+        Press(KeyCode.Escape);
+        Assert.Equal(0, cancelled);
+        Host.RunFor(0.2f);
+        Press(KeyCode.Escape);
+        Assert.Equal(1, cancelled);
+    }
+
+    [Fact]
     public void Job13_InputVisualGivesKeyNamesMouseSpritesTheLastActiveJoysticksGlyphAndFollowsTheDisplayMode()
     {
         MakeInputScene();
@@ -172,18 +198,25 @@ public class InputJobsTests : InputScene
         Assert.False(image.enabled);
     }
 
+    /// <summary>An input scene with a prompt showing the action's glyph on an Image with a Text below it.</summary>
+    ChangeImgDependingOnDevice Prompt(int action, out Image image, out Text text, bool hideMissingSprite = false)
+    {
+        MakeInputScene();
+        var glyph = image = Make("Glyph", null, typeof(Image)).GetComponent<Image>();
+        var label = text = Make("Label", image.transform, typeof(Text)).GetComponent<Text>();
+        return Build<ChangeImgDependingOnDevice>("Prompt", null, c =>
+        {
+            c.actionNeeded = action;
+            c.hideMissingSprite = hideMissingSprite;
+            c.image = glyph;
+            c.text = label;
+        });
+    }
+
     [Fact]
     public void Job14_ChangeImgDependingOnDeviceSwitchesSpriteWithTheLastActiveDeviceAndItsDisplayFilter()
     {
-        MakeInputScene();
-        var image = Make("Glyph", null, typeof(Image)).GetComponent<Image>();
-        var text = Make("Label", image.transform, typeof(Text)).GetComponent<Text>();
-        var prompt = Build<ChangeImgDependingOnDevice>("Prompt", null, c =>
-        {
-            c.actionNeeded = RewiredActionsBase.MenuValidate;
-            c.image = image;
-            c.text = text;
-        });
+        var prompt = Prompt(RewiredActionsBase.MenuValidate, out var image, out var text);
         var pad = ReInput.controllers.PlugJoystick("Pad");
 
         Press(KeyCode.Return);
@@ -199,6 +232,47 @@ public class InputJobsTests : InputScene
         Press(KeyCode.Return);
         Assert.True(image.enabled);
         Assert.Equal("Return", text.text);
+    }
+
+    [Fact]
+    public void ChangeImgDependingOnDeviceKeepsAMissingGlyphHiddenAndRedrawsWhenItsActionChanges()
+    {
+        var prompt = Prompt(RewiredActionsBase.MenuCancel, out var image, out var text, true);
+        var pad = ReInput.controllers.PlugJoystick("Pad");
+
+        Press(KeyCode.Escape);
+        Assert.Equal((key, "Escape"), (image.overrideSprite, text.text));
+        pad.SetButton(7, true);
+        Host.Frames(2);
+        Assert.False(image.enabled);
+
+        prompt.ActionNeeded = RewiredActionsBase.MenuValidate;
+        Host.Frame();
+        Assert.True(image.enabled);
+        Assert.Same(padA, image.overrideSprite);
+
+        prompt.controllerDisplayType = ChangeImgDependingOnDevice.DisplayType.Joystick;
+        Press(KeyCode.Return);
+        Assert.False(image.enabled);
+        pad.SetButton(6, true);
+        Host.Frame();
+        Assert.True(image.enabled);
+        Assert.Same(padA, image.overrideSprite);
+    }
+
+    [Fact]
+    public void ChangeImgDependingOnDeviceForAnyPlayerMovesAnImageToAnotherPlayersGlyph()
+    {
+        var prompt = Prompt(RewiredActionsBase.MenuValidate, out var image, out _);
+        var pad = ReInput.controllers.PlugJoystick("Pad");
+        ReInput.players.GetPlayer(1).controllers.AddController(pad, true);
+        Press(KeyCode.Return);
+        pad.SetButton(6, true);
+        Host.Frame();
+        Assert.Same(key, image.overrideSprite);
+
+        prompt.Refresh(true, true);
+        Assert.Same(padA, image.overrideSprite);
     }
 
     [Fact]

@@ -193,6 +193,7 @@ public class LoadingJobsTests : TestScene
 
         manager.DisplayModule("Shop", true);
         Assert.True(loaded.gameObject.activeSelf);
+        Assert.Same(manager.transform, loaded.transform.parent);
         Assert.Equal(1f, loaded.CanvasGroup.alpha);
 
         // Destroyed after hide, a pooled module goes back to the pool and leaves the manager.
@@ -202,6 +203,15 @@ public class LoadingJobsTests : TestScene
         Assert.True(loaded != null);
         Assert.True(loaded.PrefabRoot.GetComponent<PooledObject>().IsReleased);
         Assert.Null(manager.GetModule("Shop"));
+
+        // Handed out again by the pool, it is registered again under the parent asked for.
+        Transform canvas = Make("Canvas").transform;
+        var handle = new UIModuleManager.InstantiateUIModuleHandle(new MagicAsset("shop"), canvas);
+        Host.Frames(4);
+        Assert.Same(loaded, handle.InstantiatedModule);
+        manager.DisplayModule("Shop", true);
+        Assert.True(loaded.gameObject.activeSelf);
+        Assert.Same(canvas, loaded.transform.parent);
     }
 
     private GameObject popUpCanvas;
@@ -232,12 +242,18 @@ public class LoadingJobsTests : TestScene
         });
     }
 
+    /// <summary>The "Tips/Hello" popup whose portrait is the face sprite in the catalog.</summary>
+    private static PopUpDialogData Hello(out Sprite face)
+    {
+        face = new Sprite("face", 64, 64);
+        Addressables.Register("face", face);
+        return new PopUpDialogData { name = "Hello", localizeId = "Tips/Hello", assetReference = new AssetReference("face") };
+    }
+
     [Fact]
     public void PopUpOpensWithPortraitClosesAndReleasesIt()
     {
-        Sprite face = new Sprite("face", 64, 64);
-        Addressables.Register("face", face);
-        var data = new PopUpDialogData { name = "Hello", localizeId = "Tips/Hello", assetReference = new AssetReference("face") };
+        var data = Hello(out Sprite face);
         PopUpDialogManager manager = PopUpScene(data, 2);
 
         Assert.Equal(0, manager.OpenPopUpDialog("Tips", "Hello", 0));
@@ -267,6 +283,24 @@ public class LoadingJobsTests : TestScene
         Assert.True(second.animator.IsTriggerSet("Close"));
         Assert.False(second.gameObject.activeSelf);
         Assert.Null(data.assetReference.Asset);
+    }
+
+    [Fact]
+    public void PopUpPreloadedThenUnloadedLoadsItsPortraitAgainWhenOpened()
+    {
+        var data = Hello(out Sprite face);
+        PopUpDialogManager manager = PopUpScene(data, 1);
+        PopUpDialogList list = PopUpDialogList.Instance;
+        manager.StartCoroutine(list.EffectiveLoadDialogDatas(new[] { data }, true));
+        Host.Frames(3, 0.05f);
+        Assert.True(data.DataIsPreload);
+
+        list.UnLoadAllPreloadedData();
+        Assert.Null(data.assetReference.Asset);
+        manager.OpenPopUpDialog("Tips", "Hello", 0);
+        Host.Frames(3, 0.05f);
+        Assert.Same(face, data.assetReference.Asset);
+        Assert.Same(face, popUpTop.GetChild(0).GetComponent<PopUpDialogUI>().portrait.sprite);
     }
 
     [Fact]

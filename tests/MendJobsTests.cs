@@ -157,10 +157,11 @@ public class MendJobsTests : InputScene
         Assert.Equal(1, pressed);
     }
 
-    CustomizableTouchUiManager TouchLayout(out CustomizableTouchUiElement element, out RectTransform button)
+    CustomizableTouchUiManager TouchLayout(out CustomizableTouchUiElement element, out RectTransform button, float scale = 1f)
     {
         var canvas = Make("Canvas");
-        ((RectTransform)canvas.transform).sizeDelta = new Vector2(Screen.width, Screen.height);
+        ((RectTransform)canvas.transform).sizeDelta = new Vector2(Screen.width / scale, Screen.height / scale);
+        canvas.transform.localScale = Vector3.one * scale;
         var windowPrefab = Host.CreatePrefab("ConfirmWindow", typeof(RectTransform), typeof(ConfirmWindow));
         button = (RectTransform)Make("JumpButton", canvas.transform).transform;
         button.anchoredPosition = new Vector2(300, -200);
@@ -237,6 +238,15 @@ public class MendJobsTests : InputScene
         Assert.Equal(800f, element.elementRect.anchoredPosition.x, 3);
         Assert.Equal(800f, button.anchoredPosition.x, 3);
         Assert.Equal(100f, element.touchRegion.sizeDelta.x);
+    }
+
+    [Fact]
+    public void APinchOnACanvasDrawnTwiceAsLargeGrowsTheRegionByHalfThePixels()
+    {
+        TouchLayout(out var element, out _, 2f);
+        Touch(At(new Vector2(600, -400), TouchPhase.Began));
+        Pinch(100);
+        Assert.Equal(200f, element.touchRegion.sizeDelta.x);
     }
 
     [Fact]

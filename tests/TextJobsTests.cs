@@ -23,6 +23,7 @@ public class TextJobsTests : InputScene
         "Options/High,Text,,High,Haut\n" +
         "Tips/UseFire,Text,,Press <input=MenuValidate> to use <kw=Fire>,Appuyez sur <input=MenuValidate> pour <kw=Fire>\n" +
         "Tips/Keywords,Text,,<kw=FIRE> or <kw=Ice>,<kw=FIRE> ou <kw=Ice>\n" +
+        "Tips/JumpByCategory,Text,,Jump <input=Jump category=0> or <input=Jump category=1>,\n" +
         "Tips/Validate,Text,,Press <magicinput=MenuValidate> to go,Appuyez sur <magicinput=MenuValidate>\n" +
         "Keywords/Fire,Text,,Fire,Feu\n" +
         "Keywords/FireDesc,Text,,Burns foes,Brûle\n" +
@@ -205,6 +206,17 @@ public class TextJobsTests : InputScene
         Host.Frame();
 
         Assert.Equal(FireGlyph + " or <INVALID KEYWORD : Ice>", tip.text.text);
+    }
+
+    [Fact]
+    public void AnInputTagWithACategoryShowsOnlyTheKeyOfThatCategory()
+    {
+        MakeInputScene();
+        MakeKeywords();
+        var tip = MakeKeywordText("Tips/JumpByCategory", out _);
+        Host.Frame();
+
+        Assert.Equal("Jump <b>[Space]</b> or <b>Jump</b>", tip.text.text);
     }
 
     [Fact]

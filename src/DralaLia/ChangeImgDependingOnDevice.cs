@@ -105,6 +105,7 @@ namespace DralaLia {
 
             set {
                 actionNeeded = value;
+                isForceUpdate = true;
             }
         }
 
@@ -247,12 +248,12 @@ namespace DralaLia {
                 bool update = (lastUsedControllerType != lastControllerType || isForceUpdate) || forceUpdate ||
                               lastController != null && this.lastController != lastController;
 
-                //enable the display
-                if (spriteRenderer) {
+                //enable the display where it is redrawn
+                if (update && spriteRenderer) {
                     spriteRenderer.enabled = true;
                 }
 
-                if (image) {
+                if (update && image) {
                     image.enabled = true;
                 }
 
@@ -273,7 +274,8 @@ namespace DralaLia {
                 this.lastController = lastController;
             }
             else {
-                //else hide visual
+                //else hide visual, and redraw it when it is shown again
+                isForceUpdate = true;
                 if (spriteRenderer) {
                     spriteRenderer.enabled = false;
                 }
@@ -369,7 +371,7 @@ namespace DralaLia {
         }
 
         protected void DisplayGlyphForAnyPlayer() {
-            Sprite lastSprite = spriteRenderer ? spriteRenderer.sprite : image ? image.sprite : null;
+            Sprite lastSprite = spriteRenderer ? spriteRenderer.sprite : image ? image.overrideSprite : null;
             bool found = false;
             for (int i = 0; i < ReInput.players.AllPlayers.Count && !found; i++) {
                 Player p = ReInput.players.AllPlayers[i];

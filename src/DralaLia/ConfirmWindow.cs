@@ -45,8 +45,8 @@ namespace DralaLia
         
 
         /// <summary>
-        /// Unscaled seconds since this component started updating; input is ignored until the count
-        /// reaches TIME_READY.
+        /// Unscaled seconds since this component started updating or was last hidden; input is
+        /// ignored until the count reaches TIME_READY.
         /// </summary>
         private float timeSinceStart;
         private const float TIME_READY = 0.15f;
@@ -194,10 +194,11 @@ namespace DralaLia
         private void DestroyWindow()
         {
             HideUI(false);
-            // Callbacks are cleared so that a window taken from the pool again does not fire the
-            // previous caller's actions.
+            // Callbacks are cleared and the input delay restarted so that a window taken from the
+            // pool again does not fire the previous caller's actions nor act on an early press.
             ConfirmAction = null;
             CancelAction = null;
+            timeSinceStart = 0f;
 
             // When destroyAfterHide is set, nothing more is done here; otherwise a pooled window
             // goes back to PoolManager and any other window is destroyed.
@@ -282,9 +283,9 @@ namespace DralaLia
                 }
             }
 
-            if (obj && confirmWindowType == ConfirmWindowType.OnlyConfirm)
+            if (obj)
             {
-                obj.cancelButton.SetActive(false);
+                obj.cancelButton.SetActive(confirmWindowType != ConfirmWindowType.OnlyConfirm);
             }
 
             return obj;

@@ -306,7 +306,7 @@ namespace DralaLia
       var prevTouchDeltaMag = (touchZeroPrevPos - touchOnePrevPos).magnitude;
       var touchDeltaMag = (touchZero.position - touchOne.position).magnitude;
 
-      deltaDistance = (touchDeltaMag - prevTouchDeltaMag) * customizableElements[selectedElement].customTouchElement.transform.lossyScale.x;
+      deltaDistance = (touchDeltaMag - prevTouchDeltaMag) * mainCanvas.rect.width / Screen.width;
     }
 
     void ResetLastValidePositionAndSize()

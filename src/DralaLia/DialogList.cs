@@ -57,7 +57,7 @@ namespace DralaLia
                         {
                             if (data != null)
                             {
-                                if (dialogGroup.ContainsKey(data.Name))
+                                while (dialogGroup.ContainsKey(data.Name))
                                     data.Name += "_copy";
 
                                 dialogGroup.Add(data.Name, data);
@@ -82,7 +82,7 @@ namespace DralaLia
                         {
                             if (data != null && !string.IsNullOrEmpty(data.GroupName))
                             {
-                                if (dialogGroup.ContainsKey(data.GroupName))
+                                while (dialogGroup.ContainsKey(data.GroupName))
                                     data.GroupName += "_copy";
 
                                 dialogGroup.Add(data.GroupName, data);

@@ -144,6 +144,7 @@ namespace DralaLia
                 StopCoroutine(defaultfadeCoroutine);
             defaultfadeCoroutine = MagicAnimation.CrossFadeAlphaCanvasGroup(this, defaultTransitionGroup, 1f
                     , SingletonScriptableObject<UIParams>.Instance.defaultFadeDurationTransition, true, null, null);
+            yield return defaultfadeCoroutine;
 
             float tmpDuration = duration - 2 * SingletonScriptableObject<UIParams>.Instance.defaultFadeDurationTransition;
             if (tmpDuration < 0)

@@ -116,7 +116,7 @@ namespace DralaLia {
                     } else {
                         if (categoryIndex != -1) {
                             foreach (ControllerMap controllerMap in player.controllers.maps.GetAllMapsInCategory(categoryIndex, ControllerType.Keyboard)) {
-                                foreach (ActionElementMap e in player.controllers.maps.ElementMapsWithAction(ControllerType.Keyboard, elementIdentifierId, false)) {
+                                foreach (ActionElementMap e in controllerMap.GetElementMapsWithAction(elementIdentifierId)) {
                                     if (e.elementIdentifierId != 0) {
                                         actionElementMapButton = e;
                                         break;
@@ -223,7 +223,7 @@ namespace DralaLia {
                     } else {
                         if (categoryIndex != -1) {
                             foreach (ControllerMap controllerMap in player.controllers.maps.GetAllMapsInCategory(categoryIndex, ControllerType.Keyboard)) {
-                                foreach (ActionElementMap e in player.controllers.maps.ElementMapsWithAction(ControllerType.Keyboard, elementIdentifierId, false)) {
+                                foreach (ActionElementMap e in controllerMap.GetElementMapsWithAction(elementIdentifierId)) {
                                     if (e.elementIdentifierId != 0) {
                                         actionElementMapButton = e;
                                         break;

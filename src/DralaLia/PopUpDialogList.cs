@@ -135,6 +135,8 @@ namespace DralaLia
         {
             if (data.assetReference != null)
                 data.assetReference.ReleaseAsset();
+            data.DataIsPreload = false;
+            data.LoadedSprite = null;
         }
     }
 }

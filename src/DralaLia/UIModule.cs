@@ -519,6 +519,7 @@ namespace DralaLia
 
         public virtual void OnInstantiate()
         {
+            RegisterifNeeded();
             CheckLinks();
             if (!setAsDisplayedByDefault)
             {

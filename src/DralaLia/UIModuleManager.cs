@@ -158,11 +158,11 @@ namespace DralaLia
                     InstantiateModule(uiAssetReference, parent, force));
             }
 
-            private void FinishedLoad()
+            private void FinishedLoad(Transform parent)
             {
                 if (currentlyLoading != null)
                 {
-                    var instanciatedModule = PoolManager.Instantiate(currentlyLoading);
+                    var instanciatedModule = PoolManager.Instantiate(currentlyLoading, parent);
                     if (instanciatedModule.Item1)
                     {
                         instanciatedModule.Item1.SetActive(false);
@@ -203,7 +203,7 @@ namespace DralaLia
                     yield return null;
 
 
-                ResourceLoader.singleton.LoadSingle(uiAssetReference, force, FinishedLoad,
+                ResourceLoader.singleton.LoadSingle(uiAssetReference, force, () => FinishedLoad(parent),
                     true);
                 while (keepWaiting)
                     yield return null;
