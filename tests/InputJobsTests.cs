@@ -398,7 +398,7 @@ public class KeyBindingsTests : InputScene
         });
     }
 
-    /// <summary>The key bindings screen: a row per action of its data (MenuValidate, MenuHorizontal right), tabs, dialog.</summary>
+    /// <summary>The key bindings screen: a row per action of its data (MenuValidate, MenuHorizontal right, Jump), tabs, pad list, dialog.</summary>
     void MakeScreen()
     {
         MakeInputScene();
@@ -406,6 +406,7 @@ public class KeyBindingsTests : InputScene
         var group = new KeyBindingsInfosData.KeyBindingElementsGroup { isUserModifiable = true };
         group.keyBindingsElementsInfo.Add(new ActionKeyBindingElementInfo { actionId = RewiredActionsBase.MenuValidate, actionTextTerm = "Validate", actionCategory = 1 });
         group.keyBindingsElementsInfo.Add(new ActionKeyBindingElementInfo { actionId = RewiredActionsBase.MenuHorizontal, actionTextTerm = "Right", actionCategory = 1, isAxis = true });
+        group.keyBindingsElementsInfo.Add(new ActionKeyBindingElementInfo { actionId = RewiredActionsBase.Jump, actionTextTerm = "Jump", actionCategory = 0 });
         infos.keyBindingsGroup.Add(group);
 
         var row = Host.CreatePrefab("Row", typeof(RectTransform), typeof(KeyBindingElement));
@@ -426,7 +427,8 @@ public class KeyBindingsTests : InputScene
             k.keyboardButton = Tab("Keyboard", k.transform);
             k.noControllerButton = Tab("None", k.transform);
             k.joypadNameGameObject = Make("JoypadName", k.transform);
-            k.joypadCombo = Make("Joypads", k.transform, typeof(Dropdown)).GetComponent<Dropdown>();
+            k.joypadTMPCombo = Make("Joypads", k.transform, typeof(TMP_Dropdown)).GetComponent<TMP_Dropdown>();
+            k.joypadTMPCombo.onValueChanged.AddListener(k.JoystickValueChanged);
             k.noControllerAssignedPanel = Make("NoController", k.transform);
             k.chooseKeyDialog = Make("ChooseKey", k.transform);
             k.chooseKeyDialogText = Make("ChooseKeyText", k.chooseKeyDialog.transform, typeof(Text), typeof(Localize)).GetComponent<Localize>();
@@ -445,10 +447,10 @@ public class KeyBindingsTests : InputScene
         return map == null ? KeyCode.None : map.keyboardKeyCode;
     }
 
-    /// <summary>Opens the choose-key dialog of the MenuValidate row and presses the key.</summary>
-    void Rebind(KeyCode keyCode)
+    /// <summary>Opens the choose-key dialog of the row (MenuValidate's by default) and presses the key.</summary>
+    void Rebind(KeyCode keyCode, KeyBindingElement row = null)
     {
-        validate.ChangeInput();
+        (row ?? validate).ChangeInput();
         Host.Frame();
         Press(keyCode);
         Host.RunFor(0.2f);
@@ -482,16 +484,12 @@ public class KeyBindingsTests : InputScene
     }
 
     [Fact]
-    public void AConflictingKeyIsTakenFromTheOtherActionEscapeCancelsAndTheTimeoutHidesTheDialog()
+    public void AConflictingKeyIsTakenFromTheOtherActionAndTheTimeoutHidesTheDialog()
     {
         MakeScreen();
         Rebind(KeyCode.D);
         Assert.Equal("D", validateLabel.text);
         Assert.Equal(KeyCode.None, KeyOf(P0, RewiredActionsBase.MenuHorizontal));
-
-        Rebind(KeyCode.Escape);
-        Assert.False(ui.chooseKeyDialog.activeSelf);
-        Assert.Equal((KeyCode.D, KeyCode.Escape), (KeyOf(P0, RewiredActionsBase.MenuValidate), KeyOf(P0, RewiredActionsBase.MenuCancel)));
 
         validate.ChangeInput();
         Host.RunFor(2.9f, 0.1f);
@@ -513,7 +511,7 @@ public class KeyBindingsTests : InputScene
         ui.ChangeControlType(1, true);
         Host.Frame();
         Assert.Equal((true, false, true), (ui.keyBindingHolder.activeSelf, ui.noControllerAssignedPanel.activeSelf, ui.joypadNameGameObject.activeSelf));
-        Assert.Equal("Pad (P1)", ui.joypadCombo.options[0].text);
+        Assert.Equal("Pad (P1)", ui.joypadTMPCombo.options[0].text);
         Assert.Same(padA, validate.changeImgCmp.image.overrideSprite);
         ui.ChangeControlType((int)ControllerType.Keyboard);
         Assert.Equal("Return", validateLabel.text);
@@ -526,5 +524,60 @@ public class KeyBindingsTests : InputScene
         pad.SetButton(6, true);
         Host.Frame();
         Assert.True(ReInput.controllers.IsControllerAssignedToPlayer(ControllerType.Joystick, pad.id, 1));
+    }
+
+    [Fact]
+    public void EscapeCancelsOnARowOfEitherCategoryAndAMouseButtonReplacesTheKeyOfTheRow()
+    {
+        MakeScreen();
+        var jump = ui.keyBindingHolder.GetComponentsInChildren<KeyBindingElement>()[2];
+        foreach (var row in new[] { validate, jump })
+        {
+            Rebind(KeyCode.Escape, row);
+            Assert.False(ui.chooseKeyDialog.activeSelf);
+        }
+        Assert.Equal((KeyCode.Return, KeyCode.Space, KeyCode.Escape), (KeyOf(P0, RewiredActionsBase.MenuValidate), KeyOf(P0, RewiredActionsBase.Jump), KeyOf(P0, RewiredActionsBase.MenuCancel)));
+
+        Rebind(KeyCode.Mouse4, jump);
+        Assert.Equal(KeyCode.None, KeyOf(P0, RewiredActionsBase.Jump));
+        Assert.Equal(7, P0.controllers.maps.GetFirstElementMapWithAction(ControllerType.Mouse, RewiredActionsBase.Jump).elementIdentifierId);
+    }
+
+    [Fact]
+    public void ASecondPlayersTabListsItsOwnPadAndPickingAnotherPadMovesItThere()
+    {
+        MakeScreen();
+        var pads = new[] { "Pad A", "Pad B", "Pad C" }.Select(name => ReInput.controllers.PlugJoystick(name)).ToArray();
+        var second = ReInput.players.GetPlayer(1);
+        ui.ChangeCurrentPlayer(1);
+        Assert.Equal(1, ui.joypadTMPCombo.value);
+
+        ui.joypadTMPCombo.value = 2;
+        Assert.Equal((2, "Pad C (P2)"), (ui.joypadTMPCombo.value, ui.joypadTMPCombo.options[2].text));
+        Assert.Equal(new[] { pads[2] }, second.controllers.Joysticks);
+    }
+
+    [Fact]
+    public void SwitchingTabsKeepsThePadButtonReboundForASecondPlayer()
+    {
+        MakeScreen();
+        ReInput.controllers.PlugJoystick("Pad A");
+        var pad = ReInput.controllers.PlugJoystick("Pad B");
+        var second = ReInput.players.GetPlayer(1);
+        ui.ChangeCurrentPlayer(1);
+        pad.SetButton(9, true);
+        Host.Frame();
+        pad.SetButton(9, false);
+
+        validate.ChangeInput();
+        Host.Frame();
+        pad.SetButton(8, true);
+        Host.RunFor(0.2f);
+        pad.SetButton(8, false);
+        Assert.Equal(8, second.controllers.maps.GetFirstElementMapWithAction(ControllerType.Joystick, RewiredActionsBase.MenuValidate).elementIdentifierId);
+
+        ui.ChangeCurrentPlayer(0);
+        ui.ChangeCurrentPlayer(1);
+        Assert.Equal(8, second.controllers.maps.GetFirstElementMapWithAction(ControllerType.Joystick, RewiredActionsBase.MenuValidate).elementIdentifierId);
     }
 }

@@ -377,6 +377,7 @@ namespace DralaLia
                 case 1:
                     {
                         Player playerJoystick = ReInput.players.Players.Where(pl => pl.id == CurrentPlayer).FirstOrDefault();
+                        disableJoystickValueChange = true;
 
                         Controller avaibleJoy = GetAssignableJoystick(playerJoystick);
 
@@ -487,6 +488,7 @@ namespace DralaLia
                             keyBindingHolder.SetActive(false);
                             noControllerAssignedPanel.SetActive(true);
                         }
+                        disableJoystickValueChange = false;
                     }
                     break;
                 case (int)ControllerType.Keyboard:
@@ -742,17 +744,17 @@ namespace DralaLia
                     currentPlayer.controllers.AddController(newJoystick, true);
                 }
                 currentJoystick = newJoystick;
-                currentPlayer = ReInput.players.Players.Where(pl => pl.id == 0).FirstOrDefault();
+                Player firstPlayer = ReInput.players.Players.Where(pl => pl.id == 0).FirstOrDefault();
 
-                if (currentPlayer != null && currentPlayer.controllers.joystickCount == 0 && currentPlayer.controllers.hasKeyboard == false)
+                if (firstPlayer != null && firstPlayer.controllers.joystickCount == 0 && firstPlayer.controllers.hasKeyboard == false)
                 {
-                    Player otherKeyboardPlayer = GetOtherPlayerWitchKeyboard(currentPlayer);
+                    Player otherKeyboardPlayer = GetOtherPlayerWitchKeyboard(firstPlayer);
                     if (otherKeyboardPlayer != null)
                     {
                         otherKeyboardPlayer.controllers.hasKeyboard = false;
                         otherKeyboardPlayer.controllers.hasMouse = false;
-                        currentPlayer.controllers.hasKeyboard = true;
-                        currentPlayer.controllers.hasMouse = true;
+                        firstPlayer.controllers.hasKeyboard = true;
+                        firstPlayer.controllers.hasMouse = true;
                     }
                 }
 

@@ -9,8 +9,8 @@ namespace Rewired
     /// <summary>
     /// Start(context) listens, from the next input frame on, for the first key, mouse button, joystick
     /// button or joystick axis pushed past half on the controller of context.controllerMap, and binds it
-    /// to context.actionId. The binding goes into the map that holds actionElementMapToReplace (which
-    /// it replaces) or else into the context map. A binding to the same element in that map (in the
+    /// to context.actionId. The binding goes into the context map, replacing actionElementMapToReplace
+    /// when that stands in it. A binding to the same element in that map (in the
     /// same category of every player's maps with checkForConflictsWithAllPlayers; bindings of the same
     /// action only with checkForConflictsWithSelf) raises ConflictFoundEvent and waits for its answer.
     /// The InputManager ticks running mappers every frame.
@@ -146,7 +146,7 @@ namespace Rewired
                 return;
             }
             Context current = context;
-            ControllerMap target = Target(current);
+            ControllerMap target = current.controllerMap;
             List<ActionElementMap> conflicts = options.checkForConflicts ? FindConflicts(target, assignment, current.actionElementMapToReplace) : new List<ActionElementMap>();
             if (conflicts.Count == 0)
             {
@@ -209,12 +209,6 @@ namespace Rewired
                 return assignment;
             }
             return null;
-        }
-
-        static ControllerMap Target(Context context)
-        {
-            ActionElementMap replaced = context.actionElementMapToReplace;
-            return replaced != null && replaced.controllerMap.controllerType == context.controllerMap.controllerType ? replaced.controllerMap : context.controllerMap;
         }
 
         List<ActionElementMap> FindConflicts(ControllerMap target, Assignment assignment, ActionElementMap replaced)
