@@ -12,22 +12,22 @@ using Xunit;
 public class TextJobsTests : InputScene
 {
     const string Source =
-        "Key,Type,Desc,English,French\n" +
-        "Confirm/Title,Text,,Quit the game?,Quitter le jeu ?\n" +
-        "Confirm/Unlock,Text,,\"Unlocks in {[DAYS]} days, at dawn\",\"Ouvert dans {[DAYS]} jours, à l'aube\"\n" +
-        "Common/Yes,Text,,Yes,Oui\n" +
-        "Common/No,Text,,No,Non\n" +
-        "Common/Back,Text,,Back,Retour\n" +
-        "UIMessages/Saved,Text,,Game saved,Partie sauvegardée\n" +
-        "Options/Low,Text,,Low,Bas\n" +
-        "Options/High,Text,,High,Haut\n" +
-        "Tips/UseFire,Text,,Press <input=MenuValidate> to use <kw=Fire>,Appuyez sur <input=MenuValidate> pour <kw=Fire>\n" +
-        "Tips/Keywords,Text,,<kw=FIRE> or <kw=Ice>,<kw=FIRE> ou <kw=Ice>\n" +
-        "Tips/JumpByCategory,Text,,Jump <input=Jump category=0> or <input=Jump category=1>,\n" +
-        "Tips/Validate,Text,,Press <magicinput=MenuValidate> to go,Appuyez sur <magicinput=MenuValidate>\n" +
-        "Keywords/Fire,Text,,Fire,Feu\n" +
-        "Keywords/FireDesc,Text,,Burns foes,Brûle\n" +
-        "Only/English,Text,,Hello,\n";
+        "Key,English,French\n" +
+        "Confirm/Title,Quit the game?,Quitter le jeu ?\n" +
+        "Confirm/Unlock,Unlocks in {[DAYS]} days at dawn,Ouvert dans {[DAYS]} jours à l'aube\n" +
+        "Common/Yes,Yes,Oui\n" +
+        "Common/No,No,Non\n" +
+        "Common/Back,Back,Retour\n" +
+        "UIMessages/Saved,Game saved,Partie sauvegardée\n" +
+        "Options/Low,Low,Bas\n" +
+        "Options/High,High,Haut\n" +
+        "Tips/UseFire,Press <input=MenuValidate> to use <kw=Fire>,Appuyez sur <input=MenuValidate> pour <kw=Fire>\n" +
+        "Tips/Keywords,<kw=FIRE> or <kw=Ice>,<kw=FIRE> ou <kw=Ice>\n" +
+        "Tips/JumpByCategory,Jump <input=Jump category=0> or <input=Jump category=1>,\n" +
+        "Tips/Validate,Press <magicinput=MenuValidate> to go,Appuyez sur <magicinput=MenuValidate>\n" +
+        "Keywords/Fire,Fire,Feu\n" +
+        "Keywords/FireDesc,Burns foes,Brûle\n" +
+        "Only/English,Hello,\n";
 
     const string FireGlyph = "<nobr><color=#FF0000><b>Fire</b></color> <sprite name=\"fire\" ></nobr>";
 
@@ -80,7 +80,7 @@ public class TextJobsTests : InputScene
         window.SetDescriptionLockParameterValue("DAYS", "3");
 
         Assert.Equal("Quit the game?", window.titleText.text);
-        Assert.Equal("Unlocks in 3 days, at dawn", window.descriptionText.text);
+        Assert.Equal("Unlocks in 3 days at dawn", window.descriptionText.text);
         Assert.Equal("Yes", window.confirmButtonText.text);
         Assert.Equal("Back", window.cancelButtonText.text);
         Assert.Equal(new Color(0.1f, 0.2f, 0.3f, 0.2f), window.background.color);
@@ -95,7 +95,7 @@ public class TextJobsTests : InputScene
         Assert.Equal("", window.descriptionText.text);
 
         window.SetText("Confirm/Title", "Confirm/Unlock");
-        Assert.Equal("Ouvert dans 3 jours, à l'aube", window.descriptionText.text);
+        Assert.Equal("Ouvert dans 3 jours à l'aube", window.descriptionText.text);
     }
 
     [Fact]

@@ -1,7 +1,6 @@
 // Stand-in for the I2 localization library (I2.Loc): a small working language source read from CSV, current language and translations.
 using System;
 using System.Collections.Generic;
-using System.Text;
 using UnityEngine;
 
 namespace I2.Loc
@@ -23,7 +22,7 @@ namespace I2.Loc
             Host.OnReset += Clear;
         }
 
-        /// <summary>The language translations are read in; setting a language the source has re-localizes every enabled Localize.</summary>
+        /// <summary>The language translations are read in; setting it re-localizes every enabled Localize.</summary>
         public static string CurrentLanguage
         {
             get { return currentLanguage; }
@@ -31,11 +30,6 @@ namespace I2.Loc
             {
                 if (value == currentLanguage)
                 {
-                    return;
-                }
-                if (!languages.Contains(value))
-                {
-                    Debug.LogWarning("Localization: unknown language " + value);
                     return;
                 }
                 currentLanguage = value;
@@ -48,43 +42,25 @@ namespace I2.Loc
         }
 
         /// <summary>
-        /// Adds the terms of a CSV source: a header row "Key[,Type][,Desc],Language1,Language2...", then one row a term
-        /// ("Category/Term" for a term in a category). Quoted fields may hold commas, quotes ("") and line breaks.
-        /// The first language loaded becomes the current one.
+        /// Adds the terms of a CSV source: a header row "Key,Language1,Language2...", then one comma-separated
+        /// row a term ("Category/Term" for a term in a category). The first language loaded becomes the current one.
         /// </summary>
         public static void LoadCsv(string csvText)
         {
-            List<List<string>> rows = ParseCsv(csvText);
-            if (rows.Count == 0)
+            string[] rows = csvText.Split('\n', StringSplitOptions.RemoveEmptyEntries);
+            string[] header = rows[0].Split(',');
+            for (int c = 1; c < header.Length; c++)
             {
-                return;
-            }
-
-            List<string> header = rows[0];
-            int[] languageOfColumn = new int[header.Count];
-            for (int c = 0; c < header.Count; c++)
-            {
-                string name = header[c].Trim();
-                bool metaColumn = c == 0 || (c <= 2 && (name.Equals("Type", StringComparison.OrdinalIgnoreCase) || name.Equals("Desc", StringComparison.OrdinalIgnoreCase)));
-                languageOfColumn[c] = -1;
-                if (!metaColumn && name.Length > 0)
+                if (!languages.Contains(header[c]))
                 {
-                    if (!languages.Contains(name))
-                    {
-                        languages.Add(name);
-                    }
-                    languageOfColumn[c] = languages.IndexOf(name);
+                    languages.Add(header[c]);
                 }
             }
 
-            for (int r = 1; r < rows.Count; r++)
+            for (int r = 1; r < rows.Length; r++)
             {
-                List<string> row = rows[r];
-                string key = row[0].Trim();
-                if (key.Length == 0)
-                {
-                    continue;
-                }
+                string[] row = rows[r].Split(',');
+                string key = row[0];
 
                 string[] translations;
                 if (!terms.TryGetValue(key, out translations))
@@ -95,12 +71,9 @@ namespace I2.Loc
                 {
                     Array.Resize(ref translations, languages.Count);
                 }
-                for (int c = 1; c < row.Count && c < header.Count; c++)
+                for (int c = 1; c < row.Length && c < header.Length; c++)
                 {
-                    if (languageOfColumn[c] >= 0)
-                    {
-                        translations[languageOfColumn[c]] = row[c];
-                    }
+                    translations[languages.IndexOf(header[c])] = row[c];
                 }
                 terms[key] = translations;
             }
@@ -164,67 +137,6 @@ namespace I2.Loc
             enabledLocalizes.Clear();
             currentLanguage = string.Empty;
             OnLocalizeEvent = null;
-        }
-
-        private static List<List<string>> ParseCsv(string csvText)
-        {
-            var rows = new List<List<string>>();
-            var row = new List<string>();
-            var field = new StringBuilder();
-            bool quoted = false;
-            string text = csvText ?? string.Empty;
-
-            for (int i = 0; i < text.Length; i++)
-            {
-                char ch = text[i];
-                if (quoted)
-                {
-                    if (ch != '"')
-                    {
-                        field.Append(ch);
-                    }
-                    else if (i + 1 < text.Length && text[i + 1] == '"')
-                    {
-                        field.Append('"');
-                        i++;
-                    }
-                    else
-                    {
-                        quoted = false;
-                    }
-                }
-                else if (ch == '"')
-                {
-                    quoted = true;
-                }
-                else if (ch == ',')
-                {
-                    row.Add(field.ToString());
-                    field.Clear();
-                }
-                else if (ch == '\n' || ch == '\r')
-                {
-                    if (ch == '\r' && i + 1 < text.Length && text[i + 1] == '\n')
-                    {
-                        i++;
-                    }
-                    row.Add(field.ToString());
-                    field.Clear();
-                    rows.Add(row);
-                    row = new List<string>();
-                }
-                else
-                {
-                    field.Append(ch);
-                }
-            }
-            if (field.Length > 0 || row.Count > 0)
-            {
-                row.Add(field.ToString());
-                rows.Add(row);
-            }
-            rows.RemoveAll(r => r.Count == 1 && r[0].Length == 0);
-            return rows;
         }
     }
 }

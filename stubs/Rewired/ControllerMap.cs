@@ -83,15 +83,14 @@ namespace Rewired
 
         internal static ControllerMap FromXml(XElement xml, InputConfiguration config)
         {
-            ControllerType type = Parse<ControllerType>(xml, "controllerType", null);
-            ControllerMap map = new ControllerMap(type, config.Index(config.categories, (string)xml.Attribute("category") ?? "Default"),
-                config.Index(config.layouts, (string)xml.Attribute("layout") ?? "Default"));
+            ControllerType type = Enum.Parse<ControllerType>((string)xml.Attribute("controllerType"));
+            ControllerMap map = new ControllerMap(type, config.categories.IndexOf((string)xml.Attribute("category") ?? "Default"),
+                config.layouts.IndexOf((string)xml.Attribute("layout") ?? "Default"));
             map.enabled = (bool?)xml.Attribute("enabled") ?? true;
             foreach (XElement e in xml.Elements("Element"))
             {
-                string actionName = (string)e.Attribute("action");
-                InputAction action = config.actions.Find(a => a.name == actionName) ?? throw new FormatException("Unknown action '" + actionName + "'.");
-                int elementId = type == ControllerType.Keyboard ? (int)Parse<KeyCode>(e, "key", null) : (int)e.Attribute("element");
+                InputAction action = config.actions.Find(a => a.name == (string)e.Attribute("action"));
+                int elementId = type == ControllerType.Keyboard ? (int)Enum.Parse<KeyCode>((string)e.Attribute("key")) : (int)e.Attribute("element");
                 bool axis = type == ControllerType.Mouse && elementId < Mouse.FirstButton;
                 map.Add(action.id, elementId, Parse<ControllerElementType>(e, "type", axis ? ControllerElementType.Axis : ControllerElementType.Button),
                     Parse<Pole>(e, "contribution", Pole.Positive), Parse<AxisRange>(e, "range", AxisRange.Full));
@@ -99,14 +98,10 @@ namespace Rewired
             return map;
         }
 
-        static T Parse<T>(XElement xml, string attribute, T? fallback) where T : struct
+        static T Parse<T>(XElement xml, string attribute, T fallback) where T : struct
         {
             string text = (string)xml.Attribute(attribute);
-            if (text == null)
-            {
-                return fallback ?? throw new FormatException("<" + xml.Name + "> has no " + attribute + ".");
-            }
-            return Enum.Parse<T>(text);
+            return text == null ? fallback : Enum.Parse<T>(text);
         }
     }
 

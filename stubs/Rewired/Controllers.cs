@@ -66,7 +66,7 @@ namespace Rewired
     public class Keyboard : Controller
     {
         static readonly KeyCode[] keys = Enum.GetValues(typeof(KeyCode)).Cast<KeyCode>().Distinct()
-            .Where(k => k != KeyCode.None && !k.ToString().StartsWith("Mouse") && !k.ToString().StartsWith("Joystick")).ToArray();
+            .Where(k => k != KeyCode.None && !k.ToString().StartsWith("Mouse")).ToArray();
 
         internal Keyboard() : base(0, ControllerType.Keyboard, "Keyboard", "Keyboard") { }
 
@@ -122,14 +122,11 @@ namespace Rewired
     /// <summary>A virtual joystick: the host plugs it (ReInput.controllers.PlugJoystick) and sets its elements.</summary>
     public class Joystick : Controller
     {
-        public Guid hardwareTypeGuid { get; }
-
         readonly Dictionary<int, float> state = new Dictionary<int, float>();
         readonly HashSet<int> axisIds = new HashSet<int>();
 
-        internal Joystick(int id, string name, string hardwareName, Guid hardwareTypeGuid) : base(id, ControllerType.Joystick, name, hardwareName)
+        internal Joystick(int id, string name, string hardwareName) : base(id, ControllerType.Joystick, name, hardwareName)
         {
-            this.hardwareTypeGuid = hardwareTypeGuid;
         }
 
         /// <summary>Host: presses or releases the button of that element id; read at the next frame.</summary>

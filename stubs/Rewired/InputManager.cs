@@ -18,35 +18,20 @@ namespace Rewired
     {
         public string configurationPath = "Input/InputConfiguration.xml";
 
-        bool running;
-
         void Awake()
         {
-            if (ReInput.isReady)
-            {
-                Debug.LogWarning("An input manager is already running; this one does nothing.");
-                return;
-            }
             string path = Path.Combine(AppContext.BaseDirectory, configurationPath);
             ReInput.Initialize(InputConfiguration.Read(XDocument.Load(path).Root));
-            running = true;
         }
 
         void Update()
         {
-            if (running)
-            {
-                ReInput.Tick();
-            }
+            ReInput.Tick();
         }
 
         void OnDestroy()
         {
-            if (running)
-            {
-                running = false;
-                ReInput.Clear();
-            }
+            ReInput.Clear();
         }
     }
 
@@ -56,7 +41,6 @@ namespace Rewired
         internal class PlayerInfo
         {
             public int id;
-            public string name;
             public bool isSystem, keyboard, mouse;
         }
 
@@ -67,12 +51,6 @@ namespace Rewired
         internal readonly List<ControllerMapLayoutManager.RuleSet> ruleSets = new List<ControllerMapLayoutManager.RuleSet>();
         internal readonly List<ControllerMap> defaultMaps = new List<ControllerMap>();
         internal bool autoAssignJoysticks;
-
-        internal int Index(List<string> names, string name)
-        {
-            int index = names.IndexOf(name);
-            return index >= 0 ? index : throw new FormatException("Unknown map category or layout '" + name + "'.");
-        }
 
         internal static InputConfiguration Read(XElement root)
         {
@@ -86,7 +64,6 @@ namespace Rewired
                 {
                     id = (int)e.Attribute("id"),
                     name = (string)e.Attribute("name"),
-                    descriptiveName = (string)e.Attribute("descriptiveName") ?? (string)e.Attribute("name"),
                     type = Enum.Parse<InputActionType>((string)e.Attribute("type"))
                 });
             }
@@ -95,7 +72,6 @@ namespace Rewired
                 config.players.Add(new PlayerInfo
                 {
                     id = (int)e.Attribute("id"),
-                    name = (string)e.Attribute("name"),
                     isSystem = (bool?)e.Attribute("system") ?? false,
                     keyboard = (bool?)e.Attribute("keyboard") ?? false,
                     mouse = (bool?)e.Attribute("mouse") ?? false
@@ -106,7 +82,7 @@ namespace Rewired
                 config.ruleSets.Add(new ControllerMapLayoutManager.RuleSet
                 {
                     tag = (string)e.Attribute("tag"),
-                    layoutId = config.Index(config.layouts, (string)e.Attribute("layout")),
+                    layoutId = config.layouts.IndexOf((string)e.Attribute("layout")),
                     enabled = (bool?)e.Attribute("enabled") ?? false
                 });
             }

@@ -17,13 +17,12 @@ namespace Rewired
     /// </summary>
     public class InputMapper
     {
-        public enum ConflictResponse { Cancel, Replace, Add }
+        public enum ConflictResponse { Cancel, Replace }
 
         public class Options
         {
             /// <summary>Seconds of listening before CanceledEvent; 0 listens forever.</summary>
             public float timeout = 5f;
-            public bool checkForConflicts = true;
             public bool checkForConflictsWithSelf = true;
             public bool checkForConflictsWithAllPlayers;
             // Mouse axes are never bound, and keys are bound alone, whatever these say.
@@ -43,7 +42,6 @@ namespace Rewired
         public class Assignment
         {
             public int actionId;
-            public ControllerType controllerType;
             public int elementIdentifierId;
             public ControllerElementType elementType;
             public KeyCode keyCode;
@@ -56,11 +54,10 @@ namespace Rewired
         public class ConflictFoundEventData
         {
             public Assignment assignment;
-            public IList<ActionElementMap> conflicts;
             public Action<ConflictResponse> responseCallback;
         }
 
-        public class ErrorEventData { public string message; }
+        public class ErrorEventData { }
 
         public class CanceledEventData { }
 
@@ -83,13 +80,9 @@ namespace Rewired
 
         public void Start(Context context)
         {
-            string error = context == null ? "No context."
-                : context.controllerMap == null ? "The context has no controller map."
-                : ReInput.mapping.GetAction(context.actionId) == null ? "No action with id " + context.actionId + "."
-                : null;
-            if (error != null)
+            if (context == null || context.controllerMap == null || ReInput.mapping.GetAction(context.actionId) == null)
             {
-                ErrorEvent?.Invoke(new ErrorEventData { message = error });
+                ErrorEvent?.Invoke(new ErrorEventData());
                 return;
             }
             this.context = context;
@@ -147,36 +140,26 @@ namespace Rewired
             }
             Context current = context;
             ControllerMap target = current.controllerMap;
-            List<ActionElementMap> conflicts = options.checkForConflicts ? FindConflicts(target, assignment, current.actionElementMapToReplace) : new List<ActionElementMap>();
+            List<ActionElementMap> conflicts = FindConflicts(target, assignment, current.actionElementMapToReplace);
             if (conflicts.Count == 0)
             {
                 Assign(current, target, assignment);
                 return;
             }
             waitingForAnswer = true;
-            bool answered = false;
             ConflictFoundEvent?.Invoke(new ConflictFoundEventData
             {
                 assignment = assignment,
-                conflicts = conflicts,
                 responseCallback = response =>
                 {
-                    if (answered)
-                    {
-                        return;
-                    }
-                    answered = true;
                     waitingForAnswer = false;
                     if (response == ConflictResponse.Cancel)
                     {
                         return;
                     }
-                    if (response == ConflictResponse.Replace)
+                    foreach (ActionElementMap conflict in conflicts)
                     {
-                        foreach (ActionElementMap conflict in conflicts)
-                        {
-                            conflict.controllerMap.DeleteElementMap(conflict.id);
-                        }
+                        conflict.controllerMap.DeleteElementMap(conflict.id);
                     }
                     Assign(current, target, assignment);
                 }
@@ -195,7 +178,6 @@ namespace Rewired
                 Assignment assignment = new Assignment
                 {
                     actionId = context.actionId,
-                    controllerType = controller.type,
                     elementIdentifierId = element,
                     elementType = controller.IsButton(element) ? ControllerElementType.Button : ControllerElementType.Axis,
                     keyCode = controller.type == ControllerType.Keyboard ? (KeyCode)element : KeyCode.None,

@@ -9,17 +9,15 @@ namespace Rewired
     public class Player
     {
         public int id { get; }
-        public string name { get; }
         public ControllerHelper controllers { get; }
 
         Dictionary<int, float> values = new Dictionary<int, float>();
         HashSet<int> pressed = new HashSet<int>();
         HashSet<int> wasPressed = new HashSet<int>();
 
-        internal Player(int id, string name)
+        internal Player(int id)
         {
             this.id = id;
-            this.name = name;
             controllers = new ControllerHelper(this);
         }
 

@@ -20,7 +20,6 @@ namespace Rewired
     {
         public int id { get; internal set; }
         public string name { get; internal set; }
-        public string descriptiveName { get; internal set; }
         public InputActionType type { get; internal set; }
     }
 
@@ -52,7 +51,7 @@ namespace Rewired
             controllers.Mouse = new Mouse();
             foreach (InputConfiguration.PlayerInfo info in config.players)
             {
-                Player player = new Player(info.id, info.name);
+                Player player = new Player(info.id);
                 player.controllers.hasKeyboard = info.keyboard;
                 player.controllers.hasMouse = info.mouse;
                 foreach (ControllerMapLayoutManager.RuleSet rule in config.ruleSets)
@@ -185,9 +184,9 @@ namespace Rewired
             /// Host: plugs a virtual joystick (hardwareName defaults to name) and hands it to a player
             /// when the configuration auto-assigns joysticks. Its elements are set with SetButton / SetAxis.
             /// </summary>
-            public Joystick PlugJoystick(string name, string hardwareName = null, Guid hardwareTypeGuid = default)
+            public Joystick PlugJoystick(string name, string hardwareName = null)
             {
-                Joystick joystick = new Joystick(nextJoystickId++, name, hardwareName ?? name, hardwareTypeGuid);
+                Joystick joystick = new Joystick(nextJoystickId++, name, hardwareName ?? name);
                 joysticks.Add(joystick);
                 AutoAssign(joystick);
                 return joystick;

@@ -14,10 +14,6 @@ namespace TMPro
         {
             public string text;
 
-            public OptionData()
-            {
-            }
-
             public OptionData(string text)
             {
                 this.text = text;

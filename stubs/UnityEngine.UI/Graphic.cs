@@ -111,7 +111,7 @@ namespace UnityEngine.UI
         public float pixelsPerUnitMultiplier
         {
             get { return m_PixelsPerUnitMultiplier; }
-            set { m_PixelsPerUnitMultiplier = Mathf.Max(0.01f, value); }
+            set { m_PixelsPerUnitMultiplier = value; }
         }
     }
 

@@ -88,10 +88,6 @@ namespace UnityEngine.UI
                     {
                         return false;
                     }
-                    if (group.ignoreParentGroups)
-                    {
-                        return true;
-                    }
                 }
             }
             return true;
@@ -210,7 +206,6 @@ namespace UnityEngine.UI
 
         [SerializeField] private float m_MinValue;
         [SerializeField] private float m_MaxValue = 1f;
-        [SerializeField] private bool m_WholeNumbers;
         [SerializeField] protected float m_Value;
         [SerializeField] private SliderEvent m_OnValueChanged = new SliderEvent();
 
@@ -226,7 +221,7 @@ namespace UnityEngine.UI
             set { m_MaxValue = value; Set(m_Value, true); }
         }
 
-        /// <summary>Kept within minValue..maxValue (rounded with wholeNumbers); a change raises onValueChanged.</summary>
+        /// <summary>Kept within minValue..maxValue ; a change raises onValueChanged.</summary>
         public virtual float value
         {
             get { return m_Value; }
@@ -236,10 +231,6 @@ namespace UnityEngine.UI
         protected virtual void Set(float input, bool sendCallback)
         {
             float newValue = Mathf.Clamp(input, m_MinValue, m_MaxValue);
-            if (m_WholeNumbers)
-            {
-                newValue = Mathf.Round(newValue);
-            }
             if (m_Value == newValue)
             {
                 return;
@@ -259,7 +250,6 @@ namespace UnityEngine.UI
         {
             [SerializeField] private string m_Text;
 
-            public OptionData() { }
             public OptionData(string text) { m_Text = text; }
 
             public string text { get { return m_Text; } set { m_Text = value; } }

@@ -55,9 +55,6 @@ namespace UnityEngine
         public RequireComponent(Type requiredComponent) { m_Type0 = requiredComponent; }
     }
 
-    [AttributeUsage(AttributeTargets.Class, Inherited = false)]
-    public sealed class DisallowMultipleComponent : Attribute { }
-
     // Lower orders run first in every phase of Host.Frame.
     [AttributeUsage(AttributeTargets.Class)]
     public class DefaultExecutionOrder : Attribute

@@ -75,7 +75,7 @@ namespace UnityEngine
             if (this is MonoBehaviour mb)
             {
                 CoroutineRunner.StopAll(mb);
-                CoroutineRunner.CancelInvokes(mb, null);
+                CoroutineRunner.CancelInvokes(mb);
             }
             if (m_Awoken)
                 Host.Send(this, "OnDestroy");

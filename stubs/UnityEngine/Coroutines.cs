@@ -55,7 +55,6 @@ namespace UnityEngine
         internal enum Wait { Frame, Seconds, EndOfFrame, Other }
 
         internal readonly MonoBehaviour m_Owner;
-        internal readonly IEnumerator m_Routine;
         internal readonly Stack<IEnumerator> m_Stack = new Stack<IEnumerator>();
         internal readonly List<Coroutine> m_Waiters = new List<Coroutine>();
         internal Wait m_Wait;
@@ -66,7 +65,6 @@ namespace UnityEngine
         internal Coroutine(MonoBehaviour owner, IEnumerator routine)
         {
             m_Owner = owner;
-            m_Routine = routine;
             m_Stack.Push(routine);
         }
     }
@@ -80,7 +78,6 @@ namespace UnityEngine
             public MonoBehaviour owner;
             public string method;
             public double due;
-            public float repeat;
             public bool cancelled;
         }
 
@@ -214,15 +211,15 @@ namespace UnityEngine
             }
         }
 
-        internal static void AddInvoke(MonoBehaviour owner, string method, float time, float repeat)
+        internal static void AddInvoke(MonoBehaviour owner, string method, float time)
         {
-            s_Invokes.Add(new InvokeEntry { owner = owner, method = method, due = Time.s_Time + Math.Max(0f, time), repeat = repeat });
+            s_Invokes.Add(new InvokeEntry { owner = owner, method = method, due = Time.s_Time + Math.Max(0f, time) });
         }
 
-        internal static void CancelInvokes(MonoBehaviour owner, string method)
+        internal static void CancelInvokes(MonoBehaviour owner)
         {
             foreach (InvokeEntry e in s_Invokes)
-                if (ReferenceEquals(e.owner, owner) && (method == null || e.method == method))
+                if (ReferenceEquals(e.owner, owner))
                     e.cancelled = true;
             s_Invokes.RemoveAll(e => e.cancelled);
         }
@@ -239,10 +236,7 @@ namespace UnityEngine
                     e.cancelled = true;
                     continue;
                 }
-                if (e.repeat > 0f)
-                    e.due += e.repeat;
-                else
-                    e.cancelled = true;
+                e.cancelled = true;
                 if (Host.FindMethod(e.owner.GetType(), e.method) == null)
                     Debug.LogError("Trying to Invoke method: " + e.owner.GetType().Name + "." + e.method + " couldn't be called.");
                 else

@@ -11,7 +11,6 @@ namespace UnityEngine
         internal readonly List<Component> m_Components = new List<Component>();
         internal bool m_ActiveSelf = true;
         internal bool m_IsAsset;
-        string m_Tag = "Untagged";
 
         public GameObject(string name) : this(name, Type.EmptyTypes) { }
 
@@ -31,13 +30,6 @@ namespace UnityEngine
         }
 
         public Transform transform => m_Components.Count > 0 ? (Transform)m_Components[0] : null;
-        public int layer { get; set; }
-
-        public string tag
-        {
-            get { return m_Tag; }
-            set { m_Tag = string.IsNullOrEmpty(value) ? "Untagged" : value; }
-        }
 
         public bool activeSelf => m_ActiveSelf;
 
@@ -89,21 +81,11 @@ namespace UnityEngine
 
         public Component AddComponent(Type componentType)
         {
-            if (componentType == null || !typeof(Component).IsAssignableFrom(componentType) || componentType.IsAbstract)
-            {
-                Debug.LogError("AddComponent: " + componentType + " is not a component type that can be added");
-                return null;
-            }
             if (typeof(Transform).IsAssignableFrom(componentType))
             {
                 if (componentType == typeof(RectTransform) && !(transform is RectTransform))
                     transform.ReplaceWithRectTransform();
                 return transform;
-            }
-            if (componentType.IsDefined(typeof(DisallowMultipleComponent), true) && GetComponent(componentType) != null)
-            {
-                Debug.LogError("Can't add component '" + componentType.Name + "' to " + name + " because such a component is already added to the game object!");
-                return null;
             }
             foreach (RequireComponent req in componentType.GetCustomAttributes(typeof(RequireComponent), true))
                 foreach (Type required in new[] { req.m_Type0 })
@@ -202,11 +184,8 @@ namespace UnityEngine
                     c.SendDestroy();
             foreach (GameObject go in objects)
                 go.m_Destroyed = true;
-            Transform parent = transform.m_Parent;
             transform.LinkParent(null);
             Host.s_Roots.Remove(this);
-            if (parent != null)
-                Host.SendToComponents(parent.gameObject, "OnTransformChildrenChanged");
         }
     }
 }

@@ -22,8 +22,6 @@ namespace UnityEngine
         // One frame: Time, Input, Start, Update, coroutines, Invoke timers, LateUpdate, end-of-frame coroutines, destroys.
         public static void Frame(float dt = 1f / 60f)
         {
-            if (s_InFrame)
-                throw new InvalidOperationException("Host.Frame can't run inside a frame");
             s_InFrame = true;
             try
             {

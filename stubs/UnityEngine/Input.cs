@@ -26,26 +26,21 @@ namespace UnityEngine
         public TouchPhase phase { get; set; }
     }
 
-    // Reads are frame based: GetKeyDown/Up compare the state at this Host.Frame with the state at the previous one.
+    // Reads are frame based: they see the state taken at this Host.Frame.
     public static class Input
     {
         static readonly HashSet<KeyCode> s_Held = new HashSet<KeyCode>();
         static HashSet<KeyCode> s_Frame = new HashSet<KeyCode>();
-        static HashSet<KeyCode> s_Previous = new HashSet<KeyCode>();
         static readonly Dictionary<string, float> s_Axes = new Dictionary<string, float>();
         static Touch[] s_Touches = new Touch[0];
 
-        public static Vector3 mousePosition { get; set; }
-
         // Host setters.
         public static void SetKey(KeyCode key, bool down) { if (down) s_Held.Add(key); else s_Held.Remove(key); }
-        public static void SetMouseButton(int button, bool down) => SetKey(KeyCode.Mouse0 + button, down);
         public static void SetAxis(string axisName, float value) { s_Axes[axisName] = value; }
         public static void SetTouches(params Touch[] touches) { s_Touches = touches ?? new Touch[0]; }
 
         internal static void FrameUpdate()
         {
-            s_Previous = s_Frame;
             s_Frame = new HashSet<KeyCode>(s_Held);
         }
 
@@ -53,21 +48,15 @@ namespace UnityEngine
         {
             s_Held.Clear();
             s_Frame = new HashSet<KeyCode>();
-            s_Previous = new HashSet<KeyCode>();
             s_Axes.Clear();
             s_Touches = new Touch[0];
-            mousePosition = Vector3.zero;
         }
 
         public static bool GetKey(KeyCode key) => s_Frame.Contains(key);
-        public static bool GetKeyDown(KeyCode key) => s_Frame.Contains(key) && !s_Previous.Contains(key);
-        public static bool GetKeyUp(KeyCode key) => !s_Frame.Contains(key) && s_Previous.Contains(key);
         public static bool GetMouseButton(int button) => GetKey(KeyCode.Mouse0 + button);
-        public static bool GetMouseButtonDown(int button) => GetKeyDown(KeyCode.Mouse0 + button);
         public static float GetAxis(string axisName) => s_Axes.TryGetValue(axisName, out float v) ? v : 0f;
 
         public static int touchCount => s_Touches.Length;
-        public static Touch[] touches => (Touch[])s_Touches.Clone();
         public static Touch GetTouch(int index) => s_Touches[index];
     }
 }

@@ -11,7 +11,7 @@ namespace UnityEngine
     {
         const int MaxDepth = 10;
 
-        internal static Object Instantiate(Object original, Transform parent, bool worldPositionStays, bool hasPose, Vector3 position, Quaternion rotation)
+        internal static Object Instantiate(Object original, Transform parent, bool worldPositionStays, bool hasPose, Vector3 position)
         {
             if (Object.IsNull(original))
                 throw new ArgumentException("The Object you want to instantiate is null.");
@@ -27,16 +27,14 @@ namespace UnityEngine
                     CopyFields(pair.Key, pair.Value, map, 0);
                 Transform src = srcRoot.transform, dst = root.transform;
                 Vector3 worldPosition = src.position, worldScale = src.lossyScale;
-                Quaternion worldRotation = src.rotation;
                 dst.LinkParent(parent);
                 if (hasPose)
                 {
                     dst.position = position;
-                    dst.rotation = rotation;
                 }
                 else if (parent == null || worldPositionStays)
                 {
-                    dst.SetWorldPose(worldPosition, worldRotation, worldScale);
+                    dst.SetWorldPose(worldPosition, worldScale);
                 }
                 foreach (GameObject go in clones)
                     go.m_IsAsset = false;
@@ -65,8 +63,6 @@ namespace UnityEngine
             var dst = new GameObject(src.name, src.transform is RectTransform, true);
             clones.Add(dst);
             dst.m_ActiveSelf = src.m_ActiveSelf;
-            dst.tag = src.tag;
-            dst.layer = src.layer;
             map[src] = dst;
             src.transform.CopyTo(dst.transform);
             map[src.transform] = dst.transform;

@@ -28,6 +28,6 @@ namespace UnityEngine
                 CoroutineRunner.Stop(routine);
         }
 
-        public void Invoke(string methodName, float time) => CoroutineRunner.AddInvoke(this, methodName, time, -1f);
+        public void Invoke(string methodName, float time) => CoroutineRunner.AddInvoke(this, methodName, time);
     }
 }

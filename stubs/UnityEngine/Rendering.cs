@@ -11,7 +11,6 @@ namespace UnityEngine
     public struct AnimatorClipInfo
     {
         public AnimationClip clip { get; internal set; }
-        public float weight { get; internal set; }
     }
 
     // The controller asset, shared by the copies of an animator: it holds the clip of each state.
@@ -79,7 +78,7 @@ namespace UnityEngine
             AnimationClip clip = null;
             if (!m_States.TryGetValue(layerIndex, out int state) || runtimeAnimatorController == null || !runtimeAnimatorController.m_Clips.TryGetValue(state, out clip))
                 return new AnimatorClipInfo[0];
-            return new[] { new AnimatorClipInfo { clip = clip, weight = 1f } };
+            return new[] { new AnimatorClipInfo { clip = clip } };
         }
     }
 

@@ -1,4 +1,4 @@
-// Stand-in for the engine: Transform and RectTransform hierarchy and layout values (no rotation in positions).
+// Stand-in for the engine: Transform and RectTransform hierarchy and layout values (rotation only as local Euler angles).
 using System.Collections;
 using System.Collections.Generic;
 
@@ -9,9 +9,8 @@ namespace UnityEngine
         internal Transform m_Parent;
         internal List<Transform> m_Children = new List<Transform>();
         Vector3 m_LocalPosition;
-        Quaternion m_LocalRotation = Quaternion.identity;
+        Vector3 m_LocalEulerAngles;
         Vector3 m_LocalScale = Vector3.one;
-        Vector3? m_EulerHint;
 
         protected Transform() { }
 
@@ -53,41 +52,18 @@ namespace UnityEngine
             return current;
         }
 
-        public bool IsChildOf(Transform parent)
-        {
-            for (Transform t = this; t != null; t = t.m_Parent)
-                if (t == parent)
-                    return true;
-            return false;
-        }
-
         public void SetParent(Transform p, bool worldPositionStays)
         {
             if (ReferenceEquals(p, m_Parent))
                 return;
-            if (p != null && p.IsChildOf(this))
-            {
-                Debug.LogError("SetParent: '" + name + "' can't be parented under its own child '" + p.name + "'");
-                return;
-            }
             Vector3 worldPosition = position, worldScale = lossyScale;
-            Quaternion worldRotation = rotation;
-            Transform oldParent = m_Parent;
             LinkParent(p);
             if (worldPositionStays)
-                SetWorldPose(worldPosition, worldRotation, worldScale);
+                SetWorldPose(worldPosition, worldScale);
             Host.UpdateLifeTree(gameObject);
-            var moved = new List<GameObject>();
-            Host.AddPreOrder(gameObject, moved, false);
-            foreach (GameObject go in moved)
-                Host.SendToComponents(go, "OnTransformParentChanged");
-            if (oldParent != null)
-                Host.SendToComponents(oldParent.gameObject, "OnTransformChildrenChanged");
-            if (p != null)
-                Host.SendToComponents(p.gameObject, "OnTransformChildrenChanged");
         }
 
-        // Changes the links only (no position change, no messages).
+        // Changes the links only (no position change).
         internal void LinkParent(Transform p)
         {
             if (m_Parent != null)
@@ -101,10 +77,9 @@ namespace UnityEngine
                 Host.s_Roots.Add(gameObject);
         }
 
-        internal void SetWorldPose(Vector3 worldPosition, Quaternion worldRotation, Vector3 worldScale)
+        internal void SetWorldPose(Vector3 worldPosition, Vector3 worldScale)
         {
             position = worldPosition;
-            rotation = worldRotation;
             Vector3 ps = m_Parent != null ? m_Parent.lossyScale : Vector3.one;
             localScale = new Vector3(Div(worldScale.x, ps.x), Div(worldScale.y, ps.y), Div(worldScale.z, ps.z));
         }
@@ -124,7 +99,6 @@ namespace UnityEngine
             List<Transform> list = Siblings;
             list.Remove(this);
             list.Insert(Mathf.Clamp(index, 0, list.Count), this);
-            Host.SendToComponents(m_Parent.gameObject, "OnTransformChildrenChanged");
         }
 
         public void SetAsFirstSibling() => SetSiblingIndex(0);
@@ -159,22 +133,10 @@ namespace UnityEngine
 
         public Vector3 lossyScale => m_Parent == null ? m_LocalScale : Vector3.Scale(m_Parent.lossyScale, m_LocalScale);
 
-        public Quaternion localRotation
-        {
-            get { return m_LocalRotation; }
-            set { m_LocalRotation = value; m_EulerHint = null; }
-        }
-
-        public Quaternion rotation
-        {
-            get { return m_Parent == null ? m_LocalRotation : m_Parent.rotation * m_LocalRotation; }
-            set { localRotation = m_Parent == null ? value : Quaternion.Inverse(m_Parent.rotation) * value; }
-        }
-
         public Vector3 localEulerAngles
         {
-            get { return m_EulerHint ?? m_LocalRotation.eulerAngles; }
-            set { m_LocalRotation = Quaternion.Euler(value); m_EulerHint = value; }
+            get { return m_LocalEulerAngles; }
+            set { m_LocalEulerAngles = value; }
         }
 
         public Vector3 TransformPoint(Vector3 p) => position + Vector3.Scale(lossyScale, p);
@@ -182,9 +144,8 @@ namespace UnityEngine
         internal virtual void CopyTo(Transform other)
         {
             other.m_LocalPosition = m_LocalPosition;
-            other.m_LocalRotation = m_LocalRotation;
+            other.m_LocalEulerAngles = m_LocalEulerAngles;
             other.m_LocalScale = m_LocalScale;
-            other.m_EulerHint = m_EulerHint;
         }
 
         // Puts a RectTransform in this Transform's place, keeping values, parent and children.

@@ -13,7 +13,6 @@ namespace Magic.Helpers
         public class DelayableData
         {
             public Action action;
-            public string name;
             public bool unscaledTime;
             public float endTime;
             public int afterFrame = -1;

@@ -11,7 +11,6 @@ namespace Magic.Helpers
             return DelayableManager.Add(new DelayableManager.DelayableData
             {
                 action = action,
-                name = name,
                 unscaledTime = unscaledTime,
                 endTime = (unscaledTime ? Time.unscaledTime : Time.time) + delay
             });

@@ -10,10 +10,6 @@ namespace Magic.Packages.MagicLoading.Runtime.Loading
     [Serializable]
     public class MagicAsset : AssetReference
     {
-        public MagicAsset()
-        {
-        }
-
         public MagicAsset(string guid) : base(guid)
         {
         }
