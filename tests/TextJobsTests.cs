@@ -25,6 +25,7 @@ public class TextJobsTests : InputScene
         "Tips/Keywords,<kw=FIRE> or <kw=Ice>,<kw=FIRE> ou <kw=Ice>\n" +
         "Tips/JumpByCategory,Jump <input=Jump category=0> or <input=Jump category=1>,\n" +
         "Tips/Validate,Press <magicinput=MenuValidate> to go,Appuyez sur <magicinput=MenuValidate>\n" +
+        "Tips/JumpTwice,Tap <magicinput=Jump>; tap <magicinput=Jump> again,\n" +
         "Keywords/Fire,Fire,Feu\n" +
         "Keywords/FireDesc,Burns foes,Brûle\n" +
         "Only/English,Hello,\n";
@@ -246,6 +247,17 @@ public class TextJobsTests : InputScene
         Host.Frame();
         Assert.Equal("Press <sprite name=\"pad_a\"> to go", padText.GetComponent<TextMeshProUGUI>().text);
         Assert.Same(padSprites, padText.GetComponent<TextMeshProUGUI>().spriteAsset);
+    }
+
+    [Fact]
+    public void LocalizeWithInputSpriteShowsTheKeyAtEveryPlaceOfARepeatedTag()
+    {
+        MakeInputScene();
+        var hint = Build<LocalizeWithInputSprite>("JumpHint", null, l => l.term = "Tips/JumpTwice", typeof(TextMeshProUGUI));
+        Host.Frame();
+
+        Assert.Equal("Tap [Space]; tap [Space] again", hint.GetComponent<TextMeshProUGUI>().text);
+        Assert.DoesNotContain(Debug.Messages, m => m.StartsWith("Exception"));
     }
 
     [Fact]

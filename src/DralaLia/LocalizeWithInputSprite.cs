@@ -217,7 +217,7 @@ namespace DralaLia
                     }
                     
                     hasMadeAChange = true;
-                    inputActionDictionary.Add(m.Groups[0].Value, newInputInfo);
+                    inputActionDictionary[m.Groups[0].Value] = newInputInfo;
 
                     m = m.NextMatch();
                 }
