@@ -90,6 +90,8 @@ public class EngineJobsTests : TestScene
     {
         var manager = MakeMenus(out var main, out _, out _, out var options, out var back);
         manager.ShowMenu(main);
+        manager.ShowLastMenu();
+        Assert.True(main.activeSelf);
         manager.ShowMenu(options);
         manager.ShowMenu(options);
         Assert.Same(back.gameObject, Selected);

@@ -145,6 +145,11 @@ public class HelperJobsTests : TestScene
         Assert.Equal(0, done);
         Host.RunFor(0.3f, Dt);
         Assert.Equal(1, done);
+
+        transition.useAnimator = false;
+        fades.DoFadeIn(0, () => done++);
+        Host.Frame(Dt);
+        Assert.Equal(2, done);
     }
 
     [Fact]
@@ -258,6 +263,11 @@ public class HelperJobsTests : TestScene
         Host.RunFor(0.5f, Dt);
         Assert.False(indicator.IsDisplay);
         Assert.False(indicator.gameObject.activeSelf);
+
+        UnityEngine.Object.Destroy(indicator.gameObject);
+        Host.Frame(Dt);
+        saves.Save();
+        Assert.False(indicator.IsDisplay);
     }
 
     [Fact]

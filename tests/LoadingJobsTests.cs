@@ -129,6 +129,9 @@ public class LoadingJobsTests : TestScene
         Assert.Equal(1, additional.noBundleFound);
         Assert.Null(additional.CurrentAdditionalMenu);
         Assert.Contains(Debug.Messages, m => m.StartsWith("Error:") && m.Contains("missing"));
+        Assert.False(additional.IsInAdditionalMenu);
+        Assert.False(overlay.activeSelf);
+        Assert.True(mainMenu.activeSelf);
 
         additional.EnableAdditionalMenu("Options");
         Host.RunFor(0.8f, 0.05f);

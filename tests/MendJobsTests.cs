@@ -67,6 +67,13 @@ public class MendJobsTests : InputScene
         upward.AddNotification(null, "a");
         upward.AddNotification(null, "b");
         Assert.Equal(50f, Shown(upward).Max(e => e.rectTransform.anchoredPosition.y));
+
+        // The first two expire while a later one stays: the next is stacked past it.
+        Host.RunFor(1f, 0.1f);
+        upward.AddNotification(null, "c");
+        Host.RunFor(1.5f, 0.1f);
+        upward.AddNotification(null, "d");
+        Assert.Equal(new[] { 100f, 150f }, Shown(upward).Select(e => e.rectTransform.anchoredPosition.y).OrderBy(y => y));
     }
 
     [Fact]

@@ -94,7 +94,8 @@ namespace DralaLia
             AsyncOperationHandle<GameObject> handle = menuAssetReference.InstantiateAsync();
             yield return handle;
             
-            if (MenuManager.singleton)
+            // The main menu is hidden only once the new menu exists, so a failed load leaves it shown.
+            if (MenuManager.singleton && handle.Status == AsyncOperationStatus.Succeeded)
             {
                 MenuManager.singleton.HideCurrentMenu();
             }
@@ -107,14 +108,20 @@ namespace DralaLia
             }
             else
             {
-                // On failure the hook runs and the coroutine ends without fading back in, running
-                // the callback or calling Init.
+                // On failure the hook runs, the flag is cleared and the screen fades back in; the
+                // coroutine ends without running the callback or calling Init.
                 yield return NoBundleFoundBehaviour();
+                IsInAdditionalMenu = false;
+                if (dofadeIn)
+                {
+                    FadeTransitionManager.singleton.DoFadeIn(fadeIndex);
+                }
                 loadAdditionalMenuCoroutine = null;
                 yield break;
             }
 
             currentAdditionalMenuPrefab = handle.Result;
+            currentAssetReference = menuAssetReference;
             currentAdditionalMenu = currentAdditionalMenuPrefab.GetComponentInChildren<AdditionalMenuUI>();
 
             // The callback runs before Init, so it can configure the menu before its fade-in and

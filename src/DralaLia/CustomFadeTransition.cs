@@ -34,6 +34,10 @@ namespace DralaLia
                     MagicUtility.RunAfter(fadeDoneCallback, overrideDuration >= 0f ? overrideDuration : clip, true, "");
                 });
             }
+            else
+            {
+                MagicUtility.RunAfter(fadeDoneCallback, Mathf.Max(overrideDuration, 0f), true, "");
+            }
 
             // Fade out sound.
             if (!fadeOutEventRef.IsNull)
@@ -41,7 +45,8 @@ namespace DralaLia
         }
         public virtual void PlayFadeIn(Action fadeDoneCallback = null, float overrideDuration = -1f)
         {
-            if (enableDisableObject)
+            // With the animator, the object is switched off once its fade-in has played.
+            if (enableDisableObject && !useAnimator)
                 gameObject.SetActive(false);
             
             if (useAnimator)
@@ -51,9 +56,18 @@ namespace DralaLia
                 {
                     var clips = animator.GetCurrentAnimatorClipInfo(0);
                     var clip = clips.Length > 0 ? clips[0].clip.length : 0f;
-                    MagicUtility.RunAfter(fadeDoneCallback, overrideDuration >= 0f ? overrideDuration : clip, true, "");
+                    MagicUtility.RunAfter(() =>
+                    {
+                        if (enableDisableObject)
+                            gameObject.SetActive(false);
+                        fadeDoneCallback?.Invoke();
+                    }, overrideDuration >= 0f ? overrideDuration : clip, true, "");
 
                 });
+            }
+            else
+            {
+                MagicUtility.RunAfter(fadeDoneCallback, Mathf.Max(overrideDuration, 0f), true, "");
             }
             // Fade in sound.
             if (!fadeInEventRef.IsNull)

@@ -54,7 +54,9 @@ namespace DralaLia
 		private void ElementHide(InGameNotificationElement elmt)
 		{
 			currentNotifElements.Remove(elmt);
-            notificationCount--;
+            // The stack restarts only once it is empty, so a new element never lands on a shown one.
+            if (currentNotifElements.Count == 0)
+                notificationCount = 0;
             elmt.IsHiding-=ElementHide;
 			availableNotifElements.Enqueue(elmt);
 

@@ -28,7 +28,10 @@ namespace DralaLia
 
     public void ShowLastMenu()
     {
-      ShowMenu(lastMenu);
+      if (lastMenu != null)
+      {
+        ShowMenu(lastMenu);
+      }
     }
 
     public void Update()

@@ -93,7 +93,7 @@ namespace DralaLia
         {
             yield return null;
 
-            if (data.DataIsPreload)
+            if (data.DataIsPreload || data.assetReference.Asset != null)
                 yield break;
 
             //if no assetRef

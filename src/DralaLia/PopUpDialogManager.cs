@@ -109,7 +109,7 @@ namespace DralaLia
 
         public virtual void ClosePopUpDialog(int popUpIndex)
         {
-            if (popUpIndex < 0 || popUpIndex >= popUpList.Count)
+            if (popUpIndex < 0 || popUpIndex >= popUpList.Count || !popUpList[popUpIndex].Open)
                 return;
 
             popUpList[popUpIndex].HideDialog();

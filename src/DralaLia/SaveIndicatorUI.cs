@@ -20,8 +20,9 @@ namespace DralaLia
 			}
 		}
 
-		public void Destroy()
+		protected override void OnDestroy()
 		{
+			base.OnDestroy();
 			if (SaveManager.singleton)
 			{
 				SaveManager.singleton.OnSaveBegin -= OnSaveBegin;

@@ -292,7 +292,7 @@ namespace DralaLia
             RegisterifNeeded();
         }
 
-        private void OnDestroy()
+        protected virtual void OnDestroy()
         {
             active = false;
             if (registerModule && SingletonNoEdit<UIModuleManager>.singleton)
@@ -422,8 +422,9 @@ namespace DralaLia
                     MagicGameObject.DestroySelf(PrefabRoot);
                 }
             }
-            catch
+            catch (Exception e)
             {
+                MagicDebug.DebugLogException(e);
             }
         }
 
@@ -505,8 +506,9 @@ namespace DralaLia
                     }
                 }
             }
-            catch
+            catch (Exception e)
             {
+                MagicDebug.DebugLogException(e);
             }
         }
 
