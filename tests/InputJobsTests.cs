@@ -145,6 +145,7 @@ public class InputJobsTests : InputScene
         InputVisual.GetGlyph(glyph, P0, RewiredActionsBase.Dash, false);
         Assert.Equal((key, "Mouse Button 4"), (glyph.img, glyph.txt));
         Assert.Equal("Return", InputVisual.GetMappingName(P0, RewiredActionsBase.MenuValidate));
+        Assert.Equal("", InputVisual.GetMappingName(P0, RewiredActionsBase.Fire));
         Host.Frame();
 
         ControllerType changedTo = ControllerType.Custom;
@@ -187,6 +188,8 @@ public class InputJobsTests : InputScene
         Host.RunFor(0.5f, 0.1f);
         Assert.InRange(renderer.color.a, 0.4f, 0.6f);
         Host.RunFor(0.6f, 0.1f);
+        Assert.False(InputVisual.IsGlyphActive(holder));
+        InputVisual.ChangeSpriteAndSize(new InputVisual.GlyphInfo { img = null, txt = "" }, holder);
         Assert.False(InputVisual.IsGlyphActive(holder));
 
         var image = Make("Prompt", null, typeof(Image)).GetComponent<Image>();

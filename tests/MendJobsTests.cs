@@ -248,6 +248,18 @@ public class MendJobsTests : InputScene
     }
 
     [Fact]
+    public void AnElementTallerThanAForbiddenZoneStopsAtItsEdge()
+    {
+        var manager = TouchLayout(out var element, out _);
+        manager.forbiddenZone[0].sizeDelta = new Vector2(100, 50);
+        Touch(At(new Vector2(300, -200), TouchPhase.Began));
+        Touch(At(new Vector2(900, -200), TouchPhase.Moved, new Vector2(600, 0)));
+        Assert.Equal(775f, element.elementRect.anchoredPosition.x, 3);
+        Pinch(100);
+        Assert.Equal(150f, element.touchRegion.sizeDelta.x);
+    }
+
+    [Fact]
     public void APinchOnACanvasDrawnTwiceAsLargeGrowsTheRegionByHalfThePixels()
     {
         TouchLayout(out var element, out _, 2f);

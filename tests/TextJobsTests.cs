@@ -226,11 +226,19 @@ public class TextJobsTests : InputScene
         MakeInputScene();
         MakeKeywords();
         var tip = MakeKeywordText("Tips/UseFire", out _);
+        var typed = Build<ChangeInputAndKeywordInText>("Typed", null, c =>
+        {
+            c.type = ChangeImgInTextDependingOnDevice.SettingsType.SimpleText;
+            c.text = c.gameObject.AddComponent<TextMeshProUGUI>();
+            c.text.text = "Press <input=MenuValidate>";
+        });
         Host.Frame();
+        Assert.Equal("Press <b>[Return]</b>", typed.text.text);
 
         ReInput.controllers.PlugJoystick("Pad").SetButton(6, true);
         Host.Frames(2);
         Assert.StartsWith("Press <sprite name=\"pad_a\"> to use ", tip.text.text);
+        Assert.Equal("Press <sprite name=\"pad_a\">", typed.text.text);
     }
 
     [Fact]

@@ -61,6 +61,8 @@ namespace DralaLia {
 
         private string lastOriginalText = String.Empty;
 
+        private string lastReplacedText = String.Empty;
+
         private string lastTerm = String.Empty;
 
         private string lastLanguage = String.Empty;
@@ -123,7 +125,7 @@ namespace DralaLia {
             //Replace the glyph if need to
             if(force || needReplace) {
                 GetInputPlayer();
-                text.text = ReplaceInput(lastOriginalText, InputActionType, InputPlayer);
+                text.text = lastReplacedText = ReplaceInput(lastOriginalText, InputActionType, InputPlayer);
             }
         }
 
@@ -227,6 +229,11 @@ namespace DralaLia {
                     lastLanguage = LocalizationManager.CurrentLanguage;
                     break;
                 case SettingsType.SimpleText:
+                    //the text written with its glyphs is not a new original text
+                    if(text.text == lastReplacedText) {
+                        return false;
+                    }
+
                     getTextData = text.text;
                     break;
             }

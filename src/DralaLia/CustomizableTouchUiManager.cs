@@ -180,8 +180,7 @@ namespace DralaLia
 
       if (offset.x != 0)
       {
-        if ((selectedElementMin.y < rectZoneMax.y && selectedElementMin.y > rectZoneMin.y) ||
-            (selectedElementMax.y < rectZoneMax.y && selectedElementMax.y > rectZoneMin.y))
+        if (selectedElementMin.y < rectZoneMax.y && selectedElementMax.y > rectZoneMin.y)
         {
           // Right To Left
           if (offset.x > 0 && selectedElementWithOffsetMax.x > rectZoneMin.x &&
@@ -203,8 +202,7 @@ namespace DralaLia
 
       if (offset.y != 0)
       {
-        if ((selectedElementMin.x < rectZoneMax.x && selectedElementMin.x > rectZoneMin.x) ||
-            (selectedElementMax.x < rectZoneMax.x && selectedElementMax.x > rectZoneMin.x))
+        if (selectedElementMin.x < rectZoneMax.x && selectedElementMax.x > rectZoneMin.x)
         {
           // Top To Bottom
           if (offset.y > 0 && selectedElementWithOffsetMax.y > rectZoneMin.y &&
@@ -262,8 +260,7 @@ namespace DralaLia
       selectedElementWithOffsetMin = selectedElementMin - new Vector2(offset / 2, offset / 2);
       selectedElementWithOffsetMax = selectedElementMax + new Vector2(offset / 2, offset / 2);
 
-      if ((selectedElementMin.y < rectZoneMax.y && selectedElementMin.y > rectZoneMin.y) ||
-          (selectedElementMax.y < rectZoneMax.y && selectedElementMax.y > rectZoneMin.y))
+      if (selectedElementMin.y < rectZoneMax.y && selectedElementMax.y > rectZoneMin.y)
       {
         // Right To Left
         if (selectedElementWithOffsetMax.x > rectZoneMin.x && selectedElementWithOffsetMin.x < rectZoneMax.x)
@@ -277,8 +274,7 @@ namespace DralaLia
         }
       }
 
-      if ((selectedElementMin.x < rectZoneMax.x && selectedElementMin.x > rectZoneMin.x) ||
-          (selectedElementMax.x < rectZoneMax.x && selectedElementMax.x > rectZoneMin.x))
+      if (selectedElementMin.x < rectZoneMax.x && selectedElementMax.x > rectZoneMin.x)
       {
         // Top To Bottom
         if (selectedElementWithOffsetMax.y > rectZoneMin.y && selectedElementWithOffsetMin.y < rectZoneMax.y)

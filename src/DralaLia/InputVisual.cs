@@ -299,9 +299,11 @@ namespace DralaLia {
                 var theMapping = SingletonScriptableObject<UIParams>.Instance.currentInputVisualControllers.GetDesiredMapping(lastActiveController);
                 if (theMapping == null) return "";
                 ActionElementMap actionElementMapButton = player.controllers.maps.GetFirstElementMapWithAction(GetLastActiveControllerType(player), actionID, true);
+                if (actionElementMapButton == null) return "";
                 return theMapping.mapping.GetElementIdentifier(actionElementMapButton.elementIdentifierId).name;
             } else if (lastActiveController.type == ControllerType.Keyboard) {
                 ActionElementMap actionElementMapButton = player.controllers.maps.GetFirstElementMapWithAction(lastActiveController, actionID, true);
+                if (actionElementMapButton == null) return "";
                 return actionElementMapButton.keyboardKeyCode.ToString();
             }
             return "";
@@ -586,7 +588,7 @@ namespace DralaLia {
                     }
                     img.enabled = true;
                     img.sprite = glyphInfo.img;
-                    if (changeSize) {
+                    if (changeSize && img.sprite) {
                         float spriteRatio = img.sprite.rect.size.y / img.sprite.rect.size.x;
                         float finalSpriteWidthSize = 1f * (1f + 0.3f * glyphInfo.txt.Length);
                         img.size = new Vector2(finalSpriteWidthSize, glyphInfo.txt.Length > 0 ? 1 : finalSpriteWidthSize*spriteRatio);

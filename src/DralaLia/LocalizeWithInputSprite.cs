@@ -185,6 +185,7 @@ namespace DralaLia
                     // update the translation for the current language
                     translatedText = LocalizationManager.GetTermTranslation(term);
                     lastlanguage = LocalizationManager.CurrentLanguage;
+                    textMesh.SetText(translatedText);
                     newTranslation = true;
                 }
             }
