@@ -16,9 +16,12 @@ public class CutoutMaskUI : Image
     public override Material materialForRendering
     {
         get {
-            // The copy is rebuilt only when the base material changes; otherwise the same instance
-            // is returned every frame.
+            // The copy is rebuilt only when the base material changes, and the old copy destroyed;
+            // otherwise the same instance is returned every frame.
             if ((cutoutMaskMat == null) || (lastMaterial != base.materialForRendering)) {
+                if (cutoutMaskMat != null) {
+                    Destroy(cutoutMaskMat);
+                }
                 cutoutMaskMat = new Material(base.materialForRendering);
                 cutoutMaskMat.SetInt("_StencilComp", (int)UnityEngine.Rendering.CompareFunction.NotEqual);
                 lastMaterial = base.materialForRendering;

@@ -24,7 +24,8 @@ public class KeywordsManagerUI : UIModule
 
     public void AddInfo(KeywordsList.KeywordInfo newInfo)
     {
-        if (currentInfos.Contains(newInfo))
+        // Once every panel is in use, a further keyword gets no tooltip.
+        if (currentInfos.Contains(newInfo) || availablePanels.Count == 0)
         {
             return;
         }

@@ -297,7 +297,8 @@ public class ProgressBarUI : MonoBehaviour
             updateFillCoroutine = null;
         }
 
-        // Drops any growth added by ApplyNewMaxLife.
+        // Drops any growth added by ApplyNewMaxLife; the bar is drawn full again.
+        lastProgressRatio = 1f;
         maximumProgressBarWidth = initialProgressBarWith;
         maximumBackgroundWidth = initialBackgroundWith;
 
@@ -584,7 +585,8 @@ public class ProgressBarUI : MonoBehaviour
     protected IEnumerator IncreaseMaxBar()
     {
         // A zero delay waits about one frame's delta instead.
-        yield return new WaitForSeconds(delayEffectAfterIncreaseBar == 0f ? (useUnscaledTime ? Time.unscaledDeltaTime : Time.deltaTime) : delayEffectAfterIncreaseBar);
+        float delay = delayEffectAfterIncreaseBar == 0f ? (useUnscaledTime ? Time.unscaledDeltaTime : Time.deltaTime) : delayEffectAfterIncreaseBar;
+        yield return useUnscaledTime ? (object)new WaitForSecondsRealtime(delay) : new WaitForSeconds(delay);
 
         BeginIncreaseMaxBar();
     }
@@ -638,7 +640,7 @@ public class ProgressBarUI : MonoBehaviour
         toChangeRect = useTransitionFillBar && !increaseRatio ? transitionFillBarRectTransform : progressBarRectTransform;
 
         if (waitTimeBeforeTransition != 0f) {
-            yield return new WaitForSeconds(waitTimeBeforeTransition);
+            yield return useUnscaledTime ? (object)new WaitForSecondsRealtime(waitTimeBeforeTransition) : new WaitForSeconds(waitTimeBeforeTransition);
         }
 
         float tt = 0f;

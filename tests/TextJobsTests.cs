@@ -210,6 +210,19 @@ public class TextJobsTests : InputScene
     }
 
     [Fact]
+    public void ATextWithMoreTooltipKeywordsThanPanelsIsStillShown()
+    {
+        MakeInputScene();
+        MakeKeywords();
+        KeywordsList.Instance.keywordsList.Add(new KeywordsList.KeywordInfo { keywordName = "Ice", keywordTitleTerm = "Keywords/Fire", hasTooltip = true, useNoBreakSpace = false });
+        var tip = MakeKeywordText("Tips/Keywords", out var panel);
+        Host.Frame();
+
+        Assert.Equal(FireGlyph + " or Fire", tip.text.text);
+        Assert.Equal("Fire", panel.titleText.GetComponent<TextMeshProUGUI>().text);
+    }
+
+    [Fact]
     public void AnInputTagWithACategoryShowsOnlyTheKeyOfThatCategory()
     {
         MakeInputScene();
