@@ -42,7 +42,7 @@ public class ChangeInputAndKeywordInText : ChangeImgInTextDependingOnDevice
 
 			for (int i = 0; i < matches.Count; i++)
 			{
-				KeywordsList.KeywordInfo key = SingletonScriptableObject<KeywordsList>.Instance.GetKeywordInfo (matches [i].Groups [2].Value);
+				KeywordsList.KeywordInfo key = KeywordsList.Instance.GetKeywordInfo (matches [i].Groups [2].Value);
 
 				if (key == null)
 				{

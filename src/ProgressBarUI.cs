@@ -293,7 +293,7 @@ public class ProgressBarUI : MonoBehaviour
     public virtual void InitProgressBar(float maxValue)
     {
         if (updateFillCoroutine != null) {
-            SingletonNoEdit<UIModuleManager>.singleton.StopCoroutine(updateFillCoroutine);
+            UIModuleManager.singleton.StopCoroutine(updateFillCoroutine);
             updateFillCoroutine = null;
         }
 
@@ -421,21 +421,21 @@ public class ProgressBarUI : MonoBehaviour
 
                     // Initialize corroutine
                     if (updateFillCoroutine != null) {
-                        SingletonNoEdit<UIModuleManager>.singleton.StopCoroutine(updateFillCoroutine);
+                        UIModuleManager.singleton.StopCoroutine(updateFillCoroutine);
                         updateFillCoroutine = null;
                     }
 
                     // Runs on the manager so that the easing carries on even if this object is
                     // deactivated; the previous run is stopped first because both would share the
                     // timer fields.
-                    updateFillCoroutine = SingletonNoEdit<UIModuleManager>.singleton.StartCoroutine(UpdateProgressBar(newRatio, increaseRatio, overrideTransitionDuration));
+                    updateFillCoroutine = UIModuleManager.singleton.StartCoroutine(UpdateProgressBar(newRatio, increaseRatio, overrideTransitionDuration));
 
                 }
                 else {
 
                     // Initialize corroutine
                     if (updateFillCoroutine != null) {
-                        SingletonNoEdit<UIModuleManager>.singleton.StopCoroutine(updateFillCoroutine);
+                        UIModuleManager.singleton.StopCoroutine(updateFillCoroutine);
                         updateFillCoroutine = null;
                     }
 
@@ -574,11 +574,11 @@ public class ProgressBarUI : MonoBehaviour
             // Restarts the delayed effect, so repeated increases trigger it once after the last
             // one.
             if (increaseBarCoroutine != null) {
-                SingletonNoEdit<UIModuleManager>.singleton.StopCoroutine(increaseBarCoroutine);
+                UIModuleManager.singleton.StopCoroutine(increaseBarCoroutine);
                 increaseBarCoroutine = null;
             }
 
-            increaseBarCoroutine = SingletonNoEdit<UIModuleManager>.singleton.StartCoroutine(IncreaseMaxBar());
+            increaseBarCoroutine = UIModuleManager.singleton.StartCoroutine(IncreaseMaxBar());
         }
     }
 

@@ -52,7 +52,7 @@ namespace DralaLia
             
             // The first entry whose menuType equals the given string exactly is used; an unknown
             // type, or an entry with no asset, returns without changing any state.
-            AdditionalMenuList.AdditionalMenuData menuToOpen = SingletonScriptableObject<AdditionalMenuList>.Instance.menuList.FirstOrDefault(m => m.menuType == menuType);
+            AdditionalMenuList.AdditionalMenuData menuToOpen = AdditionalMenuList.Instance.menuList.FirstOrDefault(m => m.menuType == menuType);
 
             if (menuToOpen == null || string.IsNullOrEmpty(menuToOpen.menuAssetReference.AssetGUID))
             {
@@ -79,7 +79,7 @@ namespace DralaLia
                 FadeTransitionManager.singleton.DoFadeOut(fadeIndex);
                 // Waits in unscaled time, so it still passes with timeScale at zero; the extra
                 // half gives the fade time to finish, e.g. a 0.4 s default fade waits 0.6 s.
-                yield return new WaitForSecondsRealtime(SingletonScriptableObject<UIParams>.Instance.defaultFadeDurationTransition * 1.5f);
+                yield return new WaitForSecondsRealtime(UIParams.Instance.defaultFadeDurationTransition * 1.5f);
             }
             
             yield return BeforeInstantiatePrefabBehaviour();

@@ -110,7 +110,7 @@ namespace DralaLia
                 FadeTransitionManager.singleton.DoFadeOut();
                 // The unscaled wait matches the default transition length, so the screen is fully
                 // black before the menu is removed.
-                yield return new WaitForSecondsRealtime(SingletonScriptableObject<UIParams>.Instance.defaultFadeDurationTransition);
+                yield return new WaitForSecondsRealtime(UIParams.Instance.defaultFadeDurationTransition);
             }
             else
             {

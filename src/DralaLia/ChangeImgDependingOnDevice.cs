@@ -128,15 +128,15 @@ namespace DralaLia {
         }
 
         public void OnEnable() {
-            if (SingletonMagic<InputVisual>.singleton) {
-                SingletonMagic<InputVisual>.singleton.OnChangeControllerAssignation += ForceUpdateOnAssignChange;
+            if (InputVisual.singleton) {
+                InputVisual.singleton.OnChangeControllerAssignation += ForceUpdateOnAssignChange;
             }
         }
 
         public void OnDisable() {
             isForceUpdate = true;
-            if (SingletonMagic<InputVisual>.singleton) {
-                SingletonMagic<InputVisual>.singleton.OnChangeControllerAssignation -= ForceUpdateOnAssignChange;
+            if (InputVisual.singleton) {
+                InputVisual.singleton.OnChangeControllerAssignation -= ForceUpdateOnAssignChange;
             }
         }
 
@@ -144,8 +144,8 @@ namespace DralaLia {
         public void Start() {
 
             if (text == null && image) {
-                if (SingletonMagic<InputVisual>.singleton.inputTextUI) {
-                    GameObject instantiateGO = GameObject.Instantiate(SingletonMagic<InputVisual>.singleton.inputTextUI, image.transform);
+                if (InputVisual.singleton.inputTextUI) {
+                    GameObject instantiateGO = GameObject.Instantiate(InputVisual.singleton.inputTextUI, image.transform);
                     instantiateGO.transform.localPosition = Vector3.zero;
                     text = instantiateGO.GetComponent<Text>();
                     Magic.Helpers.MagicUtility.RunAfter(() => {
@@ -155,8 +155,8 @@ namespace DralaLia {
                 initialImageHeight = image.rectTransform.sizeDelta.y;
             }
 
-            if (textMesh == null && spriteRenderer && SingletonMagic<InputVisual>.singleton.inputText) {
-                GameObject instantiateGO = GameObject.Instantiate(SingletonMagic<InputVisual>.singleton.inputText, spriteRenderer.transform);
+            if (textMesh == null && spriteRenderer && InputVisual.singleton.inputText) {
+                GameObject instantiateGO = GameObject.Instantiate(InputVisual.singleton.inputText, spriteRenderer.transform);
                 instantiateGO.transform.localPosition = Vector3.zero;
                 textMesh = instantiateGO.GetComponent<TextMesh>();
             }
@@ -312,7 +312,7 @@ namespace DralaLia {
             }
 
             //if the glyph is missing to display the right one
-            if (glyph.img == SingletonMagic<InputVisual>.singleton.missingSprite) {
+            if (glyph.img == InputVisual.singleton.missingSprite) {
                 //check if we need to defined the last used [Controller Type]
                 if (TryToGetNextPlayerGlyph())
                     return;
@@ -387,7 +387,7 @@ namespace DralaLia {
                 }
             }
 
-            if (glyph.img == SingletonMagic<InputVisual>.singleton.missingSprite)
+            if (glyph.img == InputVisual.singleton.missingSprite)
             {
                 if (hideMissingSprite)
                 {

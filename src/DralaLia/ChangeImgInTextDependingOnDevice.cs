@@ -183,7 +183,7 @@ namespace DralaLia {
                     GetDisplayGlyphInfoForAction(player, inputActionNeeded, ref spriteToChange, ref textToChange, actionCategory, glyphType);
 
                     string finalValue = string.Empty;
-                    if (spriteToChange == SingletonMagic<InputVisual>.singleton.generickeyboardSprite)
+                    if (spriteToChange == InputVisual.singleton.generickeyboardSprite)
                     {
                         finalValue = "<b>["+textToChange +"]</b>";
                     }
@@ -293,7 +293,7 @@ namespace DralaLia {
                 InputVisual.GetGlyph(glyph, player, actionNeeded, inputActionNeeded.type == Rewired.InputActionType.Axis, glyphType, false, ControllerType.Joystick, Pole.Positive, category, true);
 
                 if(glyph != null) {
-                    if(glyph.img == SingletonMagic<InputVisual>.singleton.missingSprite && glyph.txt == SingletonMagic<InputVisual>.singleton.missingText) {
+                    if(glyph.img == InputVisual.singleton.missingSprite && glyph.txt == InputVisual.singleton.missingText) {
                         //Don't display anything if it's missing
                         inputSprite = null;
                         inputText = string.Empty;

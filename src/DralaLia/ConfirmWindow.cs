@@ -176,7 +176,7 @@ namespace DralaLia
                 ConfirmAction.Invoke();
             }
 
-            MagicAudio.SendGlobalEventOneShot(SingletonScriptableObject<AudioEvtList>.Instance.menu_validateMediumSoundEvent);
+            MagicAudio.SendGlobalEventOneShot(AudioEvtList.Instance.menu_validateMediumSoundEvent);
             DestroyWindow();
         }
 
@@ -187,7 +187,7 @@ namespace DralaLia
                 CancelAction.Invoke();
             }
 
-            MagicAudio.SendGlobalEventOneShot(SingletonScriptableObject<AudioEvtList>.Instance.menu_cancelMediumSoundEvent);
+            MagicAudio.SendGlobalEventOneShot(AudioEvtList.Instance.menu_cancelMediumSoundEvent);
             DestroyWindow();
         }
 

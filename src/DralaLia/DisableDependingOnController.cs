@@ -37,9 +37,9 @@ namespace DralaLia
             switch (disableCondition)
             {
                 case DisableCondition.NoController:
-                    return !SingletonMagic<InputVisual>.singleton.AsValidControllerConnected;
+                    return !InputVisual.singleton.AsValidControllerConnected;
                 case DisableCondition.AtLeastOneController:
-                    return SingletonMagic<InputVisual>.singleton.AsValidControllerConnected;
+                    return InputVisual.singleton.AsValidControllerConnected;
             }
             return false;
         }

@@ -48,7 +48,7 @@ namespace DralaLia
             }
 
             defaultTransitionGroup = defaultFadeTransition.GetComponent<CanvasGroup>();
-            defaultFadeTransition.GetComponent<Image>().color = SingletonScriptableObject<UIParams>.Instance.defaultFadeColorTransition;
+            defaultFadeTransition.GetComponent<Image>().color = UIParams.Instance.defaultFadeColorTransition;
         }
 
         public void DoFadeOut(int fadeTransitionIndex = -1, Action fadeDoneCallback = null, float overrideDuration = -1f)
@@ -98,7 +98,7 @@ namespace DralaLia
                 }
                 defaultFadeTransition.SetActive(true);
                 defaultfadeCoroutine = MagicAnimation.CrossFadeAlphaCanvasGroup(this, defaultTransitionGroup, fadeOut ? 1f : 0f
-                    , overrideDuration == -1f ? SingletonScriptableObject<UIParams>.Instance.defaultFadeDurationTransition : overrideDuration, true, fadeOut ? null : defaultFadeTransition, fadeDoneCallback);
+                    , overrideDuration == -1f ? UIParams.Instance.defaultFadeDurationTransition : overrideDuration, true, fadeOut ? null : defaultFadeTransition, fadeDoneCallback);
 
                 currentTransition = defaultFadeTransition;
             }
@@ -143,16 +143,16 @@ namespace DralaLia
             if (defaultfadeCoroutine != null)
                 StopCoroutine(defaultfadeCoroutine);
             defaultfadeCoroutine = MagicAnimation.CrossFadeAlphaCanvasGroup(this, defaultTransitionGroup, 1f
-                    , SingletonScriptableObject<UIParams>.Instance.defaultFadeDurationTransition, true, null, null);
+                    , UIParams.Instance.defaultFadeDurationTransition, true, null, null);
             yield return defaultfadeCoroutine;
 
-            float tmpDuration = duration - 2 * SingletonScriptableObject<UIParams>.Instance.defaultFadeDurationTransition;
+            float tmpDuration = duration - 2 * UIParams.Instance.defaultFadeDurationTransition;
             if (tmpDuration < 0)
                 tmpDuration = 0;
             yield return new WaitForSeconds(tmpDuration);
 
             defaultfadeCoroutine = MagicAnimation.CrossFadeAlphaCanvasGroup(this, defaultTransitionGroup, 0f
-                    , SingletonScriptableObject<UIParams>.Instance.defaultFadeDurationTransition, true, defaultFadeTransition, null);
+                    , UIParams.Instance.defaultFadeDurationTransition, true, defaultFadeTransition, null);
         }
     }
 }

@@ -68,9 +68,9 @@ namespace DralaLia {
         const string INPUT_GLYPH_NAME = "InputText";
 
         public static void GetGlyph(GlyphInfo toChange, Player player, int elementIdentifierId, bool isAxis, GlyphEntry.GlyphType glyphType = GlyphEntry.GlyphType.Normal, bool overridelastActiveController = false, ControllerType overrideControllerType = ControllerType.Joystick, Pole overrideControllerAxisContribution = Pole.Positive, int categoryIndex = -1, bool justText = false, Controller overrideController = null) {
-            if (SingletonMagic<InputVisual>.singleton.DisplayType == InputVisualDisplay.DisableInputVisual) { toChange.img = SingletonMagic<InputVisual>.singleton.missingSprite; toChange.txt = ""; return; }
+            if (InputVisual.singleton.DisplayType == InputVisualDisplay.DisableInputVisual) { toChange.img = InputVisual.singleton.missingSprite; toChange.txt = ""; return; }
             if (glyphType == GlyphEntry.GlyphType.ForceButton) { isAxis = false; glyphType = GlyphEntry.GlyphType.Normal; }
-            if (SingletonMagic<InputVisual>.singleton.DisplayType == InputVisualDisplay.ForceKeyboard) { overridelastActiveController = true; overrideControllerType = ControllerType.Keyboard; }
+            if (InputVisual.singleton.DisplayType == InputVisualDisplay.ForceKeyboard) { overridelastActiveController = true; overrideControllerType = ControllerType.Keyboard; }
             Controller lastActiveController = GetLastActiveController(player);
             if (!overridelastActiveController && (lastActiveController == null || lastActiveController.type == ControllerType.Joystick) || (overridelastActiveController && overrideControllerType == ControllerType.Joystick)) {
                 if (overrideController != null) {
@@ -78,7 +78,7 @@ namespace DralaLia {
                 } else if(overridelastActiveController && player.controllers.joystickCount > 0) {
                     lastActiveController = player.controllers.Joysticks[0];
                 }
-                toChange.img = SingletonScriptableObject<UIParams>.Instance.currentInputVisualControllers.GetGlyph(lastActiveController, player, elementIdentifierId, isAxis, glyphType, ControllerType.Joystick, categoryIndex, overrideControllerAxisContribution);
+                toChange.img = UIParams.Instance.currentInputVisualControllers.GetGlyph(lastActiveController, player, elementIdentifierId, isAxis, glyphType, ControllerType.Joystick, categoryIndex, overrideControllerAxisContribution);
                 toChange.txt = "";
                 return;
             } else if ((!overridelastActiveController && (lastActiveController.type == ControllerType.Keyboard || lastActiveController.type == ControllerType.Mouse))
@@ -156,27 +156,27 @@ namespace DralaLia {
 
                 if (actionElementMapButton.controllerMap.controllerType == ControllerType.Mouse) {
                     switch (actionElementMapButton.elementIdentifierId) {
-                        case 5: toChange.img = SingletonMagic<InputVisual>.singleton.mouseSpriteInfo.MiddleMouse; toChange.txt = ""; return;
-                        case 3: toChange.img = SingletonMagic<InputVisual>.singleton.mouseSpriteInfo.LeftMouse; toChange.txt = ""; return;
-                        case 4: toChange.img = SingletonMagic<InputVisual>.singleton.mouseSpriteInfo.RightMouse; toChange.txt = ""; return;
-                        case 2: toChange.img = SingletonMagic<InputVisual>.singleton.mouseSpriteInfo.DefaultMouse; toChange.txt = ""; return;
-                        default: toChange.img = SingletonMagic<InputVisual>.singleton.generickeyboardSprite; toChange.txt = SingletonMagic<InputVisual>.singleton.GetMouseText(actionElementMapButton.elementIdentifierId); return;
+                        case 5: toChange.img = InputVisual.singleton.mouseSpriteInfo.MiddleMouse; toChange.txt = ""; return;
+                        case 3: toChange.img = InputVisual.singleton.mouseSpriteInfo.LeftMouse; toChange.txt = ""; return;
+                        case 4: toChange.img = InputVisual.singleton.mouseSpriteInfo.RightMouse; toChange.txt = ""; return;
+                        case 2: toChange.img = InputVisual.singleton.mouseSpriteInfo.DefaultMouse; toChange.txt = ""; return;
+                        default: toChange.img = InputVisual.singleton.generickeyboardSprite; toChange.txt = InputVisual.singleton.GetMouseText(actionElementMapButton.elementIdentifierId); return;
                     }
                 } else {
-                    toChange.img = SingletonMagic<InputVisual>.singleton.generickeyboardSprite;
+                    toChange.img = InputVisual.singleton.generickeyboardSprite;
                     toChange.txt = actionElementMapButton.keyboardKeyCode.ToString();
                     if (actionElementMapButtonPositive != null) {
                         toChange.txt += " / " + actionElementMapButtonPositive.keyboardKeyCode.ToString();
                     }
                 }
             } else {
-                toChange.img = SingletonMagic<InputVisual>.singleton.missingSprite;
-                toChange.txt = SingletonMagic<InputVisual>.singleton.missingText;
+                toChange.img = InputVisual.singleton.missingSprite;
+                toChange.txt = InputVisual.singleton.missingText;
             }
         }
 
         public static void GetGlyph(GlyphInfo toChange, Controller controller, int elementIdentifierId, bool isAxis, GlyphEntry.GlyphType glyphType = GlyphEntry.GlyphType.Normal, Pole overrideControllerAxisContribution = Pole.Positive, int categoryIndex = -1, bool justText = false) {
-            if(SingletonMagic<InputVisual>.singleton.DisplayType == InputVisualDisplay.DisableInputVisual) { toChange.img = SingletonMagic<InputVisual>.singleton.missingSprite; toChange.txt = ""; return; }
+            if(InputVisual.singleton.DisplayType == InputVisualDisplay.DisableInputVisual) { toChange.img = InputVisual.singleton.missingSprite; toChange.txt = ""; return; }
             Player player = null;
             if (ReInput.players.Players.Count > 0) {
                 player = ReInput.players.Players[0];
@@ -186,7 +186,7 @@ namespace DralaLia {
             if (glyphType == GlyphEntry.GlyphType.ForceButton) { isAxis = false; glyphType = GlyphEntry.GlyphType.Normal; }
 
             if (controller.type == ControllerType.Joystick) {
-                toChange.img = SingletonScriptableObject<UIParams>.Instance.currentInputVisualControllers.GetGlyph(controller, player, elementIdentifierId, isAxis, glyphType, ControllerType.Joystick, categoryIndex, overrideControllerAxisContribution);
+                toChange.img = UIParams.Instance.currentInputVisualControllers.GetGlyph(controller, player, elementIdentifierId, isAxis, glyphType, ControllerType.Joystick, categoryIndex, overrideControllerAxisContribution);
                 toChange.txt = "";
                 return;
             } else if (controller.type == ControllerType.Keyboard || controller.type == ControllerType.Mouse) {
@@ -263,22 +263,22 @@ namespace DralaLia {
 
                 if (actionElementMapButton.controllerMap.controllerType == ControllerType.Mouse) {
                     switch (actionElementMapButton.elementIdentifierId) {
-                        case 5: toChange.img = SingletonMagic<InputVisual>.singleton.mouseSpriteInfo.MiddleMouse; toChange.txt = ""; return;
-                        case 3: toChange.img = SingletonMagic<InputVisual>.singleton.mouseSpriteInfo.LeftMouse; toChange.txt = ""; return;
-                        case 4: toChange.img = SingletonMagic<InputVisual>.singleton.mouseSpriteInfo.RightMouse; toChange.txt = ""; return;
-                        case 2: toChange.img = SingletonMagic<InputVisual>.singleton.mouseSpriteInfo.DefaultMouse; toChange.txt = ""; return;
-                        default: toChange.img = SingletonMagic<InputVisual>.singleton.generickeyboardSprite; toChange.txt = SingletonMagic<InputVisual>.singleton.GetMouseText(actionElementMapButton.elementIdentifierId); return;
+                        case 5: toChange.img = InputVisual.singleton.mouseSpriteInfo.MiddleMouse; toChange.txt = ""; return;
+                        case 3: toChange.img = InputVisual.singleton.mouseSpriteInfo.LeftMouse; toChange.txt = ""; return;
+                        case 4: toChange.img = InputVisual.singleton.mouseSpriteInfo.RightMouse; toChange.txt = ""; return;
+                        case 2: toChange.img = InputVisual.singleton.mouseSpriteInfo.DefaultMouse; toChange.txt = ""; return;
+                        default: toChange.img = InputVisual.singleton.generickeyboardSprite; toChange.txt = InputVisual.singleton.GetMouseText(actionElementMapButton.elementIdentifierId); return;
                     }
                 } else {
-                    toChange.img = SingletonMagic<InputVisual>.singleton.generickeyboardSprite;
+                    toChange.img = InputVisual.singleton.generickeyboardSprite;
                     toChange.txt = actionElementMapButton.keyboardKeyCode.ToString();
                     if (actionElementMapButtonPositive != null) {
                         toChange.txt += " / " + actionElementMapButtonPositive.keyboardKeyCode.ToString();
                     }
                 }
             } else {
-                toChange.img = SingletonMagic<InputVisual>.singleton.missingSprite;
-                toChange.txt = SingletonMagic<InputVisual>.singleton.missingText;
+                toChange.img = InputVisual.singleton.missingSprite;
+                toChange.txt = InputVisual.singleton.missingText;
             }
         }
 
@@ -296,7 +296,7 @@ namespace DralaLia {
         public static string GetMappingName(Player player, int actionID) {
             Controller lastActiveController = GetLastActiveController(player);
             if (lastActiveController == null || lastActiveController.type == ControllerType.Joystick) {
-                var theMapping = SingletonScriptableObject<UIParams>.Instance.currentInputVisualControllers.GetDesiredMapping(lastActiveController);
+                var theMapping = UIParams.Instance.currentInputVisualControllers.GetDesiredMapping(lastActiveController);
                 if (theMapping == null) return "";
                 ActionElementMap actionElementMapButton = player.controllers.maps.GetFirstElementMapWithAction(GetLastActiveControllerType(player), actionID, true);
                 if (actionElementMapButton == null) return "";
@@ -312,7 +312,7 @@ namespace DralaLia {
         public static TMP_SpriteAsset GetMappingSpriteAsset(Player player) {
             Controller lastActiveController = GetLastActiveController(player);
             if (lastActiveController == null || lastActiveController.type == ControllerType.Joystick) {
-                var theMapping = SingletonScriptableObject<UIParams>.Instance.currentInputVisualControllers.GetDesiredMapping(lastActiveController);
+                var theMapping = UIParams.Instance.currentInputVisualControllers.GetDesiredMapping(lastActiveController);
                 if (theMapping == null) return null;
                 return theMapping.spriteAsset;
             } else if (lastActiveController.type == ControllerType.Keyboard) {
@@ -381,7 +381,7 @@ namespace DralaLia {
             }
             
             public Sprite GetGlyph(Controller c, Player p, int actionId, bool isAxis, GlyphEntry.GlyphType glyphType = GlyphEntry.GlyphType.Normal, ControllerType controllerType = ControllerType.Joystick, int inputCategory = -1, Pole overrideControllerAxisContribution = Pole.Positive) {
-                if (allMapping == null || allMapping.Length == 0) { return SingletonMagic<InputVisual>.singleton.missingSprite; }
+                if (allMapping == null || allMapping.Length == 0) { return InputVisual.singleton.missingSprite; }
 
                 int elementId = -1;
                 var desiredMapping = GetDesiredMapping(c);
@@ -428,12 +428,12 @@ namespace DralaLia {
                         for (int i = 0; i < desiredMapping.glyphs.Length; i++) {
                             if (desiredMapping.glyphs[i].elementId == elementId) {
                                 var theSprite = desiredMapping.glyphs[i].GetGlyph(glyphType);
-                                if (theSprite != null) { return theSprite; } else { return SingletonMagic<InputVisual>.singleton.missingSprite; }
+                                if (theSprite != null) { return theSprite; } else { return InputVisual.singleton.missingSprite; }
                             }
                         }
                     }
                 }
-                return SingletonMagic<InputVisual>.singleton.missingSprite;
+                return InputVisual.singleton.missingSprite;
             }
         }
 
@@ -451,7 +451,7 @@ namespace DralaLia {
             public Sprite negativeGlyph;
 
             public Sprite GetGlyph(GlyphType type = GlyphType.Normal) {
-                Sprite tempSprite = SingletonMagic<InputVisual>.singleton.missingSprite;
+                Sprite tempSprite = InputVisual.singleton.missingSprite;
                 switch (type) {
                     case GlyphType.Positive:
                         tempSprite = positiveGlyph;
@@ -479,7 +479,7 @@ namespace DralaLia {
                 }
             }
 
-            SingletonMagic<InputVisual>.singleton.currentPlayer = p;
+            InputVisual.singleton.currentPlayer = p;
             return lastActiveController;
         }
 
@@ -495,7 +495,7 @@ namespace DralaLia {
                 }
             }
 
-            SingletonMagic<InputVisual>.singleton.currentPlayer = p;
+            InputVisual.singleton.currentPlayer = p;
 
             if (lastActiveController == null) return ControllerType.Joystick;
             return lastActiveController.type;
@@ -528,7 +528,7 @@ namespace DralaLia {
                     if (img && !string.IsNullOrEmpty(text.text)) {
                         text.rectTransform.pivot = new Vector2(.5f, .5f);
                         text.rectTransform.anchoredPosition = Vector3.zero;
-                        text.rectTransform.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, img.rectTransform.sizeDelta.x - SingletonMagic<InputVisual>.singleton.keyboardTextwidthOffset * 2f);
+                        text.rectTransform.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, img.rectTransform.sizeDelta.x - InputVisual.singleton.keyboardTextwidthOffset * 2f);
                         text.rectTransform.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, img.rectTransform.sizeDelta.y);
                         img.type = Image.Type.Sliced;
                         if (img.overrideSprite || img.sprite) {
@@ -546,8 +546,8 @@ namespace DralaLia {
 
         public static Coroutine ChangeImageSpriteAndTextAlpha(Coroutine run, SpriteRenderer img, TextMesh text, float speed, float desiredAlpha, bool clearAfter = false) {
             if(!img || !text) { return null; }
-            if(run != null) { SingletonMagic<InputVisual>.singleton.StopCoroutine(run); }
-            run = SingletonMagic<InputVisual>.singleton.StartCoroutine(ChangeSpriteAndTextAlphaRun(img, text, speed, desiredAlpha, clearAfter));
+            if(run != null) { InputVisual.singleton.StopCoroutine(run); }
+            run = InputVisual.singleton.StartCoroutine(ChangeSpriteAndTextAlphaRun(img, text, speed, desiredAlpha, clearAfter));
             return run;
         }
 
@@ -633,7 +633,7 @@ namespace DralaLia {
         }
 
         public static GameObject InitInputGlyph(GameObject buttonHolder) {
-            if (buttonHolder == null || SingletonMagic<InputVisual>.singleton.UIButtonControl == null) { return null; }
+            if (buttonHolder == null || InputVisual.singleton.UIButtonControl == null) { return null; }
 
             Transform glyph = buttonHolder.transform.Find(INPUT_GLYPH_NAME);
             if (glyph != null) {
@@ -646,7 +646,7 @@ namespace DralaLia {
                 }
             }
 
-            GameObject instance = Instantiate(SingletonMagic<InputVisual>.singleton.UIButtonControl, buttonHolder.transform);
+            GameObject instance = Instantiate(InputVisual.singleton.UIButtonControl, buttonHolder.transform);
             instance.name = INPUT_GLYPH_NAME;
             instance.transform.localPosition = Vector3.zero;
             instance.transform.localScale = Vector3.one;
@@ -678,10 +678,10 @@ namespace DralaLia {
         }
 
         public void SwitchBetweenDisplayMode() {
-            switch (SingletonMagic<InputVisual>.singleton.DisplayType) {
-                case InputVisualDisplay.Normal: SingletonMagic<InputVisual>.singleton.DisplayType = InputVisualDisplay.ForceKeyboard; break;
-                case InputVisualDisplay.ForceKeyboard: SingletonMagic<InputVisual>.singleton.DisplayType = InputVisualDisplay.DisableInputVisual; break;
-                case InputVisualDisplay.DisableInputVisual: SingletonMagic<InputVisual>.singleton.DisplayType = InputVisualDisplay.Normal; break;
+            switch (InputVisual.singleton.DisplayType) {
+                case InputVisualDisplay.Normal: InputVisual.singleton.DisplayType = InputVisualDisplay.ForceKeyboard; break;
+                case InputVisualDisplay.ForceKeyboard: InputVisual.singleton.DisplayType = InputVisualDisplay.DisableInputVisual; break;
+                case InputVisualDisplay.DisableInputVisual: InputVisual.singleton.DisplayType = InputVisualDisplay.Normal; break;
             }
         }
 

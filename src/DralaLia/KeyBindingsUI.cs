@@ -1079,12 +1079,12 @@ namespace DralaLia
 
         public virtual void OnValidation()
         {
-            MagicAudio.SendGlobalEventOneShot(SingletonScriptableObject<AudioEvtList>.Instance.menu_validateLightSoundEvent);
+            MagicAudio.SendGlobalEventOneShot(AudioEvtList.Instance.menu_validateLightSoundEvent);
         }
 
         public virtual void OnCancel()
         {
-            MagicAudio.SendGlobalEventOneShot(SingletonScriptableObject<AudioEvtList>.Instance.menu_cancelLightSoundEvent);
+            MagicAudio.SendGlobalEventOneShot(AudioEvtList.Instance.menu_cancelLightSoundEvent);
         }
 
         public virtual void ApplyModification()
@@ -1095,7 +1095,7 @@ namespace DralaLia
 
         public void OnDisable()
         {
-            SingletonMagic<InputVisual>.singleton.OnChangeControllerAssignation.Invoke();
+            InputVisual.singleton.OnChangeControllerAssignation.Invoke();
         }
     }
 }

@@ -300,7 +300,7 @@ namespace DralaLia
             }
 
             // if there's no match found, don't do anything
-            if (glyph.img == SingletonMagic<InputVisual>.singleton.missingSprite)
+            if (glyph.img == InputVisual.singleton.missingSprite)
             {
                 return string.Empty ;
             }

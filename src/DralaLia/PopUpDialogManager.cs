@@ -77,7 +77,7 @@ namespace DralaLia
 
         public virtual int OpenPopUpDialog(string category, string popUpName, int pressetPositionID, float autoCloseAfter = -1f)
         {
-            return OpenPopUpDialog(SingletonScriptableObject<PopUpDialogList>.Instance.GetDialog(category, popUpName), pressetPositionID, autoCloseAfter);
+            return OpenPopUpDialog(PopUpDialogList.Instance.GetDialog(category, popUpName), pressetPositionID, autoCloseAfter);
         }
 
         /// <summary>
@@ -104,7 +104,7 @@ namespace DralaLia
 
         public virtual int OpenPopUpDialog(string category, string popUpName, Vector2 position, PopUpDialogUI.PopUpAnimationType animType = PopUpDialogUI.PopUpAnimationType.CustomPosition, float autoCloseAfter = -1f)
         {
-            return OpenPopUpDialog(SingletonScriptableObject<PopUpDialogList>.Instance.GetDialog(category, popUpName), position, animType, autoCloseAfter);
+            return OpenPopUpDialog(PopUpDialogList.Instance.GetDialog(category, popUpName), position, animType, autoCloseAfter);
         }
 
         public virtual void ClosePopUpDialog(int popUpIndex)

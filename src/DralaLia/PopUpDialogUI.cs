@@ -98,7 +98,7 @@ namespace DralaLia
 
         protected IEnumerator EffectiveOpenPopUpDialog(PopUpAnimationType animType)
         {
-            yield return SingletonScriptableObject<PopUpDialogList>.Instance.EffectiveLoadDialogData(popUpData);
+            yield return PopUpDialogList.Instance.EffectiveLoadDialogData(popUpData);
             portrait.sprite = popUpData.LoadedSprite;
 
             switch (animType)

@@ -90,7 +90,7 @@ namespace DralaLia
             currentValue = allPossibleValues[currentIndex];
             UpdateDisplay();
 
-            MagicAudio.SendGlobalEventOneShot(SingletonScriptableObject<AudioEvtList>.Instance.menu_switchOptionSoundEvent);
+            MagicAudio.SendGlobalEventOneShot(AudioEvtList.Instance.menu_switchOptionSoundEvent);
             if (rightArrow)
             {
                 rightArrow.Play("Move");
@@ -122,7 +122,7 @@ namespace DralaLia
             currentValue = allPossibleValues[currentIndex];
 
             UpdateDisplay();
-            MagicAudio.SendGlobalEventOneShot(SingletonScriptableObject<AudioEvtList>.Instance.menu_switchOptionSoundEvent);
+            MagicAudio.SendGlobalEventOneShot(AudioEvtList.Instance.menu_switchOptionSoundEvent);
 
             if (leftArrow)
             {

@@ -295,17 +295,17 @@ namespace DralaLia
         protected virtual void OnDestroy()
         {
             active = false;
-            if (registerModule && SingletonNoEdit<UIModuleManager>.singleton)
+            if (registerModule && UIModuleManager.singleton)
             {
-                SingletonNoEdit<UIModuleManager>.singleton.UnRegisterModule(this);
+                UIModuleManager.singleton.UnRegisterModule(this);
             }
         }
 
         private void RegisterifNeeded()
         {
-            if (registerModule && SingletonNoEdit<UIModuleManager>.singleton)
+            if (registerModule && UIModuleManager.singleton)
             {
-                SingletonNoEdit<UIModuleManager>.singleton.RegisterModule(this);
+                UIModuleManager.singleton.RegisterModule(this);
             }
         }
 
@@ -321,7 +321,7 @@ namespace DralaLia
                 EnableCanvasGroup();
                 if (fadeInCoroutine != null)
                 {
-                    SingletonMagic<MagicLibCoroutineHandler>.singleton.StopCoroutine(fadeInCoroutine);
+                    MagicLibCoroutineHandler.singleton.StopCoroutine(fadeInCoroutine);
                     fadeInCoroutine = null;
                 }
             }
@@ -372,7 +372,7 @@ namespace DralaLia
                 {
                     if (fadeInCoroutine != null)
                     {
-                        SingletonMagic<MagicLibCoroutineHandler>.singleton.StopCoroutine(fadeInCoroutine);
+                        MagicLibCoroutineHandler.singleton.StopCoroutine(fadeInCoroutine);
                         fadeInCoroutine = null;
                     }
                 }
@@ -436,10 +436,10 @@ namespace DralaLia
                     EnableCanvasGroup(false);
                     if (fadeInCoroutine != null)
                     {
-                        SingletonMagic<MagicLibCoroutineHandler>.singleton.StopCoroutine(fadeInCoroutine);
+                        MagicLibCoroutineHandler.singleton.StopCoroutine(fadeInCoroutine);
                     }
 
-                    fadeInCoroutine = MagicAnimation.CrossFadeAlphaCanvasGroup(SingletonMagic<MagicLibCoroutineHandler>.singleton,
+                    fadeInCoroutine = MagicAnimation.CrossFadeAlphaCanvasGroup(MagicLibCoroutineHandler.singleton,
                         CanvasGroup,
                         1,
                         displayFadeDuration,
@@ -465,10 +465,10 @@ namespace DralaLia
                     CanvasGroup.blocksRaycasts = false;
                     if (fadeInCoroutine != null)
                     {
-                        SingletonMagic<MagicLibCoroutineHandler>.singleton.StopCoroutine(fadeInCoroutine);
+                        MagicLibCoroutineHandler.singleton.StopCoroutine(fadeInCoroutine);
                     }
 
-                    fadeInCoroutine = MagicAnimation.CrossFadeAlphaCanvasGroup(SingletonMagic<MagicLibCoroutineHandler>.singleton,
+                    fadeInCoroutine = MagicAnimation.CrossFadeAlphaCanvasGroup(MagicLibCoroutineHandler.singleton,
                         CanvasGroup,
                         0,
                         displayFadeDuration,
@@ -537,9 +537,9 @@ namespace DralaLia
                 afterHideCallback = null;
             }
 
-            if (unregisterOnRelease && registerModule && SingletonNoEdit<UIModuleManager>.singleton)
+            if (unregisterOnRelease && registerModule && UIModuleManager.singleton)
             {
-                SingletonNoEdit<UIModuleManager>.singleton.UnRegisterModule(this);
+                UIModuleManager.singleton.UnRegisterModule(this);
             }
 
             oldInfo = null;

@@ -46,7 +46,7 @@ namespace DralaLia
                         Module.gameObject.SetActive(false);
                         break;
                     case ModuleLoadType.FromAssetBundle:
-                        SingletonNoEdit<UIModuleManager>.singleton.StartCoroutine(EffectiveLoadModuleBundle(setWithNoParent ? null : parent));
+                        UIModuleManager.singleton.StartCoroutine(EffectiveLoadModuleBundle(setWithNoParent ? null : parent));
                         break;
                 }
             }
@@ -149,12 +149,12 @@ namespace DralaLia
             public InstantiateUIModuleHandle(MagicAsset uiAssetReference,
                 Transform parent, bool force = false)
             {
-                if (!SingletonNoEdit<UIModuleManager>.singleton)
+                if (!UIModuleManager.singleton)
                 {
                     LoadingEnd = true;
                     return;
                 }
-                SingletonMagic<MagicLibCoroutineHandler>.singleton.StartCoroutine(
+                MagicLibCoroutineHandler.singleton.StartCoroutine(
                     InstantiateModule(uiAssetReference, parent, force));
             }
 

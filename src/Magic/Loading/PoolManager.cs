@@ -42,7 +42,7 @@ namespace Magic.Packages.MagicLoading.Runtime.Loading
                 pooled.Asset = asset;
                 foreach (IPooled hook in instance.GetComponentsInChildren<IPooled>(true))
                 {
-                    SingletonMagic<MagicLibCoroutineHandler>.singleton.StartCoroutine(hook.OnPrePool());
+                    MagicLibCoroutineHandler.singleton.StartCoroutine(hook.OnPrePool());
                 }
             }
 
