@@ -67,9 +67,9 @@ public class KeyboardLayoutManager : MonoBehaviour
 
     public void ChangeLayout(string newLayout)
     {
-        (ReInput.players.Players[0].controllers.maps.layoutManager as Rewired.ControllerMapLayoutManager).ruleSets.Find(ruleset => ruleset.tag == currentRewiredLayout).enabled = false;
+        ReInput.players.Players[0].controllers.maps.layoutManager.ruleSets.Find(ruleset => ruleset.tag == currentRewiredLayout).enabled = false;
 
-        (ReInput.players.Players[0].controllers.maps.layoutManager as Rewired.ControllerMapLayoutManager).ruleSets.Find(ruleset => ruleset.tag == newLayout).enabled = true;
+        ReInput.players.Players[0].controllers.maps.layoutManager.ruleSets.Find(ruleset => ruleset.tag == newLayout).enabled = true;
 
         ReInput.players.Players[0].controllers.maps.layoutManager.Apply();
 

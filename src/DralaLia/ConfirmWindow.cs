@@ -124,8 +124,7 @@ namespace DralaLia
 
             if (background != null)
             {
-                Color newBackgroundColor;
-                newBackgroundColor = background.color;
+                Color newBackgroundColor = background.color;
                 newBackgroundColor.a = (float)backgroundAlpha / 255;
                 background.color = newBackgroundColor;
             }

@@ -79,7 +79,7 @@ namespace DralaLia
 		}
 	}
 
-	public class KeyBindingElement : MonoBehaviour, UnityEngine.EventSystems.ISelectHandler, UnityEngine.EventSystems.IEventSystemHandler
+	public class KeyBindingElement : MonoBehaviour, UnityEngine.EventSystems.ISelectHandler
 	{
 		public KeyBindingsUI KeyBindingsManager { get; set; }
 		public Localize actionText;
@@ -108,7 +108,7 @@ namespace DralaLia
 
 			List<ControllerMap> joystickControllerMaps = GetJoystickControllerMap();
 			ActionElementMap actionElementMap = GetActionElement(joystickControllerMaps);
-			ControllerMap controllerMap = actionElementMap != null ? actionElementMap.controllerMap : (joystickControllerMaps != null ? joystickControllerMaps?.FirstOrDefault() : null);
+			ControllerMap controllerMap = actionElementMap != null ? actionElementMap.controllerMap : joystickControllerMaps?.FirstOrDefault();
 			
 			KeyBindingsManager.ChangeInput(changeImgCmp, actionElementMap, controllerMap, GetKeyboardControllerMap(), GetMouseControllerMap());
 		}
@@ -233,13 +233,11 @@ namespace DralaLia
 
 		private ControllerMap GetMouseControllerMap()
 		{
+			foreach (var m in changeImgCmp.InputPlayer.controllers.maps.GetAllMaps())
 			{
-				foreach (var m in changeImgCmp.InputPlayer.controllers.maps.GetAllMaps())
+				if (m.controllerType == ControllerType.Mouse)
 				{
-					if (m.controllerType == ControllerType.Mouse)
-					{
-						return m;
-					}
+					return m;
 				}
 			}
 

@@ -78,7 +78,7 @@ namespace DralaLia
         gameObject.SetActive(true);
         if (loadingScreenParam[index].objectToInstantiate != null)
         {
-          instantiatedPrefab = Instantiate(loadingScreenParam[index].objectToInstantiate, (Vector2)(-Vector2.one * 3000),
+          instantiatedPrefab = Instantiate(loadingScreenParam[index].objectToInstantiate, -Vector2.one * 3000,
             Quaternion.identity);
 
           instantiateUIModule = instantiatedPrefab.GetComponent<UIModule>();

@@ -168,17 +168,17 @@ namespace DralaLia
         {
             if (useTerm && localizeTextHandler)
             {
-                localizeTextHandler.Term = GetCurrentValue().ToString();
+                localizeTextHandler.Term = GetCurrentValue();
                 return;
             }
 
             if (textHandler)
             {
-                textHandler.text = GetCurrentValue().ToString();
+                textHandler.text = GetCurrentValue();
             }
             if(textHandlerTMP)
             {
-                textHandlerTMP.text = GetCurrentValue().ToString();
+                textHandlerTMP.text = GetCurrentValue();
             }
         }
     }
