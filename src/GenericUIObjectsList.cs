@@ -12,11 +12,11 @@ public class GenericUIObjectsList : SingletonSerializedScriptableObject<GenericU
 
 	public static MagicAsset GetAsset(string name)
 	{
-		MagicAsset val = null;
+		MagicAsset asset = null;
 
-		if(Instance.assets.TryGetValue(name, out val))
+		if(Instance.assets.TryGetValue(name, out asset))
 		{
-			return val;
+			return asset;
 		}
 
 		return null;

@@ -233,28 +233,28 @@ namespace DralaLia
         {
             // GetComponent returns null when the prefab has no ConfirmWindow; the callbacks and
             // button hiding are then skipped and null is returned.
-            ConfirmWindow obj = Instantiate(prefab, parent).GetComponent<ConfirmWindow>();
+            ConfirmWindow window = Instantiate(prefab, parent).GetComponent<ConfirmWindow>();
 
-            if (obj)
+            if (window)
             {
                 if (confirmAction != null)
                 {
                     // The property is null on a new instance, so += simply assigns the callback.
-                    obj.ConfirmAction += confirmAction;
+                    window.ConfirmAction += confirmAction;
                 }
 
                 if (cancelAction != null)
                 {
-                    obj.CancelAction += cancelAction;
+                    window.CancelAction += cancelAction;
                 }
             }
 
-            if (obj && confirmWindowType == ConfirmWindowType.OnlyConfirm)
+            if (window && confirmWindowType == ConfirmWindowType.OnlyConfirm)
             {
-                obj.cancelButton.SetActive(false);
+                window.cancelButton.SetActive(false);
             }
 
-            return obj;
+            return window;
         }
 
         /// <summary>
@@ -267,27 +267,27 @@ namespace DralaLia
         {
             // Goes through PoolManager, so the instance may be a reused window whose callbacks
             // were cleared on release; the first item of the returned tuple is the spawned object.
-            ConfirmWindow obj = PoolManager.Instantiate(prefab, parent).Item1.GetComponent<ConfirmWindow>();
+            ConfirmWindow window = PoolManager.Instantiate(prefab, parent).Item1.GetComponent<ConfirmWindow>();
 
-            if (obj)
+            if (window)
             {
                 if (confirmAction != null)
                 {
-                    obj.ConfirmAction += confirmAction;
+                    window.ConfirmAction += confirmAction;
                 }
 
                 if (cancelAction != null)
                 {
-                    obj.CancelAction += cancelAction;
+                    window.CancelAction += cancelAction;
                 }
             }
 
-            if (obj)
+            if (window)
             {
-                obj.cancelButton.SetActive(confirmWindowType != ConfirmWindowType.OnlyConfirm);
+                window.cancelButton.SetActive(confirmWindowType != ConfirmWindowType.OnlyConfirm);
             }
 
-            return obj;
+            return window;
         }
     }
 }

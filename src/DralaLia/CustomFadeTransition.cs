@@ -30,8 +30,8 @@ namespace DralaLia
                 MagicUtility.RunAfterOneFixedFrame(() =>
                 {
                     var clips = animator.GetCurrentAnimatorClipInfo(0);
-                    var clip = clips.Length > 0 ? clips[0].clip.length : 0f;
-                    MagicUtility.RunAfter(fadeDoneCallback, overrideDuration >= 0f ? overrideDuration : clip, true, "");
+                    var clipLength = clips.Length > 0 ? clips[0].clip.length : 0f;
+                    MagicUtility.RunAfter(fadeDoneCallback, overrideDuration >= 0f ? overrideDuration : clipLength, true, "");
                 });
             }
             else
@@ -55,13 +55,13 @@ namespace DralaLia
                 MagicUtility.RunAfterOneFixedFrame(() =>
                 {
                     var clips = animator.GetCurrentAnimatorClipInfo(0);
-                    var clip = clips.Length > 0 ? clips[0].clip.length : 0f;
+                    var clipLength = clips.Length > 0 ? clips[0].clip.length : 0f;
                     MagicUtility.RunAfter(() =>
                     {
                         if (enableDisableObject)
                             gameObject.SetActive(false);
                         fadeDoneCallback?.Invoke();
-                    }, overrideDuration >= 0f ? overrideDuration : clip, true, "");
+                    }, overrideDuration >= 0f ? overrideDuration : clipLength, true, "");
 
                 });
             }

@@ -30,9 +30,9 @@ namespace DralaLia
 		private void AddNewNotificationElementPrefab()
 		{
 			GameObject go=Instantiate(elementPrefab,elementsFolder);
-			InGameNotificationElement script=go.GetComponent<InGameNotificationElement>();
+			InGameNotificationElement element=go.GetComponent<InGameNotificationElement>();
 			go.SetActive(false);
-			availableNotifElements.Enqueue(script);
+			availableNotifElements.Enqueue(element);
 		}
 
 		public virtual void AddNotification(Sprite notifImage, string notifText)

@@ -110,8 +110,8 @@ namespace DralaLia
 
                 for (int j = 0; j < keyBindingsInfos.keyBindingsGroup[i].keyBindingsElementsInfo.Count; j++)
                 {
-                    var obj = Instantiate(keybindingsElementPrefab, keyBindingHolder.transform);
-                    keyBindingsInfos.keyBindingsGroup[i].keyBindingsElementsInfo[j].Element = obj.GetComponent<KeyBindingElement>();
+                    var instance = Instantiate(keybindingsElementPrefab, keyBindingHolder.transform);
+                    keyBindingsInfos.keyBindingsGroup[i].keyBindingsElementsInfo[j].Element = instance.GetComponent<KeyBindingElement>();
 
                     keyBindingsInfos.keyBindingsGroup[i].keyBindingsElementsInfo[j].Element.actionText.Term = keyBindingsInfos.keyBindingsGroup[i].keyBindingsElementsInfo[j].actionTextTerm;
 

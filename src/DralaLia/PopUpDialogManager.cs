@@ -37,9 +37,9 @@ namespace DralaLia
             {
                 for (int i = 0; i < preInstiatePopUpPrefabCount; i++)
                 {
-                    var go = Instantiate(popUpDialogPrefab, popUpHandler.transform).GetComponent<PopUpDialogUI>();
-                    go.gameObject.SetActive(false);
-                    popUpList.Add(go);
+                    var popUp = Instantiate(popUpDialogPrefab, popUpHandler.transform).GetComponent<PopUpDialogUI>();
+                    popUp.gameObject.SetActive(false);
+                    popUpList.Add(popUp);
                 }
             }
             catch (System.Exception ex)

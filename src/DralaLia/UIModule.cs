@@ -412,10 +412,10 @@ namespace DralaLia
                     PrefabRoot = gameObject;
                 }
 
-                var p = PrefabRoot.GetComponent<PooledObject>();
-                if (p)
+                var pooled = PrefabRoot.GetComponent<PooledObject>();
+                if (pooled)
                 {
-                    PoolManager.Release(p, false, true);
+                    PoolManager.Release(pooled, false, true);
                 }
                 else
                 {
