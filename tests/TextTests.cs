@@ -1,5 +1,6 @@
-// The text jobs (5, 7, 15, 16, 21 and the rules they rest on): terms translated through the localization
-// replacement into the real components' texts, with input glyphs and keywords.
+// The text components (confirm window, messages, value chooser, input and keyword texts, and the rules they rest on):
+// terms translated through the localization replacement into the real components' texts, with input glyphs and
+// keywords.
 using System;
 using DralaLia;
 using I2.Loc;
@@ -9,7 +10,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-public class TextJobsTests : InputScene
+public class TextTests : InputScene
 {
     const string Source =
         "Key,English,French\n" +
@@ -32,7 +33,7 @@ public class TextJobsTests : InputScene
 
     const string FireGlyph = "<nobr><color=#FF0000><b>Fire</b></color> <sprite name=\"fire\" ></nobr>";
 
-    public TextJobsTests()
+    public TextTests()
     {
         LocalizationManager.LoadCsv(Source);
     }
@@ -61,7 +62,7 @@ public class TextJobsTests : InputScene
     }
 
     [Fact]
-    public void Job05_ConfirmWindowSetTextTranslatesTermsSetsBackdropAlphaAndFillsADescriptionParameter()
+    public void ConfirmWindowSetTextTranslatesTermsSetsBackdropAlphaAndFillsADescriptionParameter()
     {
         var prefab = Host.CreatePrefab("ConfirmWindow", typeof(RectTransform), typeof(ConfirmWindow));
         var template = prefab.GetComponent<ConfirmWindow>();
@@ -100,7 +101,7 @@ public class TextJobsTests : InputScene
     }
 
     [Fact]
-    public void Job07_UIMessagesManagerShowsTheMessageTranslatedUnderItsCategory()
+    public void UIMessagesManagerShowsTheMessageTranslatedUnderItsCategory()
     {
         Text text = null;
         Build<UIMessagesManager>("UIMessages", null, m =>
@@ -121,7 +122,7 @@ public class TextJobsTests : InputScene
     }
 
     [Fact]
-    public void Job21_StringValueChooserShowsItsValuesAsTermsThroughItsLocalize()
+    public void StringValueChooserShowsItsValuesAsTermsThroughItsLocalize()
     {
         Asset<AudioEvtList>();
         var label = Make("Label", null, typeof(TextMeshProUGUI), typeof(Localize)).GetComponent<TextMeshProUGUI>();
@@ -180,7 +181,7 @@ public class TextJobsTests : InputScene
     }
 
     [Fact]
-    public void Job15_ChangeInputAndKeywordInTextShowsTheKeyGlyphAndTheStyledKeywordWithItsTooltip()
+    public void ChangeInputAndKeywordInTextShowsTheKeyGlyphAndTheStyledKeywordWithItsTooltip()
     {
         MakeInputScene();
         MakeKeywords();
@@ -255,7 +256,7 @@ public class TextJobsTests : InputScene
     }
 
     [Fact]
-    public void Job16_LocalizeWithInputSpriteShowsTheKeyForAKeyboardPlayerAndASpriteForAJoystick()
+    public void LocalizeWithInputSpriteShowsTheKeyForAKeyboardPlayerAndASpriteForAJoystick()
     {
         MakeInputScene();
         var keyboardText = Build<LocalizeWithInputSprite>("KeyboardHint", null, l => l.term = "Tips/Validate", typeof(TextMeshProUGUI));

@@ -1,4 +1,5 @@
-// The jobs that run on the engine alone (3, 20, 26, 28-33), through their components in a scene run frame by frame.
+// The components that run on the engine alone (menus, selection helpers, counter, toggle, UI optimizer, cutout mask),
+// through their components in a scene run frame by frame.
 using System.Collections.Generic;
 using DralaLia;
 using UnityEngine;
@@ -7,12 +8,12 @@ using UnityEngine.Rendering;
 using UnityEngine.UI;
 using Xunit;
 
-public class EngineJobsTests : TestScene
+public class EngineTests : TestScene
 {
     readonly EventSystem events;
     readonly GameObject canvas;
 
-    public EngineJobsTests()
+    public EngineTests()
     {
         events = Make("EventSystem", null, typeof(EventSystem)).GetComponent<EventSystem>();
         canvas = Make("Canvas", null, typeof(Canvas), typeof(GraphicRaycaster));
@@ -39,7 +40,7 @@ public class EngineJobsTests : TestScene
     }
 
     [Fact]
-    public void Job03_MenuManagerShowsMenusFromButtonsAndSelectsTheirFirstSelectable()
+    public void MenuManagerShowsMenusFromButtonsAndSelectsTheirFirstSelectable()
     {
         var manager = MakeMenus(out var main, out var play, out var toOptions, out var options, out var back);
         var target = options;
@@ -102,7 +103,7 @@ public class EngineJobsTests : TestScene
     }
 
     [Fact]
-    public void Job20_TargetsShownWhileTheirSelectableIsSelected()
+    public void TargetsShownWhileTheirSelectableIsSelected()
     {
         var sword = MakeButton("Sword", canvas);
         var shield = MakeButton("Shield", canvas);
@@ -122,7 +123,7 @@ public class EngineJobsTests : TestScene
     }
 
     [Fact]
-    public void Job26_PointerEntrySelectsDeselectionExitsAndMouseMotionReselects()
+    public void PointerEntrySelectsDeselectionExitsAndMouseMotionReselects()
     {
         var item = MakeButton("Item", canvas);
         var other = MakeButton("Other", canvas);
@@ -167,7 +168,7 @@ public class EngineJobsTests : TestScene
     }
 
     [Fact]
-    public void Job28_TheLastSelectionComesBackWhenTheSelectionEmpties()
+    public void TheLastSelectionComesBackWhenTheSelectionEmpties()
     {
         var first = MakeButton("First", canvas);
         var second = MakeButton("Second", canvas);
@@ -202,7 +203,7 @@ public class EngineJobsTests : TestScene
     }
 
     [Fact]
-    public void Job29_TheFirstInteractableButtonIsSelectedWhenNothingIs()
+    public void TheFirstInteractableButtonIsSelectedWhenNothingIs()
     {
         canvas.AddComponent<AlwaysButtonSelected>();
         var hidden = Make("Hidden", canvas.transform, typeof(CanvasGroup));
@@ -224,7 +225,7 @@ public class EngineJobsTests : TestScene
     }
 
     [Fact]
-    public void Job30_CounterShowsTheCountWithItsSuffix()
+    public void CounterShowsTheCountWithItsSuffix()
     {
         var go = Make("Kills", canvas.transform, typeof(Text));
         go.SetActive(false);
@@ -244,7 +245,7 @@ public class EngineJobsTests : TestScene
     }
 
     [Fact]
-    public void Job31_AButtonFlipsTheToggleThroughToggleEvent()
+    public void AButtonFlipsTheToggleThroughToggleEvent()
     {
         var toggle = Make("Sound", canvas.transform, typeof(Toggle)).GetComponent<Toggle>();
         var flipper = Make("Flip", canvas.transform, typeof(Button), typeof(ToggleEvent));
@@ -262,7 +263,7 @@ public class EngineJobsTests : TestScene
     }
 
     [Fact]
-    public void Job32_UIOptimizerStripsEverythingBelowItInactiveIncludedAndNothingElse()
+    public void UIOptimizerStripsEverythingBelowItInactiveIncludedAndNothingElse()
     {
         var hud = Make("Hud", canvas.transform, typeof(Canvas), typeof(GraphicRaycaster), typeof(Image), typeof(UIOptimizer));
         var hidden = Make("Hidden", hud.transform, typeof(Canvas), typeof(GraphicRaycaster), typeof(Image));
@@ -292,7 +293,7 @@ public class EngineJobsTests : TestScene
     }
 
     [Fact]
-    public void Job33_CutoutMaskRendersWithANotEqualStencilCopy()
+    public void CutoutMaskRendersWithANotEqualStencilCopy()
     {
         var mask = Make("Cutout", canvas.transform, typeof(CutoutMaskUI)).GetComponent<CutoutMaskUI>();
         Host.Frame();

@@ -1,5 +1,4 @@
-// Jobs 8, 23, 24, 25 and 27, which ran only once the gaps of issue 7 were mended: notifications,
-// long press, radial menu, the touch layout editor and an unselectable element.
+// Notifications, long press, radial menu, the touch layout editor and an unselectable element.
 using System.Linq;
 using DralaLia;
 using TMPro;
@@ -8,9 +7,9 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
-public class MendJobsTests : InputScene
+public class InGameUITests : InputScene
 {
-    public MendJobsTests()
+    public InGameUITests()
     {
         PlayerPrefs.DeleteAll();
         Scene();
@@ -44,7 +43,7 @@ public class MendJobsTests : InputScene
         ui.elementsFolder.GetComponentsInChildren<InGameNotificationElement>().Where(e => e.IsDisplay).ToArray();
 
     [Fact]
-    public void Job08_NotificationsStackByDirectionHideAfterTheirLifetimeAndAreReused()
+    public void NotificationsStackByDirectionHideAfterTheirLifetimeAndAreReused()
     {
         var ui = Notifications(InGameNotificationUIData.StackDirection.Downward);
         ui.AddNotification(null, "first");
@@ -77,7 +76,7 @@ public class MendJobsTests : InputScene
     }
 
     [Fact]
-    public void Job08_ClearNotificationHidesAllAndQueuesEachElementOnce()
+    public void ClearNotificationHidesAllAndQueuesEachElementOnce()
     {
         var ui = Notifications(InGameNotificationUIData.StackDirection.Downward);
         ui.AddNotification(null, "a");
@@ -93,7 +92,7 @@ public class MendJobsTests : InputScene
     }
 
     [Fact]
-    public void Job23_HoldingValidateFillsAndValidatesReleasingDrainsBackToZero()
+    public void HoldingValidateFillsAndValidatesReleasingDrainsBackToZero()
     {
         int begun = 0, validated = 0, released = 0, backToZero = 0;
         var press = Build<PlayerLongPressValidationUI>("LongPress", null, p =>
@@ -138,7 +137,7 @@ public class MendJobsTests : InputScene
     }
 
     [Fact]
-    public void Job24_RadialMenuSelectsByArrowAngleValidatesAndCancels()
+    public void RadialMenuSelectsByArrowAngleValidatesAndCancels()
     {
         var menu = Radial();
         int pressed = -1;
@@ -212,7 +211,7 @@ public class MendJobsTests : InputScene
         At(new Vector2(1000 + growth, 0), TouchPhase.Moved, new Vector2(growth, 0)));
 
     [Fact]
-    public void Job25_TouchDragsUpToForbiddenZonePinchResizesAndConfirmedLayoutSurvivesReload()
+    public void TouchDragsUpToForbiddenZonePinchResizesAndConfirmedLayoutSurvivesReload()
     {
         var manager = TouchLayout(out var element, out var button);
         Assert.Equal(new Vector2(300, -200), element.elementRect.anchoredPosition);
@@ -269,7 +268,7 @@ public class MendJobsTests : InputScene
     }
 
     [Fact]
-    public void Job25_CancelledApplyRestoresTheLastValidLayout()
+    public void CancelledApplyRestoresTheLastValidLayout()
     {
         var manager = TouchLayout(out var element, out var button);
         Touch(At(new Vector2(300, -200), TouchPhase.Began));
@@ -284,7 +283,7 @@ public class MendJobsTests : InputScene
     }
 
     [Fact]
-    public void Job27_UnSelectableElementIsDeselectedOnTheFrameAfterItsSelection()
+    public void UnSelectableElementIsDeselectedOnTheFrameAfterItsSelection()
     {
         var go = Make("Unselectable", null, typeof(Image), typeof(Button), typeof(UnSelectableUIElement));
         EventSystem.current.SetSelectedGameObject(go);

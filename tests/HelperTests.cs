@@ -1,4 +1,5 @@
-// The jobs that rest on the maker's helper layer (1, 2, 6, 7, 9, 10, 12, 21, 34), through their components in a scene run frame by frame.
+// The components that rest on the maker's helper layer (modules, fades, progress bar, messages, loading screen, save
+// indicator, value chooser, dialog list, asset list), through their components in a scene run frame by frame.
 using System;
 using System.Collections.Generic;
 using DralaLia;
@@ -9,13 +10,13 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-public class HelperJobsTests : TestScene
+public class HelperTests : TestScene
 {
     const float Dt = 0.05f;
     readonly GameObject canvas;
     readonly UIParams uiParams;
 
-    public HelperJobsTests()
+    public HelperTests()
     {
         canvas = Make("Canvas", null, typeof(Canvas));
         uiParams = Asset<UIParams>();
@@ -33,7 +34,7 @@ public class HelperJobsTests : TestScene
     });
 
     [Fact]
-    public void Job01_UIModuleManagerDisplaysAndHidesModulesByNameInstantlyAndWithAFade()
+    public void UIModuleManagerDisplaysAndHidesModulesByNameInstantlyAndWithAFade()
     {
         var manager = UIModuleManager.singleton;
         var module = MakeModule("Pause");
@@ -86,7 +87,7 @@ public class HelperJobsTests : TestScene
     }
 
     [Fact]
-    public void Job02_FadeTransitionManagerFadesOutAndInWithUIParamsDurationAndColour()
+    public void FadeTransitionManagerFadesOutAndInWithUIParamsDurationAndColour()
     {
         var fades = MakeFades(out var overlay, out _);
         var group = overlay.GetComponent<CanvasGroup>();
@@ -126,7 +127,7 @@ public class HelperJobsTests : TestScene
     }
 
     [Fact]
-    public void Job02_CustomTransitionByIndexPlaysItsStateAndSoundAndCallsBackAfterItsClip()
+    public void CustomTransitionByIndexPlaysItsStateAndSoundAndCallsBackAfterItsClip()
     {
         var fades = MakeFades(out _, out var prefab);
         var transition = fades.customFadeTransitionInfo[0].FadeTransition;
@@ -153,7 +154,7 @@ public class HelperJobsTests : TestScene
     }
 
     [Fact]
-    public void Job06_ProgressBarEasesALossOverTransitionDurationAndSnapsAnInstantChange()
+    public void ProgressBarEasesALossOverTransitionDurationAndSnapsAnInstantChange()
     {
         var main = Make("Main", canvas.transform).GetComponent<RectTransform>();
         var trail = Make("Trail", canvas.transform).GetComponent<RectTransform>();
@@ -198,7 +199,7 @@ public class HelperJobsTests : TestScene
     }
 
     [Fact]
-    public void Job07_UIMessagesManagerShowsATranslatedMessageAndHidesItAfterItsDuration()
+    public void UIMessagesManagerShowsATranslatedMessageAndHidesItAfterItsDuration()
     {
         LocalizationManager.LoadCsv("Key,English\nUIMessages/Saved,Game saved\n");
         var handler = Make("Messages", canvas.transform, typeof(CanvasGroup));
@@ -219,7 +220,7 @@ public class HelperJobsTests : TestScene
     }
 
     [Fact]
-    public void Job09_LoadingScreenShowsItsPrefabAndHidesAfterLoadingShowTheMinimumTimeAndFadeOutTime()
+    public void LoadingScreenShowsItsPrefabAndHidesAfterLoadingShowTheMinimumTimeAndFadeOutTime()
     {
         var prefab = Host.CreatePrefab("Loading", typeof(RectTransform), typeof(UIModule));
         prefab.GetComponent<UIModule>().displayFadeDuration = 0.2f;
@@ -249,7 +250,7 @@ public class HelperJobsTests : TestScene
     }
 
     [Fact]
-    public void Job10_SaveIndicatorStaysForItsMinimumDuration()
+    public void SaveIndicatorStaysForItsMinimumDuration()
     {
         var saves = Make("SaveManager", null, typeof(SaveManager)).GetComponent<SaveManager>();
         var indicator = Build<SaveIndicatorUI>("SaveIndicator", canvas.transform, s => { s.minDisplayDuration = 1f; s.displayFadeDuration = 0.1f; });
@@ -271,7 +272,7 @@ public class HelperJobsTests : TestScene
     }
 
     [Fact]
-    public void Job21_StringValueChooserCyclesAndPlaysItsSound()
+    public void StringValueChooserCyclesAndPlaysItsSound()
     {
         var sounds = Asset<AudioEvtList>();
         sounds.menu_switchOptionSoundEvent = new EventReference { Guid = Guid.NewGuid() };
@@ -290,7 +291,7 @@ public class HelperJobsTests : TestScene
     }
 
     [Fact]
-    public void Job12_DialogListFindsDialogsAndGroupsByNameRenamesDuplicatesAndFiltersByEveryWord()
+    public void DialogListFindsDialogsAndGroupsByNameRenamesDuplicatesAndFiltersByEveryWord()
     {
         var list = Asset<DialogList>();
         var intro = new DialogDataOLD { Name = "Intro" };
@@ -324,7 +325,7 @@ public class HelperJobsTests : TestScene
     }
 
     [Fact]
-    public void Job34_GenericUIObjectsListGivesAnAssetByName()
+    public void GenericUIObjectsListGivesAnAssetByName()
     {
         var pickable = new MagicAsset("pickable-guid");
         Asset<GenericUIObjectsList>().assets["Pickable"] = pickable;
@@ -334,7 +335,7 @@ public class HelperJobsTests : TestScene
     }
 
     [Fact]
-    public void Rules_APausedGameStillHidesAnUnscaledModuleWhileAScaledOneWaits()
+    public void APausedGameStillHidesAnUnscaledModuleWhileAScaledOneWaits()
     {
         var unscaled = MakeModule("Unscaled", 0.2f, true);
         var scaled = MakeModule("Scaled", 0.2f);
@@ -356,7 +357,7 @@ public class HelperJobsTests : TestScene
     }
 
     [Fact]
-    public void Rules_DisplayingAModuleCancelsItsPendingAfterHide()
+    public void DisplayingAModuleCancelsItsPendingAfterHide()
     {
         var module = Build<UIModule>("Animated", canvas.transform, m =>
         {
@@ -377,7 +378,7 @@ public class HelperJobsTests : TestScene
     }
 
     [Fact]
-    public void Rules_AModuleDisplayedAgainDuringItsHideFadeStaysShown()
+    public void AModuleDisplayedAgainDuringItsHideFadeStaysShown()
     {
         var module = MakeModule("Inventory", 0.3f);
         module.DisplayUI();
@@ -391,7 +392,7 @@ public class HelperJobsTests : TestScene
     }
 
     [Fact]
-    public void Rules_AStoppedFadeLeavesTheOverlayHiddenAndNeverCallsBack()
+    public void AStoppedFadeLeavesTheOverlayHiddenAndNeverCallsBack()
     {
         var fades = MakeFades(out var overlay, out _);
         int done = 0;

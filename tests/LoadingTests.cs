@@ -1,4 +1,4 @@
-// Jobs 1, 4, 5 and 11: menus, confirm windows, UI modules and popup portraits loaded as assets.
+// Extra menus, confirm windows, UI modules and popup portraits loaded as assets.
 using System;
 using System.Collections;
 using System.Linq;
@@ -12,7 +12,7 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
-public class LoadingJobsTests : TestScene
+public class LoadingTests : TestScene
 {
     public class ObservedMenuManager : AdditionalMenuManager
     {

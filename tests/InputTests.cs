@@ -1,6 +1,6 @@
-// The input jobs (5 by action, 13, 14, 18, 19, 21 with the stick, 22) and key rebinding (17), on the input
-// library's replacement: the real components in a scene with the input manager, keys and virtual joysticks
-// pressed by the host.
+// The input components (confirm window by action, glyphs, device images, keyboard layouts, controller detection,
+// stick on a chooser or a slider) and key rebinding, on the input library's replacement: the real components in a
+// scene with the input manager, keys and virtual joysticks pressed by the host.
 using System;
 using System.Linq;
 using DralaLia;
@@ -71,10 +71,10 @@ public abstract class InputScene : TestScene
     }
 }
 
-public class InputJobsTests : InputScene
+public class InputTests : InputScene
 {
     [Fact]
-    public void Job05_ConfirmWindowAnswersMenuValidateAndMenuCancelOnlyAfterAFifteenthOfASecond()
+    public void ConfirmWindowAnswersMenuValidateAndMenuCancelOnlyAfterAFifteenthOfASecond()
     {
         MakeInputScene();
         Build<UIModuleManager>("UI Modules", null, m => m.preInstantiateModuleList = new UIModuleManager.UIModuleInfo[0]);
@@ -128,7 +128,7 @@ public class InputJobsTests : InputScene
     }
 
     [Fact]
-    public void Job13_InputVisualGivesKeyNamesMouseSpritesTheLastActiveJoysticksGlyphAndFollowsTheDisplayMode()
+    public void InputVisualGivesKeyNamesMouseSpritesTheLastActiveJoysticksGlyphAndFollowsTheDisplayMode()
     {
         MakeInputScene();
         var glyph = new InputVisual.GlyphInfo();
@@ -217,7 +217,7 @@ public class InputJobsTests : InputScene
     }
 
     [Fact]
-    public void Job14_ChangeImgDependingOnDeviceSwitchesSpriteWithTheLastActiveDeviceAndItsDisplayFilter()
+    public void ChangeImgDependingOnDeviceSwitchesSpriteWithTheLastActiveDeviceAndItsDisplayFilter()
     {
         var prompt = Prompt(RewiredActionsBase.MenuValidate, out var image, out var text);
         var pad = ReInput.controllers.PlugJoystick("Pad");
@@ -279,7 +279,7 @@ public class InputJobsTests : InputScene
     }
 
     [Fact]
-    public void Job19_DisableDependingOnControllerFollowsARealJoystickBeingPluggedAndUnplugged()
+    public void DisableDependingOnControllerFollowsARealJoystickBeingPluggedAndUnplugged()
     {
         MakeInputScene();
         var hint = Make("PadHint");
@@ -299,7 +299,7 @@ public class InputJobsTests : InputScene
     }
 
     [Fact]
-    public void Job21_TheStickStepsTheChooserPastEightyFivePercentThenWaitsForTheCooldown()
+    public void TheStickStepsTheChooserPastEightyFivePercentThenWaitsForTheCooldown()
     {
         MakeInputScene();
         var select = Make("Quality", null, typeof(Button));
@@ -332,7 +332,7 @@ public class InputJobsTests : InputScene
     }
 
     [Fact]
-    public void Job22_ASliderMovesWithTheAxisOnlyWhileSelectedAndWithinItsBounds()
+    public void ASliderMovesWithTheAxisOnlyWhileSelectedAndWithinItsBounds()
     {
         MakeInputScene();
         var music = Build<ModifySliderWithStick>("Music", null, m => m.moveAction = RewiredActionsBase.MenuHorizontal, typeof(Slider)).GetComponent<Slider>();
@@ -353,7 +353,7 @@ public class InputJobsTests : InputScene
     }
 
     [Fact]
-    public void Job18_KeyboardLayoutManagerLogsTheMissingSystemCallAndChangeLayoutSwitchesTheKeys()
+    public void KeyboardLayoutManagerLogsTheMissingSystemCallAndChangeLayoutSwitchesTheKeys()
     {
         MakeInputScene();
         var layouts = Build<KeyboardLayoutManager>("Layouts", null, k =>
@@ -460,7 +460,7 @@ public class KeyBindingsTests : InputScene
     }
 
     [Fact]
-    public void Job17_AKeyPressRebindsTheActionForEveryKeyboardPlayerTheGlyphShowsItAndResetRestores()
+    public void AKeyPressRebindsTheActionForEveryKeyboardPlayerTheGlyphShowsItAndResetRestores()
     {
         MakeScreen();
         Assert.Equal("Return", validateLabel.text);
